@@ -1,0 +1,48 @@
+using LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels;
+using Prism;
+using Prism.Regions;
+using System;
+using System.Windows.Controls;
+
+namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.Views
+{
+    /// <summary>
+    /// Interaction logic for DiagnosticsView.xaml
+    /// </summary>
+    [ViewSortHint("FFF")]
+    public partial class DiagnosticsView : UserControl, IActiveAware
+    {
+        private bool _isActive;
+
+        /// <summary>
+        /// ViewSortHint "FFF" orders this view after lower hints such as "AAA" within its region.
+        /// </summary>
+        public DiagnosticsView()
+        {
+            InitializeComponent();
+        }
+
+        public DiagnosticsView(DiagnosticsViewModel vm) : this()
+        {
+            DataContext = vm;
+        }
+
+        /// <summary>
+        /// Starts with an empty handler so raising it needs no null check.
+        /// </summary>
+        public event EventHandler IsActiveChanged = (a, b) => { };
+
+        public bool IsActive
+        {
+            get { return _isActive; }
+            set
+            {
+                // Activation is forwarded to the view model only when the DataContext is also
+                // IActiveAware.
+                _isActive = value;
+                var activeAware = DataContext as IActiveAware;
+                if (activeAware != null) activeAware.IsActive = value;
+            }
+        }
+    }
+}

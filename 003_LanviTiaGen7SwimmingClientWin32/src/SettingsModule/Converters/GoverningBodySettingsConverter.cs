@@ -1,0 +1,27 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+using LanviTia.Gen7.Swimming.Common.Enums;
+
+namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.Converters
+{
+    public class GoverningBodySettingsConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var setting = parameter as string;
+            var goverendBy = (value as GoverningBody?).GetValueOrDefault();
+            // A null or non-GoverningBody value falls back to the enum default. Every setting is
+            // shown unless it is AutomaticallyAdjustLaneMalfunction under NasaGroupFitness or
+            // NasaAdaptive.
+            return (setting == null || goverendBy == GoverningBody.AquaticInternational) ||
+                            (setting != "AutomaticallyAdjustLaneMalfunction" || !(goverendBy == GoverningBody.NasaGroupFitness || goverendBy == GoverningBody.NasaAdaptive));
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return DependencyProperty.UnsetValue;
+        }
+    }
+}
