@@ -1,0 +1,8 @@
+// Replacement for the unserved Telerik.Reporting library: what every report document has.
+namespace Telerik.Reporting
+{
+    public interface IReportDocument
+    {
+        string Name { get; set; }
+    }
+}
