@@ -1,5 +1,8 @@
+using LanviTia.Gen7.Swimming.TimerStandIn;
+using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 
 namespace LanviTia.Gen7.Swimming.TimingServer
 {
@@ -16,7 +19,12 @@ namespace LanviTia.Gen7.Swimming.TimingServer
             if (builder.Configuration["urls"] == null)
                 builder.WebHost.UseUrls("http://127.0.0.1:5000");
             builder.Services.AddHostedService<DmesgLoggingService>();
-            return builder.Build();
+            // Meets and results can be larger than SignalR's default message limit.
+            builder.Services.AddSignalR(options => options.MaximumReceiveMessageSize = null);
+            builder.Services.AddGen7TimerStandIn(builder.Environment.IsEnvironment("Demo"));
+            var app = builder.Build();
+            app.MapHub<TimerHub>(HubTimerClient.HubPath);
+            return app;
         }
     }
 }

@@ -63,6 +63,60 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Properties {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
+        public static string BackupTime {
+            get {
+                return ResourceManager.GetString("BackupTime", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string DefaultsHaveBeenRestored {
+            get {
+                return ResourceManager.GetString("DefaultsHaveBeenRestored", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string Edit {
+            get {
+                return ResourceManager.GetString("Edit", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string Event {
+            get {
+                return ResourceManager.GetString("Event", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string Factory {
+            get {
+                return ResourceManager.GetString("Factory", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string FinalTime {
+            get {
+                return ResourceManager.GetString("FinalTime", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
         public static string FirmwareUpdateViewModel_CheckForDeviceUpdates_Field_Node_updates {
             get {
                 return ResourceManager.GetString("FirmwareUpdateViewModel_CheckForDeviceUpdates_Field_Node_updates", resourceCulture);
@@ -428,6 +482,15 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Properties {
         public static string Gen7_Swimming_Release_Notes {
             get {
                 return ResourceManager.GetString("Gen7_Swimming_Release_Notes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string Heat {
+            get {
+                return ResourceManager.GetString("Heat", resourceCulture);
             }
         }
         
@@ -2342,9 +2405,117 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Properties {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
+        public static string NoHeatDataFound {
+            get {
+                return ResourceManager.GetString("NoHeatDataFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string NothingToPrint {
+            get {
+                return ResourceManager.GetString("NothingToPrint", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string OfferToUpdateStartEnd {
+            get {
+                return ResourceManager.GetString("OfferToUpdateStartEnd", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string PostedByLane {
+            get {
+                return ResourceManager.GetString("PostedByLane", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string PostedByPlace {
+            get {
+                return ResourceManager.GetString("PostedByPlace", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string Race {
+            get {
+                return ResourceManager.GetString("Race", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
         public static string RaceLogViewGuidance {
             get {
                 return ResourceManager.GetString("RaceLogViewGuidance", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string ReallyMarkAsFalseStart {
+            get {
+                return ResourceManager.GetString("ReallyMarkAsFalseStart", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string ReallyRemoveFalseStart {
+            get {
+                return ResourceManager.GetString("ReallyRemoveFalseStart", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string Scoreboard {
+            get {
+                return ResourceManager.GetString("Scoreboard", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string Session {
+            get {
+                return ResourceManager.GetString("Session", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string SplitTime {
+            get {
+                return ResourceManager.GetString("SplitTime", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string StartReaction {
+            get {
+                return ResourceManager.GetString("StartReaction", resourceCulture);
             }
         }
         
@@ -2363,6 +2534,15 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Properties {
         public static string ToolTip_SaveSessionOnly {
             get {
                 return ResourceManager.GetString("ToolTip_SaveSessionOnly", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string.
+        /// </summary>
+        public static string User {
+            get {
+                return ResourceManager.GetString("User", resourceCulture);
             }
         }
     }

@@ -11,7 +11,6 @@ using LanviTia.Gen7.Swimming.Common;
 using LanviTia.Gen7.Swimming.FakeData;
 using LanviTia.Gen7.Swimming.ServerSims.Simulators;
 using LanviTia.Gen7.Swimming.WpfCommon;
-using LanviTia.Gen7.Swimming.WpfCommon.ClientMessaging;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
 using LanviTia.Gen7.Swimming.WpfCommon.PubSubEvents;
@@ -131,7 +130,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             try
             {
                 _elapsedRaceTime = TimeSpan.Zero;
-                await _timerBoardSimulatorViewModel.Start();
+                await _timerBoardSimulatorViewModel.Start(false);
 
 
                 // Two start injections are sent 250 ms apart. The second carries 2500 ticks, the

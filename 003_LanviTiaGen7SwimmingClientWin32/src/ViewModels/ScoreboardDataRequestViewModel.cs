@@ -9,7 +9,6 @@ using LanviTia.Gen7.Swimming.Common.Properties;
 using LanviTia.Gen7.Swimming.Common.PubSubEvents;
 using LanviTia.Gen7.Swimming.Common.Settings;
 using LanviTia.Gen7.Swimming.MMConnections.Services;
-using LanviTia.Gen7.Swimming.WpfCommon.Enums;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
 using LanviTia.WpfHelpers.BaseClasses;
 using Microsoft.Extensions.Logging;

@@ -40,12 +40,10 @@ using LanviTia.WpfReporting;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Unity;
-using CommonData.Extensions;
 using LanviTia.CommonData.Helpers;
 using LanviTia.Gen7.Swimming.Common.OtherModels;
 using LanviTia.Gen7.Swimming.WpfCommon.Services.ClientOptions;
 using LanviTia.WpfHelpers.Converters;
-using DataLib.Extensions;
 using MoreLinq;
 
 

@@ -37,6 +37,10 @@ namespace Prism.Regions
             NavigationParameters navigationParameters) =>
             regionManager.RequestNavigate(regionName, source, null, navigationParameters);
 
+        public static void RequestNavigate(this IRegionManager regionManager, string regionName, Uri source,
+            Action<NavigationResult> navigationCallback) =>
+            regionManager.RequestNavigate(regionName, source, navigationCallback, null);
+
         public static void RequestNavigate(this IRegionManager regionManager, string regionName, string source) =>
             regionManager.RequestNavigate(regionName, new Uri(source, UriKind.RelativeOrAbsolute), null, null);
 

@@ -2,7 +2,6 @@ using LanviTia.Gen7.Swimming.Common.BaseClasses;
 using LanviTia.Gen7.Swimming.Common.Enums;
 using LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.Views;
 using LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.Views;
-using LanviTia.Gen7.Swimming.WpfCommon.Enums;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
 using LanviTia.Gen7.Swimming.WpfCommon.PubSubEvents;

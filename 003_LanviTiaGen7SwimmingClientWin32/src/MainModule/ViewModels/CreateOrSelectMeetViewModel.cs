@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Data;
 using LanviTia.Gen7.Swimming.Common.DatabaseModels;
 using LanviTia.Gen7.Swimming.Common.Enums;
-using LanviTia.Gen7.Swimming.Common.EventArgTypes;
 using LanviTia.Gen7.Swimming.Common.Helpers;
 using LanviTia.Gen7.Swimming.Common.Properties;
 using LanviTia.Gen7.Swimming.Common.Settings;

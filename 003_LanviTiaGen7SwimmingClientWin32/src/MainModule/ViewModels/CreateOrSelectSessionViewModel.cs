@@ -17,7 +17,6 @@ using LanviTia.Gen7.Swimming.Common.OtherModels;
 using LanviTia.Gen7.Swimming.Common.Properties;
 using LanviTia.Gen7.Swimming.Common.Settings;
 using LanviTia.Gen7.Swimming.WpfCommon.BaseClasses;
-using LanviTia.Gen7.Swimming.WpfCommon.Enums;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
 using LanviTia.Gen7.Swimming.WpfCommon.Models;

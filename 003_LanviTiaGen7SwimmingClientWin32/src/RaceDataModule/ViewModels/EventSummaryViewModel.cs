@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Windows.Data;
 using LanviTia.CommonData.Enums;
 using LanviTia.CommonData.Helpers;
 using LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.Models;

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 using LanviTia.Gen7.Swimming.Common;
+using FirmwareUpdateTypes = LanviTia.Gen7.Swimming.Common.FirmwareUpdateTypes;
 
 namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.Converters
 {

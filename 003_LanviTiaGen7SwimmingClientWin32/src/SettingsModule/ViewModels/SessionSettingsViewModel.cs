@@ -29,7 +29,6 @@ using LanviTia.Gen7.Swimming.Common.OtherModels;
 using LanviTia.Gen7.Swimming.Common.Properties;
 using LanviTia.Gen7.Swimming.Common.PubSubEvents;
 using LanviTia.Gen7.Swimming.Common.Settings;
-using LanviTia.Gen7.Swimming.Common.Validation;
 using LanviTia.Gen7.Swimming.WpfCommon.Controllers;
 using LanviTia.Gen7.Swimming.WpfCommon.Controls;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;

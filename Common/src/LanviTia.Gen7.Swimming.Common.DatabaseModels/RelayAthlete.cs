@@ -1,0 +1,15 @@
+using LanviTia.Gen7.Swimming.Common.BaseClasses;
+
+namespace LanviTia.Gen7.Swimming.Common.DatabaseModels
+{
+    /// <summary>One swimmer of a relay lane, in leg order.</summary>
+    public class RelayAthlete
+    {
+        public int? AthleteId { get; set; }
+
+        /// <summary>The athlete, looked up by the client.</summary>
+        [System.Text.Json.Serialization.JsonIgnore]
+        [Newtonsoft.Json.JsonIgnore]
+        public Athlete Athlete { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using LanviTia.Gen7.Swimming.Common;
+using Prism.Events;
+
+namespace LanviTia.Gen7.Swimming.Common.PubSubEvents
+{
+    /// <summary>The race options in force on the timer changed.</summary>
+    public class CurrentRaceOptionsChangedEvent : PubSubEvent<CurrentRaceOptionsChangedEventInfo>
+    {
+    }
+}

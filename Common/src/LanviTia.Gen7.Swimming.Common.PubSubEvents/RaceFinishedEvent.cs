@@ -1,0 +1,10 @@
+using LanviTia.Gen7.Swimming.Common;
+using Prism.Events;
+
+namespace LanviTia.Gen7.Swimming.Common.PubSubEvents
+{
+    /// <summary>The race finished (or went back to running).</summary>
+    public class RaceFinishedEvent : PubSubEvent<RaceFinishedEventInfo>
+    {
+    }
+}

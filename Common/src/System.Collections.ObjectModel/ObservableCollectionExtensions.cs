@@ -1,0 +1,14 @@
+namespace System.Collections.ObjectModel
+{
+    public static class ObservableCollectionExtensions
+    {
+        /// <summary>Adds the items at the end, in their order.</summary>
+        public static void AddRange<T>(this ObservableCollection<T> collection, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                collection.Add(item);
+            }
+        }
+    }
+}
