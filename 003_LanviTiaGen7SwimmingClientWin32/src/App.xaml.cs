@@ -12,6 +12,7 @@ using LanviTia.Gen7.Swimming.ClientWin32.Views;
 using LanviTia.Gen7.Swimming.Common.Helpers;
 using LanviTia.Gen7.Swimming.Common.Interfaces;
 using LanviTia.Gen7.Swimming.Common.Profiles;
+using LanviTia.Gen7.Swimming.MMConnections.Services;
 using LanviTia.Gen7.Swimming.SharedData;
 using LanviTia.Gen7.Swimming.WpfCommon.BaseClasses;
 using LanviTia.Gen7.Swimming.WpfCommon.Controllers;
@@ -166,6 +167,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32
                 .RegisterInstance<IClientSettings>(ClientSettings.Instance)
                 .RegisterSingleton<CommandService>()
                 .Register<Mm6ServiceClient>()
+                .RegisterSingleton<BaseMeetMgmtAlphaService, MeetMgmtAlphaUdpService_Client>()
                 .RegisterSingleton<ClientRaceController>()
                 .Register<ClientLaneController>()
                 .AddAutoMapper(new CourseMappingProfile())

@@ -27,8 +27,6 @@ namespace LanviTia.Gen7.Swimming.Tests
             var events = new EventAggregator();
             var controller = new ClientPaceClockController(events, await server.ConnectAsync(events), new AnsweringDialogService(),
                 NullLogger<ClientRaceController>.Instance);
-            // The controller raises this on every group state change without a null check, so a handler is needed.
-            controller.CurrentWorkoutUpdated += (_, _) => { };
 
             var workoutId = await controller.AddWorkout("Sprints", DateTime.Today.AddHours(6));
             await controller.SetCurrentWorkout(workoutId, true);

@@ -1,11 +1,17 @@
 using LanviTia.Gen7.Swimming.TimingServer;
+using LanviTia.Gen7.Swimming.WpfCommon.Controllers;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
+using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
 using LanviTia.Gen7.Swimming.WpfCommon.Models;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Events;
+using Prism.Ioc;
+using Prism.Unity;
 
 // Every server started here writes into the same log folder as the kernel-log test: the tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -59,6 +65,22 @@ namespace LanviTia.Gen7.Swimming.Tests
             return manager;
         }
 
+        /// <summary>
+        /// The client's container as its App fills it for the timer's side (the connection manager, connected to this
+        /// server, loggers, the race controller), to resolve the client's services and view models from.
+        /// </summary>
+        public async Task<IContainerExtension> ClientContainerAsync(IEventAggregator eventAggregator)
+        {
+            var container = new UnityContainerExtension();
+            container.RegisterInstance(eventAggregator)
+                .RegisterInstance<ITimerClientManager>(await ConnectAsync(eventAggregator))
+                .RegisterInstance<ILoggerFactory>(NullLoggerFactory.Instance)
+                .Register(typeof(ILogger<>), typeof(Logger<>))
+                .RegisterSingleton<ClientRaceController>()
+                .Register<ClientLaneController>();
+            return container;
+        }
+
         /// <summary>The payload of the next publication of the event (fails after 15 s without one).</summary>
         public static Task<TPayload> NextAsync<TEvent, TPayload>(IEventAggregator eventAggregator) where TEvent : PubSubEvent<TPayload>, new()
         {
@@ -67,6 +89,17 @@ namespace LanviTia.Gen7.Swimming.Tests
             var token = pubSubEvent.Subscribe(payload => published.TrySetResult(payload), ThreadOption.PublisherThread, true);
             published.Task.ContinueWith(_ => pubSubEvent.Unsubscribe(token));
             return published.Task.WaitAsync(Timeout);
+        }
+
+        /// <summary>Waits until the condition holds, e.g. until the timer has what a client sent it (fails after 15 s).</summary>
+        public static async Task UntilAsync(Func<Task<bool>> condition)
+        {
+            var end = DateTime.UtcNow + Timeout;
+            while (!await condition())
+            {
+                Assert.True(DateTime.UtcNow < end, "Timed out waiting for the timer.");
+                await Task.Delay(50);
+            }
         }
 
         public async ValueTask DisposeAsync()

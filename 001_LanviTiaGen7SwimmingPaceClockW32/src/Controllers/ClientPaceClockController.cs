@@ -194,7 +194,7 @@ public sealed class ClientPaceClockController : ModelBase
         // current and whether start or stop all can run, so other property changes are ignored.
         if (itemChangedEventArgs.PropertyName == "WorkoutGroupState" || itemChangedEventArgs.PropertyName == "CurrentSet")
         {
-            CurrentWorkoutUpdated.Invoke(this, CurrentWorkout.Id);
+            CurrentWorkoutUpdated?.Invoke(this, CurrentWorkout.Id);
             StartAllGroupsCommand.RaiseCanExecuteChanged();
             StopAllGroupsCommand.RaiseCanExecuteChanged();
         }

@@ -30,9 +30,6 @@ namespace LanviTia.Gen7.Swimming.PaceClockW32.ViewModels
             AdvanceSetCommand = new DelegateCommand<PaceClockWorkoutGroup>(controller.AdvanceGroupSet);
             ReverseSetCommand = new DelegateCommand<PaceClockWorkoutGroup>(controller.ReverseGroupSet);
             ChangeWorkoutCommand = new DelegateCommand(ChangeWorkout);
-            // The controller raises this on each group state or set change and needs a handler; the shell's
-            // bindings already follow the groups themselves.
-            controller.CurrentWorkoutUpdated += (_, _) => { };
         }
 
         /// <summary>Holds CurrentWorkout and the start all / stop all commands the shell binds to.</summary>

@@ -209,12 +209,12 @@ internal class
     {
         foreach (var teamScores in scores.Scores.Chunk(20))
         {
-            var results2 = new MeetMgmtTeamScores() { Scores = teamScores.ToList(), LastReceived = scores.LastReceived, ScoreThru = scores.ScoreThru };
+            var results2 = new MeetMgmtTeamScores() { Scores = teamScores.ToList(), LastReceived = scores.LastReceived, ScoreThru = scores.ScoreThru, Gender = scores.Gender };
 
             await TimerClient!.UpdateTeamScoresAsync(new(results2, false));
         }
 
-        var completeResult = new MeetMgmtTeamScores() { LastReceived = scores.LastReceived, ScoreThru = scores.ScoreThru };
+        var completeResult = new MeetMgmtTeamScores() { LastReceived = scores.LastReceived, ScoreThru = scores.ScoreThru, Gender = scores.Gender };
         await TimerClient!.UpdateTeamScoresAsync(new(completeResult, true));
     }
 

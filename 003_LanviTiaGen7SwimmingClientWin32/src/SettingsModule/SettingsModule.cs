@@ -1,5 +1,6 @@
 using Prism.Ioc;
 using Prism.Regions;
+using LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels;
 using LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.Views;
 
 namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule;
@@ -21,5 +22,20 @@ public class SettingsModule : Prism.Modularity.IModule
         regionManager.RegisterViewWithRegion("SettingsTabRegion", typeof(SessionSettingsView));
         regionManager.RegisterViewWithRegion("SettingsTabRegion", typeof(ScoreboardSettingsView));
         regionManager.RegisterViewWithRegion("SettingsTabRegion", typeof(FirmwareUpdateView));
+    }
+
+    /// <summary>
+    /// The settings screen, its toolbar and its pages, under the names RequestNavigate uses.
+    /// </summary>
+    public void RegisterTypes(IContainerRegistry containerRegistry)
+    {
+        containerRegistry.RegisterForNavigation<SettingsView, SettingsViewModel>("SettingsView");
+        containerRegistry.RegisterForNavigation<SettingsToolBar, SettingsToolBarViewModel>("SettingsToolBar");
+        containerRegistry.RegisterForNavigation<GeneralSettingsView, GeneralSettingsViewModel>("GeneralSettingsView");
+        containerRegistry.RegisterForNavigation<TimingSettingsView, TimingSettingsViewModel>("TimingSettingsView");
+        containerRegistry.RegisterForNavigation<PrintingSettingsView, PrintingSettingsViewModel>("PrintingSettingsView");
+        containerRegistry.RegisterForNavigation<SessionSettingsView, SessionSettingsViewModel>("SessionSettingsView");
+        containerRegistry.RegisterForNavigation<ScoreboardSettingsView, ScoreboardSettingsViewModel>("ScoreboardSettingsView");
+        containerRegistry.RegisterForNavigation<FirmwareUpdateView, FirmwareUpdateViewModel>("FirmwareUpdateView");
     }
 }

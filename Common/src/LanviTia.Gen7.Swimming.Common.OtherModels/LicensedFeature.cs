@@ -10,7 +10,7 @@ namespace LanviTia.Gen7.Swimming.Common.OtherModels
         /// <summary>How many of the item are licensed.</summary>
         public int Count { get; set; }
 
-        /// <summary>When the licence ends; null when it never does.</summary>
+        /// <summary>When the licence ends (its Base entry's expiry); a feature without one counts as not licensed.</summary>
         public DateTimeOffset? Expiration { get; set; }
     }
 }

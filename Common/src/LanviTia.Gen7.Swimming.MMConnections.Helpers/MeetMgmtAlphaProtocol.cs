@@ -25,6 +25,9 @@ namespace LanviTia.Gen7.Swimming.MMConnections.Helpers
         public const string TeamScoresHeader = "TEAMSCORES";
         public const string RequestHeader = "REQ";
 
+        /// <summary>The UDP port the client's listener opens on when the settings have it listen on this computer.</summary>
+        public const int ClientUdpPort = 50300;
+
         public static string StartListRequest(int eventNumber, int heatNumber) =>
             Line(RequestHeader, StartListHeader, eventNumber, heatNumber);
 

@@ -12,6 +12,7 @@ using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
 using LanviTia.Gen7.Swimming.WpfCommon.Models;
 using LanviTia.WpfHelpers.Data;
 using LanviTia.WpfHelpers.Helpers;
+using MahApps.Metro.Controls;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -117,9 +118,14 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.BaseClasses
 
         protected override Window CreateShell() => Container.Resolve<TShell>();
 
-        /// <summary>Shows the shell and closes the splash screen.</summary>
+        /// <summary>Shows the shell (also the owner of other windows, as "MainMetroWindow") and closes the splash screen.</summary>
         protected override void InitializeShell(Window shell)
         {
+            if (shell is MetroWindow metroWindow)
+            {
+                ContainerLocator.Container.RegisterInstance(metroWindow, "MainMetroWindow");
+            }
+
             base.InitializeShell(shell);
             _splash?.Close();
             _splash = null;

@@ -5,10 +5,8 @@ namespace Prism.Modularity
 {
     public interface IModule
     {
-        /// <summary>Registers the module's types; modules with nothing to register leave it out.</summary>
-        void RegisterTypes(IContainerRegistry containerRegistry)
-        {
-        }
+        /// <summary>Registers the module's types (its views for navigation among them); runs before OnInitialized.</summary>
+        void RegisterTypes(IContainerRegistry containerRegistry);
 
         void OnInitialized(IContainerProvider containerProvider);
     }

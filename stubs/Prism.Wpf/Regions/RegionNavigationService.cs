@@ -1,7 +1,6 @@
 // Replacement for the unserved Prism library: navigation of one region to a view named by a Uri.
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using System.Reflection;
 using System.Windows;
 using Prism.Ioc;
 
@@ -17,8 +16,6 @@ namespace Prism.Regions
 
     public class RegionNavigationService : IRegionNavigationService
     {
-        private static readonly ConcurrentDictionary<string, Type> ViewTypesByName = new();
-
         private readonly IContainerProvider _container;
 
         public RegionNavigationService(IContainerProvider container)
@@ -29,9 +26,10 @@ namespace Prism.Regions
         public IRegion Region { get; set; }
 
         /// <summary>
-        /// Calls OnNavigatedFrom on the active views, then reuses a view of the named type already in the region unless
-        /// it (or its view model) says it is not the target, or else creates one; activates it, calls OnNavigatedTo and
-        /// reports the result. A failure is reported to the callback (and traced), not thrown.
+        /// Calls OnNavigatedFrom on the active views, then reuses a view of the type registered under the name that is
+        /// already in the region unless it (or its view model) says it is not the target, or else creates one; activates
+        /// it, calls OnNavigatedTo and reports the result. A failure (also a name never registered) is reported to the
+        /// callback (and traced), not thrown.
         /// </summary>
         public void RequestNavigate(Uri target, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters)
         {
@@ -65,9 +63,9 @@ namespace Prism.Regions
         private object FindExistingView(string name, NavigationContext context)
         {
             NavigationRegistry.ViewTypes.TryGetValue(name, out Type registeredType);
-            return Region.Views.FirstOrDefault(v =>
-                (v.GetType() == registeredType || v.GetType().Name == name || v.GetType().FullName == name)
-                && IsNavigationTarget(v, context));
+            return registeredType == null
+                ? null
+                : Region.Views.FirstOrDefault(v => v.GetType() == registeredType && IsNavigationTarget(v, context));
         }
 
         private static bool IsNavigationTarget(object view, NavigationContext context)
@@ -77,15 +75,12 @@ namespace Prism.Regions
             return isTarget;
         }
 
-        /// <summary>
-        /// The view registered for navigation under the name; a name never registered falls back to the view class of
-        /// that name in the application's assemblies.
-        /// </summary>
+        /// <summary>The view registered for navigation under the name.</summary>
         private object CreateView(string name)
         {
             object view = _container.IsRegistered(typeof(object), name)
                 ? _container.Resolve(typeof(object), name)
-                : _container.Resolve(FindViewType(name));
+                : throw new InvalidOperationException($"No view is registered for navigation as '{name}'.");
             if (view is FrameworkElement { DataContext: null } element
                 && NavigationRegistry.ViewModelTypes.TryGetValue(view.GetType(), out Type viewModelType))
             {
@@ -94,36 +89,6 @@ namespace Prism.Regions
 
             return view;
         }
-
-        private static Type FindViewType(string name) =>
-            ViewTypesByName.GetOrAdd(name, n =>
-            {
-                Assembly entry = Assembly.GetEntryAssembly();
-                IEnumerable<Assembly> assemblies = AppDomain.CurrentDomain.GetAssemblies()
-                    .Where(a => !a.IsDynamic)
-                    .OrderBy(a => a == entry ? 0 : 1);
-                foreach (Assembly assembly in assemblies)
-                {
-                    Type[] types;
-                    try
-                    {
-                        types = assembly.GetTypes();
-                    }
-                    catch (ReflectionTypeLoadException ex)
-                    {
-                        types = ex.Types.Where(t => t != null).ToArray();
-                    }
-
-                    Type match = types.FirstOrDefault(t => (t.Name == n || t.FullName == n) && !t.IsAbstract
-                        && typeof(FrameworkElement).IsAssignableFrom(t));
-                    if (match != null)
-                    {
-                        return match;
-                    }
-                }
-
-                throw new InvalidOperationException($"No view is registered for navigation as '{n}'.");
-            });
 
         private static void ForViewAndViewModel<T>(object view, Action<T> action) where T : class
         {

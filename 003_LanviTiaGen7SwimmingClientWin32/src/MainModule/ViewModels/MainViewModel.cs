@@ -14,6 +14,8 @@ using LanviTia.Gen7.Swimming.Common.Enums;
 using LanviTia.Gen7.Swimming.Common.Extensions;
 using LanviTia.Gen7.Swimming.Common.OtherModels;
 using LanviTia.Gen7.Swimming.Common.PubSubEvents;
+using LanviTia.Gen7.Swimming.MMConnections.Helpers;
+using LanviTia.Gen7.Swimming.MMConnections.Services;
 using LanviTia.Gen7.Swimming.WpfCommon.Controllers;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
@@ -35,7 +37,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
     /// current event's record times and time standards, and the operator's race commands and keyboard shortcuts.
     /// On its first showing it waits for the timer, lets the operator pick the course (when several are connected)
     /// and a session (when the course has none). It serves the shared commands of the race (new session or meet,
-    /// race data, unexpected start, scoreboard lanes, home/guest swap, lane order, reload).
+    /// race data, unexpected start, scoreboard lanes, home/guest swap, lane order, reload), and opens the client's
+    /// meet-management listener while the timer's settings have it listen on this computer.
     /// </summary>
     public class MainViewModel : BindableBase, INavigationAware
     {
@@ -101,6 +104,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             {
                 if (p is LaneMapping order) OnScreenLaneOrder = order;
             }));
+
+            _eventAggregator.GetEvent<SettingsChangedEvent>().Subscribe(settings => _ = ApplyMeetMgmtServiceModeAsync(), ThreadOption.UIThread);
 
             ClientRaceController.PropertyChanged += OnRaceControllerPropertyChanged;
             ClientRaceController.Lanes.CollectionChanged += (_, _) => UpdateLanes();
@@ -229,6 +234,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                 }
 
                 await ClientRaceController.SetCourseAsync(courseId);
+                await ApplyMeetMgmtServiceModeAsync();
                 if (ClientRaceController.CurrentSession == null)
                 {
                     await NewSessionOrMeetAsync(true);
@@ -463,6 +469,29 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
 
                 (channel14.MappedModule, channel15.MappedModule) = state == EventHeatHomeGuestSwapState.Normal ? (12, 13) : (13, 12);
                 await TimerClient.UpdateSessionSettingsAsync(new UpdateSessionSettingsInfo(ClientRaceController.CourseId, sessionId.Value, settings));
+            }
+            catch (Exception e)
+            {
+                _logger.LogErrorWithCallerName(e);
+            }
+        }
+
+        /// <summary>Opens the client's meet-management UDP listener on its port in the Client mode of the settings, closes it in any other.</summary>
+        private async Task ApplyMeetMgmtServiceModeAsync()
+        {
+            try
+            {
+                var service = _containerProvider.Resolve<BaseMeetMgmtAlphaService>();
+                var onClient = (await TimerClient.GetSwimmingSettingsAsync()).MMAlphaUdpServiceMode == MMAlphaUdpServiceMode.Client;
+                if (onClient && !service.IsOpen)
+                {
+                    await service.ChangePort(MeetMgmtAlphaProtocol.ClientUdpPort);
+                    await service.Open();
+                }
+                else if (!onClient && service.IsOpen)
+                {
+                    await service.Close();
+                }
             }
             catch (Exception e)
             {

@@ -100,7 +100,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MeetManagementModule.ViewModels
 
         private void GoToSettings()
         {
-            var parameters = new NavigationParameters { { "from", "MeetManagementView" } };
+            var parameters = new NavigationParameters { { "from", "MeetManagementView" }, { "canGoBack", true } };
             _regionManager.RequestNavigate("MainRegion", new Uri("SettingsView", UriKind.Relative), parameters);
         }
 
