@@ -1,8 +1,8 @@
 using System.ComponentModel;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Threading;
+using LanviTia.Gen7.Swimming.ClientWin32.Services;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
 using LanviTia.Gen7.Swimming.WpfCommon.Models;
 using LanviTia.WpfHelpers.Data;
@@ -192,26 +192,13 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.BaseClasses
             }
 
             // In demo mode the derived view model sets the power state itself.
-            if (!ClientSettings.Instance.IsDemo && GetSystemPowerStatus(out var status))
+            if (!ClientSettings.Instance.IsDemo)
             {
                 // 255 means unknown: a computer without a battery, which runs on the power line.
-                IsOnExternalPower = status.ACLineStatus == 1 || status.BatteryLifePercent == 255;
-                BatteryPercent = status.BatteryLifePercent == 255 ? 100 : status.BatteryLifePercent;
+                var power = PowerStateW32.GetPowerState();
+                IsOnExternalPower = power.ACLineStatus == ACLineStatus.Online || power.BatteryLifePercent == 255;
+                BatteryPercent = power.BatteryLifePercent == 255 ? 100 : power.BatteryLifePercent;
             }
-        }
-
-        [DllImport("kernel32.dll")]
-        private static extern bool GetSystemPowerStatus(out SystemPowerStatus status);
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct SystemPowerStatus
-        {
-            public byte ACLineStatus;
-            public byte BatteryFlag;
-            public byte BatteryLifePercent;
-            public byte SystemStatusFlag;
-            public int BatteryLifeTime;
-            public int BatteryFullLifeTime;
         }
     }
 }
