@@ -1,8 +1,5 @@
 using LanviTia.Gen7.Swimming.TimerStandIn;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Hosting;
 
 namespace LanviTia.Gen7.Swimming.TimingServer
 {

@@ -141,15 +141,6 @@ namespace LanviTia.Gen7.Swimming.Common.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Backup Time.
-        /// </summary>
-        public static string BackupTime {
-            get {
-                return ResourceManager.GetString("BackupTime", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Cancel.
         /// </summary>
         public static string Cancel {
@@ -717,15 +708,6 @@ namespace LanviTia.Gen7.Swimming.Common.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to No heat data was found..
-        /// </summary>
-        public static string NoHeatDataFound {
-            get {
-                return ResourceManager.GetString("NoHeatDataFound", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to No record tags are defined. Define the record tags first..
         /// </summary>
         public static string NoRecordTagsDefined {
@@ -758,15 +740,6 @@ namespace LanviTia.Gen7.Swimming.Common.Properties {
         public static string NoShowAbbrev {
             get {
                 return ResourceManager.GetString("NoShowAbbrev", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to There is nothing to print..
-        /// </summary>
-        public static string NothingToPrint {
-            get {
-                return ResourceManager.GetString("NothingToPrint", resourceCulture);
             }
         }
         
@@ -830,24 +803,6 @@ namespace LanviTia.Gen7.Swimming.Common.Properties {
         public static string PlusTouch {
             get {
                 return ResourceManager.GetString("PlusTouch", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Posted by lane.
-        /// </summary>
-        public static string PostedByLane {
-            get {
-                return ResourceManager.GetString("PostedByLane", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Posted by place.
-        /// </summary>
-        public static string PostedByPlace {
-            get {
-                return ResourceManager.GetString("PostedByPlace", resourceCulture);
             }
         }
         
@@ -938,24 +893,6 @@ namespace LanviTia.Gen7.Swimming.Common.Properties {
         public static string ReallyGoBackFromSettings {
             get {
                 return ResourceManager.GetString("ReallyGoBackFromSettings", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Are you sure you want to mark this race as a false start? ({....
-        /// </summary>
-        public static string ReallyMarkAsFalseStart {
-            get {
-                return ResourceManager.GetString("ReallyMarkAsFalseStart", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Are you sure you want to remove the false start from this ra....
-        /// </summary>
-        public static string ReallyRemoveFalseStart {
-            get {
-                return ResourceManager.GetString("ReallyRemoveFalseStart", resourceCulture);
             }
         }
         
@@ -1257,29 +1194,11 @@ namespace LanviTia.Gen7.Swimming.Common.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Split Time.
-        /// </summary>
-        public static string SplitTime {
-            get {
-                return ResourceManager.GetString("SplitTime", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Start End.
         /// </summary>
         public static string StartEnd {
             get {
                 return ResourceManager.GetString("StartEnd", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Start Reaction.
-        /// </summary>
-        public static string StartReaction {
-            get {
-                return ResourceManager.GetString("StartReaction", resourceCulture);
             }
         }
         

@@ -29,8 +29,6 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
 
         public int CurrentWorkoutId { get; private set; }
 
-        public bool IsEnabled { get; private set; } = true;
-
         public List<PaceClockWorkout> GetWorkouts(PaceClockGetWorkoutsRequest request)
         {
             lock (_store.Sync)
@@ -149,12 +147,6 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
         public Task AdvanceSetAsync(int groupId) => ChangeAsync(() => Step(_store.FindGroup(groupId), 1));
 
         public Task ReverseSetAsync(int groupId) => ChangeAsync(() => Step(_store.FindGroup(groupId), -1));
-
-        public bool EnableDisable(bool enable)
-        {
-            IsEnabled = enable;
-            return true;
-        }
 
         public void Dispose() => _timer.Dispose();
 

@@ -37,6 +37,6 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
 
         public Task PaceClockReverseSetAsync(PaceClockReverseSetRequest request) => _paceClock.ReverseSetAsync(request.GroupId);
 
-        public bool PaceClockEnableDisableAsync(PaceClockEnableDisableRequest request) => _paceClock.EnableDisable(request.Enable);
+        public bool PaceClockEnableDisableAsync(PaceClockEnableDisableRequest request) => true;
     }
 }

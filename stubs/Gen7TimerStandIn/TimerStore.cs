@@ -1,6 +1,5 @@
 // Stand-in for the timer's hardware side: the timer's data (meets down to splits, teams, settings, licence file), kept in memory.
 using System.Text.Json;
-using LanviTia.Gen7.Swimming.Common;
 using LanviTia.Gen7.Swimming.Common.BaseClasses;
 using LanviTia.Gen7.Swimming.Common.DatabaseModels;
 using LanviTia.Gen7.Swimming.Common.Extensions;

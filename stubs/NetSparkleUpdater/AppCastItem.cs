@@ -3,8 +3,6 @@ namespace NetSparkleUpdater
 {
     public class AppCastItem
     {
-        public string Title { get; set; }
-
         /// <summary>The release's version as the app cast gives it (sparkle:version).</summary>
         public string Version { get; set; }
 

@@ -4,7 +4,7 @@ using System.Xml.Linq;
 namespace NetSparkleUpdater
 {
     /// <summary>
-    /// Each RSS item gives a release: its title, its enclosure's url, and its version from the
+    /// Each RSS item gives a release: its enclosure's url and its version from the
     /// enclosure's sparkle:version attribute or the item's sparkle:version element. Items for another
     /// operating system (sparkle:os other than Windows) and items without a readable version are left out.
     /// </summary>
@@ -31,7 +31,6 @@ namespace NetSparkleUpdater
 
                 items.Add((new AppCastItem
                 {
-                    Title = Child(element, "title")?.Value,
                     Version = versionText.Trim(),
                     DownloadLink = Attribute(enclosure, "url")
                 }, version));

@@ -29,7 +29,6 @@ namespace NetSparkleUpdater
         public SparkleUpdater(string appCastUrl, ISignatureVerifier signatureVerifier)
         {
             _appCastUrl = appCastUrl;
-            SignatureVerifier = signatureVerifier;
         }
 
         /// <summary>Raised when the updater needs the application closed to install; the stand-in installs nothing.</summary>
@@ -40,8 +39,6 @@ namespace NetSparkleUpdater
         public IAppCastDataDownloader AppCastDataDownloader { get; set; } = new WebRequestAppCastDataDownloader();
 
         public WebFileDownloader UpdateDownloader { get; set; } = new WebFileDownloader();
-
-        public ISignatureVerifier SignatureVerifier { get; }
 
         /// <summary>Checks without showing anything.</summary>
         public Task<UpdateInfo> CheckForUpdatesQuietly(bool ignoreSkippedVersions = false)

@@ -3,6 +3,5 @@ namespace Telerik.Reporting
 {
     public interface IReportDocument
     {
-        string Name { get; set; }
     }
 }

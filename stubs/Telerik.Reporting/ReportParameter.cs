@@ -5,10 +5,6 @@ namespace Telerik.Reporting
 {
     public class ReportParameter
     {
-        public ReportParameter()
-        {
-        }
-
         public ReportParameter(string name, object value)
         {
             Name = name;

@@ -1,6 +1,3 @@
-using System.IO;
-using System.Linq;
-using System.Threading.Tasks;
 using LanviTia.Gen7.Swimming.Logging.Helpers;
 using LanviTia.Gen7.Swimming.TimingServer;
 

@@ -83,8 +83,12 @@ namespace LanviTia.Gen7.Swimming.Tests
             var manager = await server.ConnectAsync(events);
             var dialogService = new AnsweringDialogService();
             var controller = new ClientPaceClockController(events, manager, dialogService, NullLogger<ClientRaceController>.Instance);
+            // Each new workout comes back as new data; the dialog opens after both, so every later reload is its own.
+            var pushes = new SemaphoreSlim(0);
+            events.GetEvent<PaceClockNewDataLoadedEvent>().Subscribe(_ => pushes.Release());
             await controller.AddWorkout("Late", DateTime.Today.AddHours(18));
             await controller.AddWorkout("Early", DateTime.Today.AddHours(6));
+            Assert.True(await pushes.WaitAsync(Timeout) && await pushes.WaitAsync(Timeout));
 
             var vm = new ChangeWorkoutViewModel(dialogService, events, manager.GetCurrentConnection<IPaceClockTimerClient>(), controller);
             var reloads = new SemaphoreSlim(0);

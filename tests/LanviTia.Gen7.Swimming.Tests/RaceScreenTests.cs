@@ -6,7 +6,6 @@ using LanviTia.Gen7.Swimming.Common.PubSubEvents;
 using LanviTia.Gen7.Swimming.WpfCommon.Controllers;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
-using LanviTia.Gen7.Swimming.WpfCommon.PubSubEvents;
 using Prism.Events;
 using Prism.Ioc;
 

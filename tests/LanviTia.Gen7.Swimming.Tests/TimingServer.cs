@@ -81,16 +81,6 @@ namespace LanviTia.Gen7.Swimming.Tests
             return container;
         }
 
-        /// <summary>The payload of the next publication of the event (fails after 15 s without one).</summary>
-        public static Task<TPayload> NextAsync<TEvent, TPayload>(IEventAggregator eventAggregator) where TEvent : PubSubEvent<TPayload>, new()
-        {
-            var published = new TaskCompletionSource<TPayload>(TaskCreationOptions.RunContinuationsAsynchronously);
-            var pubSubEvent = eventAggregator.GetEvent<TEvent>();
-            var token = pubSubEvent.Subscribe(payload => published.TrySetResult(payload), ThreadOption.PublisherThread, true);
-            published.Task.ContinueWith(_ => pubSubEvent.Unsubscribe(token));
-            return published.Task.WaitAsync(Timeout);
-        }
-
         /// <summary>Waits until the condition holds, e.g. until the timer has what a client sent it (fails after 15 s).</summary>
         public static async Task UntilAsync(Func<Task<bool>> condition)
         {

@@ -1,5 +1,3 @@
-using LanviTia.CommonData.Enums;
-
 namespace LanviTia.Gen7.Swimming.Common.BaseClasses
 {
     /// <summary>A swimmer of a team.</summary>

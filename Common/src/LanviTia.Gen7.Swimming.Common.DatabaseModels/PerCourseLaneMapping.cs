@@ -13,8 +13,6 @@ namespace LanviTia.Gen7.Swimming.Common.DatabaseModels
         private LaneMapping _nearEndLaneMapping;
         private int _serialCourseConfigId;
 
-        public int SessionSettingsId { get; set; }
-
         public int CourseId { get; set; }
 
         public int LanesInPool { get => _lanesInPool; set => SetProperty(ref _lanesInPool, value); }

@@ -1,5 +1,3 @@
-using LanviTia.Gen7.Swimming.Common;
-
 namespace LanviTia.Gen7.Swimming.Common.Helpers
 {
     /// <summary>Shows the channel definitions on the scoreboard; an empty list stops showing them.</summary>

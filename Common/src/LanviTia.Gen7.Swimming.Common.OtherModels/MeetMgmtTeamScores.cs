@@ -1,5 +1,3 @@
-using LanviTia.CommonData.Enums;
-
 namespace LanviTia.Gen7.Swimming.Common.OtherModels
 {
     /// <summary>Team scores as sent by the meet-management program, for the scoreboard.</summary>

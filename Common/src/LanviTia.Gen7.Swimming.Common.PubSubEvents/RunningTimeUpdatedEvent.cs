@@ -1,4 +1,3 @@
-using LanviTia.Gen7.Swimming.Common;
 using Prism.Events;
 
 namespace LanviTia.Gen7.Swimming.Common.PubSubEvents

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.Text.Json;
 using LanviTia.CommonData.BaseClasses;
 using LanviTia.CommonData.Enums;
 using LanviTia.Gen7.Swimming.Common.BaseClasses;
@@ -19,8 +18,6 @@ namespace LanviTia.Gen7.Swimming.Common.Settings
     {
         /// <summary>The number of courses (pools) a timer can serve; sessions keep a lane set-up per course.</summary>
         public const int MaxCourses = 4;
-
-        private static readonly JsonSerializerOptions CloneOptions = new();
 
         // System-wide settings
         private bool _allowPerLaneDistanceSetting;
@@ -382,12 +379,6 @@ namespace LanviTia.Gen7.Swimming.Common.Settings
             }
 
             return settings;
-        }
-
-        /// <summary>A deep copy (through JSON, as the settings travel), with no change subscribers.</summary>
-        public SwimmingSettings Clone()
-        {
-            return JsonSerializer.Deserialize<SwimmingSettings>(JsonSerializer.Serialize(this, CloneOptions), CloneOptions);
         }
     }
 }

@@ -1,4 +1,3 @@
-using LanviTia.CommonData.Enums;
 using LanviTia.Gen7.Swimming.Common.BaseClasses;
 
 namespace LanviTia.Gen7.Swimming.FakeData

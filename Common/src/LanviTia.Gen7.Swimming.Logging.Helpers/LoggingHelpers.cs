@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-
 namespace LanviTia.Gen7.Swimming.Logging.Helpers
 {
     public static class LoggingHelpers

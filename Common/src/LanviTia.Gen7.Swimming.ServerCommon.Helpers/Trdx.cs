@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Threading.Tasks;
 
 namespace LanviTia.Gen7.Swimming.ServerCommon.Helpers
 {

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Reflection;
-using LanviTia.CommonData.Enums;
 using LanviTia.Gen7.Swimming.Common;
 
 namespace LanviTia.Gen7.Swimming.WpfCommon.Helpers

@@ -1,4 +1,3 @@
-using System.Net.Http;
 using System.Net.WebSockets;
 using System.Runtime.CompilerServices;
 using LanviTia.Gen7.Swimming.Common;

@@ -1,4 +1,3 @@
-using LanviTia.CommonData.Enums;
 using LanviTia.Gen7.Swimming.Common;
 using LanviTia.Gen7.Swimming.Common.Enums;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;

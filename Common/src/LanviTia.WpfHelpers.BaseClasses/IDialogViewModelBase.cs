@@ -7,9 +7,6 @@ namespace LanviTia.WpfHelpers.BaseClasses
     /// </summary>
     public interface IDialogViewModelBase
     {
-        /// <summary>True once the user confirmed (OK), false when cancelled or closed.</summary>
-        bool Confirmed { get; }
-
         /// <summary>Whether the Escape key cancels the dialog.</summary>
         bool CanEscape { get; }
 

@@ -8,10 +8,6 @@ namespace LanviTia.WpfHelpers.Data
     /// </summary>
     public class ReportViewerData
     {
-        public ReportViewerData()
-        {
-        }
-
         public ReportViewerData(ObjectDataSource dataSource)
         {
             DataSource = dataSource;

@@ -25,8 +25,6 @@ namespace LanviTia.WpfHelpers.Helpers
             }
         }
 
-        public Task OnUIThreadAsync(Action action) => Dispatcher.InvokeAsync(action).Task;
-
         public Task OnUIThreadAsync(Func<Task> action) => Dispatcher.InvokeAsync(action).Task.Unwrap();
     }
 }

@@ -3,14 +3,5 @@ namespace ControlzEx.Theming
 {
     public class ThemeChangedEventArgs : EventArgs
     {
-        public ThemeChangedEventArgs(Theme oldTheme, Theme newTheme)
-        {
-            OldTheme = oldTheme;
-            NewTheme = newTheme;
-        }
-
-        public Theme OldTheme { get; }
-
-        public Theme NewTheme { get; }
     }
 }

@@ -107,7 +107,7 @@ namespace ControlzEx.Theming
             }
 
             merged.Add(newTheme.Resources);
-            ThemeChanged?.Invoke(this, new ThemeChangedEventArgs(oldTheme, newTheme));
+            ThemeChanged?.Invoke(this, new ThemeChangedEventArgs());
             return newTheme;
         }
 

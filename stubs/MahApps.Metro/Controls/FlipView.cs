@@ -26,15 +26,6 @@ namespace MahApps.Metro.Controls
             }
         }
 
-        /// <summary>Moves to the previous page; stays on the first one.</summary>
-        public void GoBack()
-        {
-            if (SelectedIndex > 0)
-            {
-                SelectedIndex--;
-            }
-        }
-
         protected override bool IsItemItsOwnContainerOverride(object item)
         {
             return item is FlipViewItem;

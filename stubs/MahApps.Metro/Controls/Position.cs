@@ -4,8 +4,6 @@ namespace MahApps.Metro.Controls
     public enum Position
     {
         Left,
-        Right,
-        Top,
-        Bottom
+        Right
     }
 }

@@ -12,9 +12,6 @@ namespace NetSparkleUpdater.SignatureVerifiers
     {
         public Ed25519Checker(SecurityMode securityMode, string publicKey)
         {
-            SecurityMode = securityMode;
         }
-
-        public SecurityMode SecurityMode { get; }
     }
 }

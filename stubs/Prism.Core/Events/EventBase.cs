@@ -9,14 +9,6 @@ namespace Prism.Events
         /// <summary>The synchronization context for ThreadOption.UIThread, set by the event aggregator.</summary>
         public SynchronizationContext SynchronizationContext { get; set; }
 
-        public virtual bool Contains(SubscriptionToken token)
-        {
-            lock (_subscriptions)
-            {
-                return _subscriptions.Any(s => s.Token.Equals(token));
-            }
-        }
-
         public virtual void Unsubscribe(SubscriptionToken token)
         {
             lock (_subscriptions)
@@ -35,14 +27,6 @@ namespace Prism.Events
             }
 
             return subscription.Token;
-        }
-
-        protected bool InternalContains(Delegate action)
-        {
-            lock (_subscriptions)
-            {
-                return _subscriptions.Any(s => s.Action.Equals(action));
-            }
         }
 
         /// <summary>Removes the first subscription made with this handler.</summary>

@@ -8,17 +8,10 @@ namespace Prism.Events
 
         public SubscriptionToken Subscribe(Action action, ThreadOption threadOption) => Subscribe(action, threadOption, false);
 
-        public SubscriptionToken Subscribe(Action action, bool keepSubscriberReferenceAlive) =>
-            Subscribe(action, ThreadOption.PublisherThread, keepSubscriberReferenceAlive);
-
         public virtual SubscriptionToken Subscribe(Action action, ThreadOption threadOption, bool keepSubscriberReferenceAlive) =>
             InternalSubscribe(action, threadOption, null);
 
         public virtual void Publish() => InternalPublish(null, a => ((Action)a)());
-
-        public virtual void Unsubscribe(Action subscriber) => InternalUnsubscribe(subscriber);
-
-        public virtual bool Contains(Action subscriber) => InternalContains(subscriber);
     }
 
     /// <summary>An event with a payload of type T.</summary>
@@ -27,9 +20,6 @@ namespace Prism.Events
         public SubscriptionToken Subscribe(Action<TPayload> action) => Subscribe(action, ThreadOption.PublisherThread);
 
         public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption) => Subscribe(action, threadOption, false);
-
-        public SubscriptionToken Subscribe(Action<TPayload> action, bool keepSubscriberReferenceAlive) =>
-            Subscribe(action, ThreadOption.PublisherThread, keepSubscriberReferenceAlive);
 
         public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption, bool keepSubscriberReferenceAlive) =>
             Subscribe(action, threadOption, keepSubscriberReferenceAlive, null);
@@ -42,7 +32,5 @@ namespace Prism.Events
         public virtual void Publish(TPayload payload) => InternalPublish(payload, a => ((Action<TPayload>)a)(payload));
 
         public virtual void Unsubscribe(Action<TPayload> subscriber) => InternalUnsubscribe(subscriber);
-
-        public virtual bool Contains(Action<TPayload> subscriber) => InternalContains(subscriber);
     }
 }

@@ -31,9 +31,6 @@ namespace Prism.Ioc
         public static IContainerRegistry Register<TFrom, TTo>(this IContainerRegistry registry) where TTo : TFrom =>
             registry.Register(typeof(TFrom), typeof(TTo));
 
-        public static IContainerRegistry Register<TFrom, TTo>(this IContainerRegistry registry, string name) where TTo : TFrom =>
-            registry.Register(typeof(TFrom), typeof(TTo), name);
-
         public static IContainerRegistry Register<T>(this IContainerRegistry registry, Func<IContainerProvider, object> factoryMethod) =>
             registry.Register(typeof(T), factoryMethod);
     }

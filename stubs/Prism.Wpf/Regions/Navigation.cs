@@ -21,11 +21,7 @@ namespace Prism.Regions
 
         public object this[string key] => TryGetValue(key, out object value) ? value : null;
 
-        public int Count => _entries.Count;
-
         public void Add(string key, object value) => _entries.Add(new KeyValuePair<string, object>(key, value));
-
-        public bool ContainsKey(string key) => _entries.Any(e => e.Key == key);
 
         public bool TryGetValue<T>(string key, out T value)
         {
@@ -41,8 +37,6 @@ namespace Prism.Regions
             value = default;
             return false;
         }
-
-        public T GetValue<T>(string key) => TryGetValue(key, out T value) ? value : default;
 
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => _entries.GetEnumerator();
 

@@ -20,17 +20,11 @@ namespace Prism.Regions
 
         IViewsCollection ActiveViews { get; }
 
-        IRegionManager RegionManager { get; }
-
-        IRegionNavigationService NavigationService { get; }
-
         void Add(object view);
 
         void Remove(object view);
 
         void Activate(object view);
-
-        void Deactivate(object view);
     }
 
     internal sealed class ViewsCollection : IViewsCollection

@@ -13,8 +13,6 @@ namespace Prism.Regions
     {
         /// <summary>The region with this name; throws KeyNotFoundException when there is none.</summary>
         IRegion this[string regionName] { get; }
-
-        bool ContainsRegionWithName(string regionName);
     }
 
     public interface IRegionManager
@@ -71,7 +69,7 @@ namespace Prism.Regions
         public RegionManager(IContainerProvider container)
         {
             _container = container;
-            _regions = new RegionCollection(this);
+            _regions = new RegionCollection();
         }
 
         public IRegionCollection Regions => _regions;
@@ -203,19 +201,11 @@ namespace Prism.Regions
         private sealed class RegionCollection : IRegionCollection
         {
             private readonly Dictionary<string, Region> _regions = new();
-            private readonly RegionManager _owner;
-
-            public RegionCollection(RegionManager owner)
-            {
-                _owner = owner;
-            }
 
             public IRegion this[string regionName] =>
                 TryGet(regionName, out Region region)
                     ? region
                     : throw new KeyNotFoundException($"The region manager does not contain the {regionName} region.");
-
-            public bool ContainsRegionWithName(string regionName) => TryGet(regionName, out _);
 
             public bool TryGet(string regionName, out Region region)
             {
