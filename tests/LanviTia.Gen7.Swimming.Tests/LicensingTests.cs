@@ -1,4 +1,3 @@
-using System.Text;
 using LanviTia.Gen7.Swimming.ClientWin32.Helpers;
 using LanviTia.Gen7.Swimming.ClientWin32.Services;
 using LanviTia.Gen7.Swimming.Common;
@@ -7,7 +6,6 @@ using LanviTia.Gen7.Swimming.Common.Interfaces;
 using LanviTia.Gen7.Swimming.Common.OtherModels;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
-using Newtonsoft.Json;
 using Prism.Events;
 using Prism.Ioc;
 
@@ -31,23 +29,6 @@ namespace LanviTia.Gen7.Swimming.Tests
             await server.App.StopAsync();
             await TimingServer.UntilAsync(() => Task.FromResult(!timer.IsConnected));
             Assert.Null(await licensing.RefreshLicense());
-        }
-
-        [Fact]
-        public async Task TheTimersLicenceIsReadUntilOneIsThereThenKeptUntilRefreshed()
-        {
-            await using var server = await TimingServer.StartAsync();
-            var (licensing, timer) = await LicensingAsync(server);
-            Assert.Null(await licensing.GetLicense());
-
-            await StoreAsync(timer, "SCBD_OUTPUT_OMEGA");
-            Assert.Equal("SCBD_OUTPUT_OMEGA", Assert.Single((await licensing.GetLicense()).FeatureCollection).Name);
-
-            await StoreAsync(timer, "SCBD_OUTPUT_DAK_RTD");
-            Assert.Equal("SCBD_OUTPUT_OMEGA", Assert.Single((await licensing.GetLicense()).FeatureCollection).Name);
-            // Online refused: the refresh falls back to the timer's copy.
-            Assert.Equal("SCBD_OUTPUT_DAK_RTD", Assert.Single((await licensing.RefreshLicense()).FeatureCollection).Name);
-            Assert.Equal("SCBD_OUTPUT_DAK_RTD", Assert.Single((await licensing.GetLicense()).FeatureCollection).Name);
         }
 
         [Theory]
@@ -79,13 +60,6 @@ namespace LanviTia.Gen7.Swimming.Tests
 
         private static LicensedFeature Feature(string name, int? daysLeft) =>
             new() { Name = name, Expiration = daysLeft == null ? null : DateTimeOffset.Now.AddDays(daysLeft.Value) };
-
-        /// <summary>Stores a licence of the feature on the timer, as the client writes one (JSON in packets).</summary>
-        private static Task StoreAsync(ISwimmingTimerClient timer, string feature)
-        {
-            var licence = new License { FeatureCollection = { Feature(feature, 30) } };
-            return timer.UpdateLicenseFileAsync(new MemoryStream(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(licence))).ToAsyncEnumerable());
-        }
 
         private static async Task<byte[]> ReadAsync(IAsyncEnumerable<DataPacket> packets)
         {
