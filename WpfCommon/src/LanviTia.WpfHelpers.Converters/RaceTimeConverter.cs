@@ -1,6 +1,8 @@
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
+using LanviTia.CommonData.Enums;
+using LanviTia.Gen7.Swimming.Common.Extensions;
 
 namespace LanviTia.WpfHelpers.Converters
 {
@@ -12,17 +14,8 @@ namespace LanviTia.WpfHelpers.Converters
     {
         private static readonly string[] Formats = [@"h\:m\:s\.FFF", @"h\:m\:s", @"m\:s\.FFF", @"m\:s"];
 
-        public static string Format(TimeSpan? value)
-        {
-            if (value == null)
-            {
-                return string.Empty;
-            }
-
-            var time = value.Value;
-            var pattern = time.TotalHours >= 1 ? @"h\:mm\:ss\.ff" : time.TotalMinutes >= 1 ? @"m\:ss\.ff" : @"s\.ff";
-            return time.ToString(pattern, CultureInfo.InvariantCulture);
-        }
+        public static string Format(TimeSpan? value) =>
+            value == null ? string.Empty : TimeSpanFormatter.TimeSpanToString(value.Value, TimingResolution.Hundredths);
 
         /// <summary>False for text that is not a time; the seconds may exceed 59 only without minutes.</summary>
         public static bool TryParse(string text, out TimeSpan? value)
