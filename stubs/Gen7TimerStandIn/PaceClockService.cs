@@ -93,6 +93,7 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
             {
                 var group = request.Group;
                 group.Id = 0;
+                group.Sets.ForEach(s => s.Id = 0);
                 group.PaceClockWorkoutId = workout.Id;
                 _store.AssignIds(group);
                 MoveToSet(group, group.Sets.FirstOrDefault(), PaceClockWorkoutGroupState.Stopped);
@@ -100,21 +101,24 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
             }
         });
 
+        /// <summary>Takes the group's description and sets; its run stays the timer's, back at the first set when its set is gone.</summary>
         public Task UpdateGroupAsync(PaceClockUpdateGroupRequest request) => ChangeAsync(() =>
         {
-            var workout = _store.Workouts.FirstOrDefault(w => w.Id == request.WorkoutId);
-            var index = workout?.Groups.ToList().FindIndex(g => g.Id == request.Group?.Id) ?? -1;
-            if (index >= 0)
+            var group = _store.Workouts.FirstOrDefault(w => w.Id == request.WorkoutId)?.Groups.FirstOrDefault(g => g.Id == request.Group?.Id);
+            if (group != null)
             {
-                var group = request.Group;
-                group.PaceClockWorkoutId = workout.Id;
+                group.Description = request.Group.Description;
+                group.Sets = request.Group.Sets;
                 _store.AssignIds(group);
-                if (group.Sets.All(s => s.Id != group.CurrentSetId))
+                var set = group.Sets.FirstOrDefault(s => s.Id == group.CurrentSetId);
+                if (set == null)
                 {
                     MoveToSet(group, group.Sets.FirstOrDefault(), PaceClockWorkoutGroupState.Stopped);
                 }
-
-                workout.Groups[index] = group;
+                else
+                {
+                    ShowCounts(group, set);
+                }
             }
         });
 
@@ -183,9 +187,17 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
         private static void MoveToSet(PaceClockWorkoutGroup group, PaceClockWorkoutSet set, PaceClockWorkoutGroupState state)
         {
             group.CurrentSetId = set?.Id;
-            group.CurrentRepCount = set == null ? null : 1;
+            group.CurrentRepCount = set is { IsRestSet: false } ? 1 : null;
             group.CurrentSetTime = TimeSpan.Zero;
             group.WorkoutGroupState = set == null && group.Sets.Count > 0 ? PaceClockWorkoutGroupState.Complete : state;
+            ShowCounts(group, set);
+        }
+
+        /// <summary>The current set's reps and send-off time, which the group shows as it is read (none for a rest set).</summary>
+        private static void ShowCounts(PaceClockWorkoutGroup group, PaceClockWorkoutSet set)
+        {
+            group.CurrentSetTotalReps = set is { IsRestSet: false } ? set.RepCount : null;
+            group.CurrentSetMaxTime = set is { IsRestSet: false } ? set.SetTime : null;
         }
 
         private async Task OnTickAsync()

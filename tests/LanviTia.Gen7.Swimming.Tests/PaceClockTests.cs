@@ -6,6 +6,7 @@ using LanviTia.Gen7.Swimming.Common.Extensions;
 using LanviTia.Gen7.Swimming.Common.PubSubEvents;
 using LanviTia.Gen7.Swimming.PaceClockW32.Controllers;
 using LanviTia.Gen7.Swimming.PaceClockW32.MainModule.ViewModels;
+using LanviTia.Gen7.Swimming.PaceClockW32.ViewModels;
 using LanviTia.Gen7.Swimming.WpfCommon.Controllers;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
 using LanviTia.Gen7.Swimming.WpfCommon.Models;
@@ -27,19 +28,49 @@ namespace LanviTia.Gen7.Swimming.Tests
             var events = new EventAggregator();
             var controller = new ClientPaceClockController(events, await server.ConnectAsync(events), new AnsweringDialogService(),
                 NullLogger<ClientRaceController>.Instance);
+            // The window's workout and group commands, each through the controller.
+            var window = new ShellWindowViewModel(controller, new AnsweringDialogService(), null);
+            Assert.False(window.AddGroupCommand.CanExecute());
 
             var workoutId = await controller.AddWorkout("Sprints", DateTime.Today.AddHours(6));
             await controller.SetCurrentWorkout(workoutId, true);
             Assert.Equal("Sprints", controller.CurrentWorkout.Description);
             Assert.Equal(workoutId, await controller.GetCurrentWorkout());
 
-            await controller.AddGroup(new PaceClockWorkoutGroup
-            {
-                Description = "Lane 1",
-                Sets = { new PaceClockWorkoutSet { RepCount = 4, SetTime = TimeSpan.FromSeconds(30) } }
-            });
-            var group = Assert.Single(controller.CurrentWorkout.Groups);
+            // Description and start date edited in the window come back from the timer.
+            var edited = controller.CurrentWorkout;
+            edited.Description = "Sprints and kicks";
+            edited.WorkoutDate = DateTime.Today.AddHours(7);
+            window.SaveWorkoutCommand.Execute();
+            await Until(() => controller.CurrentWorkout != edited);
+            Assert.Equal(("Sprints and kicks", DateTime.Today.AddHours(7)),
+                (controller.CurrentWorkout.Description, controller.CurrentWorkout.WorkoutDate));
+
+            window.GroupDraft.Description = "Lane 1";
+            window.GroupDraft.Sets.Add(new PaceClockWorkoutSet { RepCount = 4, SetTime = TimeSpan.FromSeconds(30) });
+            window.AddGroupCommand.Execute();
+            await Until(() => controller.CurrentWorkout.Groups.Count == 1);
+            var group = controller.CurrentWorkout.Groups[0];
             Assert.Equal(PaceClockWorkoutGroupState.Stopped, group.WorkoutGroupState);
+
+            // A pace clock started now shows the new group as the timer reads it, with no push: rep 1 of 4.
+            var laterEvents = new EventAggregator();
+            var started = new ClientPaceClockController(laterEvents, await server.ConnectAsync(laterEvents), new AnsweringDialogService(),
+                NullLogger<ClientRaceController>.Instance);
+            await started.SetCurrentWorkout(await started.GetCurrentWorkout(), false);
+            var shown = Assert.Single(started.CurrentWorkout.Groups);
+            Assert.Equal((1, 4), (shown.CurrentRepCount, shown.CurrentSetTotalReps));
+
+            // The selected group is edited in a copy; saved, it keeps its id and its new rest set gets one of its own.
+            window.SelectedGroup = group;
+            window.GroupDraft.Description = "Lanes 1-2";
+            window.GroupDraft.Sets.Add(new PaceClockWorkoutSet { IsRestSet = true, SetTime = TimeSpan.FromSeconds(60) });
+            window.SaveGroupCommand.Execute();
+            await Until(() => controller.CurrentWorkout.Groups[0].Description == "Lanes 1-2");
+            group = Assert.Single(controller.CurrentWorkout.Groups);
+            Assert.Equal(window.SelectedGroup.Id, group.Id);
+            Assert.Equal(new[] { 4, 0 }, group.Sets.Select(s => s.RepCount));
+            Assert.DoesNotContain(0, group.Sets.Select(s => s.Id));
 
             // The controller does not refetch after start or stop: only the timer's status push changes the state.
             controller.StartAllGroupsCommand.Execute();
@@ -48,6 +79,9 @@ namespace LanviTia.Gen7.Swimming.Tests
             Assert.Equal(group.Sets[0].Id, group.CurrentSetId);
             controller.StopAllGroupsCommand.Execute();
             await Until(() => group.WorkoutGroupState == PaceClockWorkoutGroupState.Stopped);
+
+            window.DeleteGroupCommand.Execute();
+            await Until(() => controller.CurrentWorkout.Groups.Count == 0);
         }
 
         [Fact]
