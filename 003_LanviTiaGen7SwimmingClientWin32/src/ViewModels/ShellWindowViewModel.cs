@@ -309,6 +309,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             set => SetProperty(ref _showPoolsForScbdOutputs, value);
         }
 
+        public DelegateCommand ShowScoreboardDataRequestWindowCommand => _showScoreboardDataRequestWindowCommand ?? (_showScoreboardDataRequestWindowCommand = new DelegateCommand(ShowScoreboardDataRequestWindow));
+
         public bool ShowScoreboardOutputStatus
         {
             get => _showScoreboardOutputStatus;
@@ -322,6 +324,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
         }
 
         public DelegateCommand ShowUpdateAvailableCommand => _showUpdateAvailableCommand ?? (_showUpdateAvailableCommand = new DelegateCommand(ShowUpdateAvailable));
+
+        /// <summary>Runs the application's "what's new" command, which this view model registers.</summary>
+        public CompositeCommand ShowWhatsNewCommand => (_commandService as CommandService)?.ShowWhatsNewCommand;
 
         public TimingEventEnd StartEnd
         {
@@ -743,6 +748,30 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
         private void ShowReportFromAuto(ReportViewerData obj)
         {
             ShowReportDirect(obj, true);
+        }
+
+        private void ShowScoreboardDataRequestWindow()
+        {
+            // As for the race log, one window is kept: a repeat request brings it to the front, and
+            // closing it clears the reference so the next request creates a new one.
+            if (_scoreboardDataRequestView == null)
+            {
+                var vm = _containerProvider.Resolve<ScoreboardDataRequestViewModel>();
+                _scoreboardDataRequestView = new ScoreboardDataRequestView(vm);
+                var window = new MetroWindow
+                {
+                    Title = vm.Title,
+                    Content = _scoreboardDataRequestView,
+                    SizeToContent = SizeToContent.WidthAndHeight,
+                    Owner = _containerProvider.Resolve<MetroWindow>("MainMetroWindow")
+                };
+                window.Closed += (sender, args) => { _scoreboardDataRequestView = null; };
+                window.Show();
+            }
+            else
+            {
+                Window.GetWindow(_scoreboardDataRequestView)?.Activate();
+            }
         }
 
         private void ShowUpdateAvailable()

@@ -117,6 +117,15 @@ public partial class ShellWindow : MetroWindow
         // overrides theirs.
         Application.Current.Resources["HorizontalThumbWidth"] = 15.0;
 
+        // In demo mode the demo race window opens beside the shell and lives as long as the client:
+        // its closing is always cancelled.
+        if (ClientSettings.Instance.IsDemo)
+        {
+            var demoRaceView = ContainerLocator.Current.Resolve<DemoRaceView>();
+            demoRaceView.Owner = this;
+            demoRaceView.Show();
+        }
+
         (DataContext as ShellWindowViewModel).CheckForUpdatesAsync(true);
     }
 
