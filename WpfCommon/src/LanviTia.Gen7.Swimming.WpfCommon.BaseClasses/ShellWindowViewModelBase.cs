@@ -34,7 +34,7 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.BaseClasses
         private int _batteryPercent = 100;
         private string _blockingMessage;
         private bool _canShutdown;
-        private double _height;
+        private double _height = 800;
         private bool _isBlocking;
         private bool _isOnExternalPower = true;
         private bool _isQuickOptionsOpen;
