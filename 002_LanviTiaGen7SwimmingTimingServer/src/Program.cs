@@ -19,6 +19,7 @@ namespace LanviTia.Gen7.Swimming.TimingServer
             // Meets and results can be larger than SignalR's default message limit.
             builder.Services.AddSignalR(options => options.MaximumReceiveMessageSize = null);
             builder.Services.AddGen7TimerStandIn(builder.Environment.IsEnvironment("Demo"));
+            builder.Services.AddHostedService<TimerDiscoveryResponder>();
             var app = builder.Build();
             app.MapHub<TimerHub>(HubTimerClient.HubPath);
             return app;

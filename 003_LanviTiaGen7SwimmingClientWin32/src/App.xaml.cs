@@ -103,6 +103,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32
         protected override void OnInitialized()
         {
             base.OnInitialized();
+            // Made at start, before the timer connection is made, so that it refreshes the licence on every connection.
+            _ = Container.Resolve<ILicensingService>();
 
             // This runs after module initialization, so views registered by modules can be found
             // when navigating MainRegion.

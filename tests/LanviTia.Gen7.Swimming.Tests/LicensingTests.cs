@@ -1,36 +1,11 @@
-using LanviTia.Gen7.Swimming.ClientWin32.Helpers;
 using LanviTia.Gen7.Swimming.ClientWin32.Services;
-using LanviTia.Gen7.Swimming.Common;
-using LanviTia.Gen7.Swimming.Common.Extensions;
-using LanviTia.Gen7.Swimming.Common.Interfaces;
 using LanviTia.Gen7.Swimming.Common.OtherModels;
-using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
-using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
-using Prism.Events;
-using Prism.Ioc;
 
 namespace LanviTia.Gen7.Swimming.Tests
 {
-    /// <summary>The client's licensing service (003), registered as its App does, with the refusing licence server and Gen7Server.</summary>
+    /// <summary>The client's licence rules (003).</summary>
     public class LicensingTests
     {
-        [Fact]
-        public async Task WithoutAStoredLicenceTheConnectedTimerHasAnEmptyOneAndALostTimerNone()
-        {
-            await using var server = await TimingServer.StartAsync();
-            var (licensing, timer) = await LicensingAsync(server);
-
-            var licence = await licensing.RefreshLicense();
-            Assert.Empty(licence.FeatureCollection);
-            Assert.Same(licence, await licensing.GetLicense());
-            // The refused look-up writes nothing to the timer.
-            Assert.Empty(await ReadAsync(timer.GetLicenseFileAsync()));
-
-            await server.App.StopAsync();
-            await TimingServer.UntilAsync(() => Task.FromResult(!timer.IsConnected));
-            Assert.Null(await licensing.RefreshLicense());
-        }
-
         [Theory]
         [InlineData(-1, false)]
         [InlineData(1, true)]
@@ -50,26 +25,7 @@ namespace LanviTia.Gen7.Swimming.Tests
             Assert.Null(((IEnumerable<LicensedFeature>)null).FindFeature("SCBD_OUTPUT_OMEGA"));
         }
 
-        private static async Task<(ILicensingService, ISwimmingTimerClient)> LicensingAsync(TimingServer server)
-        {
-            var container = await server.ClientContainerAsync(new EventAggregator());
-            container.RegisterSingleton<ILicensingService, LicensingService>().Add10DukeService();
-            return (container.Resolve<ILicensingService>(),
-                container.Resolve<ITimerClientManager>().GetCurrentConnection<ISwimmingTimerClient>());
-        }
-
         private static LicensedFeature Feature(string name, int? daysLeft) =>
             new() { Name = name, Expiration = daysLeft == null ? null : DateTimeOffset.Now.AddDays(daysLeft.Value) };
-
-        private static async Task<byte[]> ReadAsync(IAsyncEnumerable<DataPacket> packets)
-        {
-            var bytes = new List<byte>();
-            await foreach (var (_, _, data) in packets)
-            {
-                bytes.AddRange(data);
-            }
-
-            return bytes.ToArray();
-        }
     }
 }

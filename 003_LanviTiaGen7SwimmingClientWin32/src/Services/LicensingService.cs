@@ -5,6 +5,8 @@ using LanviTia.Gen7.Swimming.Common.Interfaces;
 using LanviTia.Gen7.Swimming.Common.OtherModels;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
+using LanviTia.Gen7.Swimming.WpfCommon.PubSubEvents;
+using Prism.Events;
 using System.Runtime.CompilerServices;
 using System.Text;
 using LanviTia.TenDukeClients.Services.Interfaces;
@@ -13,11 +15,12 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Services;
 
 /// <summary>
 /// Fetches feature licences online by timer serial number, keeps them in memory and writes them to
-/// the timer.
+/// the timer. Each time the client connects to a timer the licence is refreshed and then announced as changed.
 /// </summary>
 public class LicensingService : ILicensingService
 {
     private readonly IDeviceFeatureService _deviceFeatureService;
+    private readonly IEventAggregator _eventAggregator;
     private readonly ILogger<LicensingService> _logger;
     private readonly ITimerClientManager _timerClientManager;
     private License _license;
@@ -25,11 +28,14 @@ public class LicensingService : ILicensingService
     public LicensingService(
         IDeviceFeatureService deviceFeatureService,
         ITimerClientManager timerClientManager,
-        ILogger<LicensingService> logger)
+        ILogger<LicensingService> logger,
+        IEventAggregator eventAggregator)
     {
         _deviceFeatureService = deviceFeatureService;
         _timerClientManager = timerClientManager;
         _logger = logger;
+        _eventAggregator = eventAggregator;
+        _eventAggregator.GetEvent<TimerConnectedEvent>().Subscribe(OnTimerConnected, ThreadOption.BackgroundThread, true);
     }
 
     private ISwimmingTimerClient TimerClient => _timerClientManager.GetCurrentConnection<ISwimmingTimerClient>();
@@ -48,6 +54,20 @@ public class LicensingService : ILicensingService
         _license = await PopulateLicense();
 
         return _license;
+    }
+
+    private async void OnTimerConnected()
+    {
+        try
+        {
+            await RefreshLicense();
+        }
+        catch (Exception e)
+        {
+            _logger.LogError(e, "Unable to refresh the licenses");
+        }
+
+        _eventAggregator.GetEvent<LicenseChangedEvent>().Publish();
     }
 
     private static async IAsyncEnumerable<DataPacket> CreateLicenseDataForTimerAsync(License license, [EnumeratorCancellation] CancellationToken ct = default)

@@ -33,6 +33,9 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Helpers
         /// <summary>The port the timing server listens on unless the address names another.</summary>
         public const int DefaultPort = 5000;
 
+        /// <summary>The UDP port where the timing server answers a search for timers (a datagram holding the hub path) with its address.</summary>
+        public const int DiscoveryPort = 5002;
+
         private readonly HubConnection _connection;
         private readonly IEventAggregator _eventAggregator;
         private readonly ILogger _logger;
@@ -63,7 +66,7 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Helpers
                 })
                 .WithAutomaticReconnect(new RetryForever())
                 .Build();
-            _connection.Reconnected += async _ => await ReadServerInfoAsync();
+            _connection.Reconnected += async _ => await OnConnectedAsync();
 
             Forward<RaceStartedEvent, RaceStartedEventInfo>();
             Forward<RunningTimeUpdatedEvent, RunningTimeUpdatedEventInfo>();
@@ -98,7 +101,7 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Helpers
 
         public bool IsConnected => _connection.State == HubConnectionState.Connected;
 
-        /// <summary>Connects to the timer (unless connected) and reads what it tells about itself.</summary>
+        /// <summary>Connects to the timer (unless connected), reads what it tells about itself and tells the client it is connected.</summary>
         public async Task ConnectAsync(CancellationToken cancellationToken = default)
         {
             if (_connection.State == HubConnectionState.Disconnected)
@@ -106,7 +109,7 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Helpers
                 await _connection.StartAsync(cancellationToken);
             }
 
-            await ReadServerInfoAsync();
+            await OnConnectedAsync();
         }
 
         public async ValueTask DisposeAsync()
@@ -393,9 +396,10 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Helpers
         private Task Call(string method, CancellationToken cancellationToken, params object[] args) =>
             _connection.InvokeCoreAsync(method, args, cancellationToken);
 
-        private async Task ReadServerInfoAsync()
+        private async Task OnConnectedAsync()
         {
             ServerInfo = await Call<ServerInfo>("GetServerInfoAsync") ?? new ServerInfo();
+            _eventAggregator.GetEvent<TimerConnectedEvent>().Publish();
         }
 
         private async void SendRequest(string method, object arg)

@@ -57,12 +57,13 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Models
         public bool IsDiagMode { get; set; } = HasArgument("--diag");
 
         /// <summary>
-        /// The address to connect to: this machine in demo mode or for "local", null for "auto"
-        /// (the address must be discovered), else the address set in <see cref="Server"/>.
+        /// The address to connect to: this machine in demo or diagnostic mode (where the client starts
+        /// the timing server) or for "local", null for "auto" (the address must be discovered), else
+        /// the address set in <see cref="Server"/>.
         /// </summary>
         [JsonIgnore]
         public string TimerAddress =>
-            IsDemo || string.IsNullOrWhiteSpace(Server) || Server == "local" ? LocalAddress
+            IsDemo || IsDiagMode || string.IsNullOrWhiteSpace(Server) || Server == "local" ? LocalAddress
             : Server == "auto" ? null
             : Server;
 
