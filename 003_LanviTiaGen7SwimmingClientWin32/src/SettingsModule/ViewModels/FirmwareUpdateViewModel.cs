@@ -428,7 +428,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
                 DevicesToUpdateText = GetDevicesToUpdateText();
                 // The automated command is rebuilt so it targets peripherals when any peripheral
                 // update is pending, and the timer otherwise.
-                _startUpdateAutomatedCommand = GetStartUpdateAutomatedCommand();
+                SetProperty(ref _startUpdateAutomatedCommand, GetStartUpdateAutomatedCommand(), nameof(StartUpdateAutomatedCommand));
                 StartUpdateAutomatedCommand.RaiseCanExecuteChanged();
                 ShowReleaseNotesCommand.RaiseCanExecuteChanged();
                 ReadyToScan = true;
@@ -740,7 +740,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
 
                 _usingOfflineFile = true;
                 DevicesToUpdateText = GetDevicesToUpdateText();
-                _startUpdateAutomatedCommand = GetStartUpdateAutomatedCommand();
+                SetProperty(ref _startUpdateAutomatedCommand, GetStartUpdateAutomatedCommand(), nameof(StartUpdateAutomatedCommand));
             }
             catch (Exception ex)
             {

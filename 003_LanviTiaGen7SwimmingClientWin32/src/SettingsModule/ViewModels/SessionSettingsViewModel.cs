@@ -1542,7 +1542,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
                 _moveSequenceItemDownCommand.RaiseCanExecuteChanged();
                 _moveSequenceItemUpCommand.RaiseCanExecuteChanged();
                 _clearSequenceCommand.RaiseCanExecuteChanged();
-                _setCurrentItemDistanceCommand.RaiseCanExecuteChanged();
+                SetCurrentItemDistanceCommand.RaiseCanExecuteChanged();
                 _editRecordTimesCommand.RaiseCanExecuteChanged();
                 SequenceEditorEnabled = _selectedEventSequenceItem != null;
                 _sortSequenceCommand.RaiseCanExecuteChanged();
