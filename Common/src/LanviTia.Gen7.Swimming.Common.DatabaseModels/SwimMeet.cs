@@ -9,10 +9,10 @@ namespace LanviTia.Gen7.Swimming.Common.DatabaseModels
     {
         private DateTime? _endDate;
         private GoverningBody _governingBody;
-        private List<int?> _individualPoints = new();
+        private IList<int?> _individualPoints = new List<int?>();
         private bool _isArchived;
         private ObservableCollection<RecordTag> _recordTags = new();
-        private List<int?> _relayPoints = new();
+        private IList<int?> _relayPoints = new List<int?>();
         private DateTime? _startDate;
         private string _title;
 
@@ -26,11 +26,11 @@ namespace LanviTia.Gen7.Swimming.Common.DatabaseModels
 
         public GoverningBody GoverningBody { get => _governingBody; set => SetProperty(ref _governingBody, value); }
 
-        /// <summary>Points for 1st, 2nd, ... place in individual events (null: no points).</summary>
-        public List<int?> IndividualPoints { get => _individualPoints; set => SetProperty(ref _individualPoints, value); }
+        /// <summary>Points for 1st, 2nd, ... place in individual events (null: no points); an IList, so settings change tracking sees a new list.</summary>
+        public IList<int?> IndividualPoints { get => _individualPoints; set => SetProperty(ref _individualPoints, value); }
 
         /// <summary>Points for 1st, 2nd, ... place in relays (null: no points).</summary>
-        public List<int?> RelayPoints { get => _relayPoints; set => SetProperty(ref _relayPoints, value); }
+        public IList<int?> RelayPoints { get => _relayPoints; set => SetProperty(ref _relayPoints, value); }
 
         public ObservableCollection<RecordTag> RecordTags { get => _recordTags; set => SetProperty(ref _recordTags, value); }
 

@@ -24,5 +24,8 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Helpers
 
         /// <summary>The session the events belong to.</summary>
         public int SessionIdToSave { get; set; }
+
+        /// <summary>The current meet (its scoring) to send to the timer; null when it is not to be saved.</summary>
+        public SwimMeet SwimMeetToSave { get; set; }
     }
 }

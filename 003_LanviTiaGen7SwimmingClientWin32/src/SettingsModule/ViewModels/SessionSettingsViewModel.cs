@@ -798,8 +798,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
         {
             var vm = new EditScoringViewModel();
             var defined = Math.Max(
-                ShadowSession.SwimMeet.IndividualPoints.Count(i => i.HasValue),
-                ShadowSession.SwimMeet.RelayPoints.Count(i => i.HasValue));
+                ShadowSession.SwimMeet.IndividualPoints.Count,
+                ShadowSession.SwimMeet.RelayPoints.Count);
             vm.ScoreThrough = defined;
             vm.SetScoreThroughCommand.Execute();
             for (var index = 0; index < ShadowSession.SwimMeet.IndividualPoints.Count; index++)
@@ -1354,6 +1354,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             _logger.LogDebugWithCallerName("{0}: SessionSettingsViewModel");
             settings.EventsToSave = _shadowEvents;
             settings.SessionIdToSave = ShadowSession.Id;
+            settings.SwimMeetToSave = ShadowSession.SwimMeet;
             if (IsReset)
             {
                 settings.SessionSpecificSettings.PoolLength = ShadowSession.Settings.PoolLength;

@@ -173,6 +173,9 @@ public class SettingsViewModel : ModelBase, INavigationAware, INavigationDepth
                             _logger.LogErrorWithCallerName(ex);
                         }
 
+                    if (savePackage.SwimMeetToSave != null)
+                        await TimerClient.UpdateSwimMeetAsync(new UpdateSwimMeetInfo(ClientConstants.CurrentCourseId, savePackage.SwimMeetToSave));
+
                     // Global settings go to the server before the session settings for the current
                     // course.
                     await TimerClient.UpdateSwimmingSettingsAsync(_settings);
