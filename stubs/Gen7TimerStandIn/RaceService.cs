@@ -173,7 +173,7 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
         {
             var length = lane.SplitTimes.Count(s => s.Length != int.MaxValue) + 1;
             lane.SplitTimes.Add(new SplitTime { Id = _store.NextId(), LaneId = lane.Id, Length = length });
-            if (length == Math.Max(1, heat.Lengths))
+            if (length == Lengths(heat, lane))
             {
                 lane.OfficialFinishTime ??= lane.CalculatedBackupTime;
             }
@@ -189,7 +189,7 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
             }
 
             lane.SplitTimes.Remove(last);
-            if (last.Length == Math.Max(1, heat.Lengths))
+            if (last.Length == Lengths(heat, lane))
             {
                 lane.OfficialFinishTime = null;
             }
@@ -250,7 +250,7 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
         private static void CheckFinished(CourseRace race, SwimHeat heat, List<(string, object)> pushes)
         {
             var finished = heat.Lanes.Where(l => l.IsActive && !l.IsTurnedOff).All(l =>
-                l.OfficialFinishTime != null || l.SplitTimes.Count(s => s.Length != int.MaxValue) >= Math.Max(1, heat.Lengths));
+                l.OfficialFinishTime != null || l.SplitTimes.Count(s => s.Length != int.MaxValue) >= Lengths(heat, l));
             if (finished == race.IsFinished || !(race.IsRunning || race.IsFinished))
             {
                 return;
@@ -322,7 +322,7 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
                     var isArmed = armed.Remove(lane.LaneNumber, out var armedFinish);
                     var length = lane.OfficialFinishTime == null || isArmed ? lane.SplitTimes.Count(s => s.Length != int.MaxValue) + 1 : int.MaxValue;
                     lane.SplitTimes.Add(new SplitTime { Id = _store.NextId(), LaneId = lane.Id, Length = length, End = info.End, PadTime = time });
-                    if (isArmed ? armedFinish : length == Math.Max(1, heat.Lengths))
+                    if (isArmed ? armedFinish : length == Lengths(heat, lane))
                     {
                         lane.OfficialFinishTime = time;
                     }
@@ -389,6 +389,10 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
             lane.StartReaction = lane.OfficialFinishTime = lane.BackupATime = lane.BackupBTime = lane.BackupCTime = null;
             lane.Place = null;
         }
+
+        /// <summary>The lengths the lane swims: those of its own race distance when it has one, else the heat's.</summary>
+        private static int Lengths(SwimHeat heat, Lane lane) =>
+            Math.Max(1, lane.RaceDistance > 0 && heat.PoolLength > 0 ? lane.RaceDistance.Value / heat.PoolLength : heat.Lengths);
 
         private Task Push(string method, object payload) => _hub.Clients.All.SendAsync(method, payload);
 

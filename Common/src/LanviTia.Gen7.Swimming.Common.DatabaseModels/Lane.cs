@@ -40,6 +40,9 @@ namespace LanviTia.Gen7.Swimming.Common.DatabaseModels
         /// <summary>The lane was switched off for this heat.</summary>
         public bool IsTurnedOff { get => _isTurnedOff; set => SetProperty(ref _isTurnedOff, value); }
 
+        /// <summary>The distance this lane swims when it differs from the event's (null: the event's); its race finishes there.</summary>
+        public int? RaceDistance { get; set; }
+
         public int? AthleteId { get => _athleteId; set => SetProperty(ref _athleteId, value); }
 
         public List<RelayAthlete> RelayAthletes { get; set; } = new();

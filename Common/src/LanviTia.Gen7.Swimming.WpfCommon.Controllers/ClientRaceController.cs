@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using LanviTia.CommonData.Enums;
 using LanviTia.Gen7.Swimming.Common;
 using LanviTia.Gen7.Swimming.Common.DatabaseModels;
+using LanviTia.Gen7.Swimming.Common.Enums;
 using LanviTia.Gen7.Swimming.Common.Extensions;
 using LanviTia.Gen7.Swimming.Common.Helpers;
 using LanviTia.Gen7.Swimming.Common.PubSubEvents;
@@ -11,6 +12,7 @@ using LanviTia.Gen7.Swimming.Common.Settings;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
 using LanviTia.Gen7.Swimming.WpfCommon.Models;
+using LanviTia.Gen7.Swimming.MMConnections.Helpers;
 using LanviTia.Gen7.Swimming.WpfCommon.PubSubEvents;
 
 using Microsoft.Extensions.Logging;
@@ -42,6 +44,7 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Controllers
         private SwimHeat _currentHeat;
         private Session _currentSession;
         private List<SwimEvent> _events = new();
+        private SwimHeat _finishedHeat;
         private List<SwimHeat> _heats = new();
         private bool _isFinished;
         private bool _isReset = true;
@@ -138,6 +141,13 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Controllers
             private set => SetProperty(ref _isFinished, value);
         }
 
+        /// <summary>The heat raced before the last reset (what Print and the print on reset report); null before any race.</summary>
+        public SwimHeat FinishedHeat
+        {
+            get => _finishedHeat;
+            private set => SetProperty(ref _finishedHeat, value);
+        }
+
         /// <summary>The race's running time as the timer last reported it.</summary>
         public TimeSpan RunningTime
         {
@@ -195,6 +205,45 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Controllers
             CallTimerAsync(() => RaceTimer.ChangeCurrentEventHeatAsync(CourseId, swimEvent.Id, heatNumber));
 
         public Task ResolveUnexpectedStartAsync(UnexpectedStartInfo info) => CallTimerAsync(() => RaceTimer.ResolveUnexpectedStartAsync(info));
+
+        public Task SetScoreboardStateAsync(ScoreboardState state) => CallTimerAsync(() => RaceTimer.SetScoreboardStateAsync(CourseId, state));
+
+        /// <summary>
+        /// The race finished before the last reset as the timer keeps it (lanes, splits, event and session); null before
+        /// any race, or when the timer cannot give it (logged).
+        /// </summary>
+        public async Task<SwimHeat> GetFinishedRaceAsync()
+        {
+            try
+            {
+                var heat = FinishedHeat == null ? null
+                    : await TimerClient.GetSwimHeatAsync(FinishedHeat.Id, nameof(SwimHeat.Lanes) + "." + nameof(Lane.SplitTimes), nameof(SwimHeat.SwimEvent));
+                if (heat?.SwimEvent != null && heat.SwimEvent.SessionId == CurrentSession?.Id)
+                {
+                    heat.SwimEvent.Session = CurrentSession;
+                }
+
+                return heat;
+            }
+            catch (Exception e)
+            {
+                _logger.LogErrorWithCallerName(e);
+                return null;
+            }
+        }
+
+        /// <summary>Sends the swimmers' names of the scoreboard-name files (.scb) of the session's events to the timer, heat by heat.</summary>
+        public async Task LoadScoreboardNamesAsync(IEnumerable<string> files)
+        {
+            var session = CurrentSession ?? throw new InvalidOperationException("No session is raced.");
+            foreach (var startList in files.SelectMany(ScbFile.Read).Where(s => Events.Any(e => e.EventNumber == s.EventNumber)))
+            {
+                await TimerClient.UpdateStartListAsync(new UpdateStartListInfo(session.Id, startList));
+            }
+        }
+
+        public Task ClearScoreboardNamesAsync() =>
+            CurrentSession == null ? Task.CompletedTask : CallTimerAsync(() => TimerClient.ClearScoreboardNamesAsync(CurrentSession.Id));
 
         /// <summary>
         /// Whether the event list shows the event: with a skip mode, a 25 m course (1) keeps one age group's
@@ -354,6 +403,11 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Controllers
 
         private void OnRaceReset(RaceResetEventInfo info)
         {
+            if (!IsReset)
+            {
+                FinishedHeat = CurrentHeat;
+            }
+
             RunningTime = TimeSpan.Zero;
             SetRaceState(isReset: true, isRunning: false, isFinished: false);
             _ = RefreshAsync();

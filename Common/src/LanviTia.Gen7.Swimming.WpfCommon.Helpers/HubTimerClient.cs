@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using LanviTia.Gen7.Swimming.Common;
 using LanviTia.Gen7.Swimming.Common.BaseClasses;
 using LanviTia.Gen7.Swimming.Common.DatabaseModels;
+using LanviTia.Gen7.Swimming.Common.Enums;
 using LanviTia.Gen7.Swimming.Common.Extensions;
 using LanviTia.Gen7.Swimming.Common.FirmwareUpdateTypes;
 using LanviTia.Gen7.Swimming.Common.Helpers;
@@ -176,6 +177,8 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Helpers
 
         public Task ClearAdcLaneTypeAsync(ClearAdcLaneTypeInfo info) => Call(nameof(ClearAdcLaneTypeAsync), info);
 
+        public Task ClearScoreboardNamesAsync(int sessionId) => Call(nameof(ClearScoreboardNamesAsync), sessionId);
+
         public Task CycleMmPortAsync() => Call(nameof(CycleMmPortAsync));
 
         public Task<FlashSpeedlightSegmentResult> FlashSpeedlightSegmentAsync(byte segmentId) =>
@@ -203,6 +206,8 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Helpers
 
         public IAsyncEnumerable<DataPacket> GetLicenseFileAsync() =>
             _connection.StreamAsyncCore<DataPacket>(nameof(GetLicenseFileAsync), Array.Empty<object>());
+
+        public Task<List<string>> GetLogFileNamesAsync(int courseId) => Call<List<string>>(nameof(GetLogFileNamesAsync), courseId);
 
         public IAsyncEnumerable<DataPacket> GetRawLogForEventHeatAsync(GetRawLogForEventHeatInfo info, CancellationToken cancellationToken) =>
             _connection.StreamAsyncCore<DataPacket>(nameof(GetRawLogForEventHeatAsync), new object[] { info }, cancellationToken);
@@ -239,6 +244,8 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Helpers
         public Task RemoveAthleteAsync(int athleteId) => Call(nameof(RemoveAthleteAsync), athleteId);
 
         public Task RemoveTeamAsync(int teamId) => Call(nameof(RemoveTeamAsync), teamId);
+
+        public Task ReplayLogFileAsync(int courseId, string fileName) => Call(nameof(ReplayLogFileAsync), courseId, fileName);
 
         public Task RequestCompleteResultsAsync(CompleteResultsUpdatedEventInfo info) => Call(nameof(RequestCompleteResultsAsync), info);
 
@@ -340,6 +347,11 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Helpers
         public Task MinusTouchAsync(int courseId, int laneNumber) => Call(nameof(MinusTouchAsync), courseId, laneNumber);
 
         public Task ClearScoreboardLanesAsync(int courseId) => Call(nameof(ClearScoreboardLanesAsync), courseId);
+
+        public Task SetLaneRaceDistanceAsync(int courseId, int laneNumber, int distance) =>
+            Call(nameof(SetLaneRaceDistanceAsync), courseId, laneNumber, distance);
+
+        public Task SetScoreboardStateAsync(int courseId, ScoreboardState state) => Call(nameof(SetScoreboardStateAsync), courseId, state);
 
         #endregion
 

@@ -24,6 +24,9 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Interfaces
 
         Task ClearAdcLaneTypeAsync(ClearAdcLaneTypeInfo info);
 
+        /// <summary>Takes the swimmers' names off the lanes of the session's heats (the scoreboard shows none).</summary>
+        Task ClearScoreboardNamesAsync(int sessionId);
+
         /// <summary>Closes and reopens the timer's meet-management port.</summary>
         Task CycleMmPortAsync();
 
@@ -51,6 +54,9 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Interfaces
 
         /// <summary>The licence file stored on the timer (JSON), in packets; empty when none was written.</summary>
         IAsyncEnumerable<DataPacket> GetLicenseFileAsync();
+
+        /// <summary>The names of the course's race log files.</summary>
+        Task<List<string>> GetLogFileNamesAsync(int courseId);
 
         /// <summary>The raw log of a race as a zip file, in packets.</summary>
         IAsyncEnumerable<DataPacket> GetRawLogForEventHeatAsync(GetRawLogForEventHeatInfo info, CancellationToken cancellationToken);
@@ -80,6 +86,9 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Interfaces
         Task RemoveAthleteAsync(int athleteId);
 
         Task RemoveTeamAsync(int teamId);
+
+        /// <summary>Races a logged race again on the course's current heat: its start, then its inputs at their race times.</summary>
+        Task ReplayLogFileAsync(int courseId, string fileName);
 
         /// <summary>Asks meet management (through the timer) for the results of an event.</summary>
         Task RequestCompleteResultsAsync(CompleteResultsUpdatedEventInfo info);

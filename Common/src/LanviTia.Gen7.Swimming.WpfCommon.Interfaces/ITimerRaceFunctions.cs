@@ -1,4 +1,5 @@
 using LanviTia.Gen7.Swimming.Common.DatabaseModels;
+using LanviTia.Gen7.Swimming.Common.Enums;
 using LanviTia.Gen7.Swimming.WpfCommon.Models;
 
 namespace LanviTia.Gen7.Swimming.WpfCommon.Interfaces
@@ -37,5 +38,11 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Interfaces
         Task MinusTouchAsync(int courseId, int laneNumber);
 
         Task ClearScoreboardLanesAsync(int courseId);
+
+        /// <summary>The lane swims that distance in the course's current heat: its race finishes there.</summary>
+        Task SetLaneRaceDistanceAsync(int courseId, int laneNumber, int distance);
+
+        /// <summary>What the course's scoreboard shows: the race, nothing or the time of day.</summary>
+        Task SetScoreboardStateAsync(int courseId, ScoreboardState state);
     }
 }
