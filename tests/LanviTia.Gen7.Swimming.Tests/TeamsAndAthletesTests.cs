@@ -29,9 +29,10 @@ namespace LanviTia.Gen7.Swimming.Tests
             var team = Assert.Single(await page.TeamsAsync(), t => t.Abbreviation == "SHK" && t.FullName == "Sharks");
 
             await page.DoAsync(() => page.Vm.SelectedTeam = team);
-            page.Dialogs.Fill = vm => ((AddEditAthleteViewModel)vm).FamilyName = "Lee";
+            page.Dialogs.Fill = vm => (((AddEditAthleteViewModel)vm).FamilyName, ((AddEditAthleteViewModel)vm).GivenName) = ("Lee", "Ann");
             await page.DoAsync(page.Vm.AddAthleteCommand.Execute);
-            Assert.Equal("Lee", Assert.Single((await page.TeamsAsync()).Single(t => t.Id == team.Id).Athletes).FamilyName);
+            var added = Assert.Single((await page.TeamsAsync()).Single(t => t.Id == team.Id).Athletes);
+            Assert.Equal(("Lee", "Ann"), (added.FamilyName, added.GivenName));
         }
 
         [Fact]
@@ -41,7 +42,7 @@ namespace LanviTia.Gen7.Swimming.Tests
             var page = await Page.OpenAsync(server);
             var team = (await page.TeamsAsync())[0];
             var athlete = team.Athletes[0];
-            var before = new[] { team.FullName, team.Abbreviation, athlete.FamilyName };
+            var before = new[] { team.FullName, team.Abbreviation, athlete.FamilyName, athlete.GivenName };
             Assert.False(page.Vm.EditTeamCommand.CanExecute());
             Assert.False(page.Vm.EditAthleteCommand.CanExecute());
 
@@ -61,15 +62,15 @@ namespace LanviTia.Gen7.Swimming.Tests
             page.Dialogs.Fill = vm =>
             {
                 var dialog = (AddEditAthleteViewModel)vm;
-                shown.Add(dialog.FamilyName);
-                dialog.FamilyName = "Renamed";
+                shown.AddRange(new[] { dialog.FamilyName, dialog.GivenName });
+                (dialog.FamilyName, dialog.GivenName) = ("Renamed", "Given");
             };
             await page.DoAsync(page.Vm.EditAthleteCommand.Execute);
 
             Assert.Equal(before, shown);
             var edited = (await page.TeamsAsync()).Single(t => t.Id == team.Id);
             Assert.Equal(("Renamed", "RNM"), (edited.FullName, edited.Abbreviation));
-            Assert.Equal(("Renamed", athlete.GivenName), edited.Athletes.Where(a => a.Id == athlete.Id).Select(a => (a.FamilyName, a.GivenName)).Single());
+            Assert.Equal(("Renamed", "Given"), edited.Athletes.Where(a => a.Id == athlete.Id).Select(a => (a.FamilyName, a.GivenName)).Single());
         }
 
         [Theory]
@@ -136,7 +137,7 @@ namespace LanviTia.Gen7.Swimming.Tests
         }
 
         /// <summary>The operator: fills in each dialog and presses OK, and answers every question with Yes (or No).</summary>
-        private sealed class OperatorDialogs : IDialogService
+        internal sealed class OperatorDialogs : IDialogService
         {
             public Action<object> Fill { get; set; }
 

@@ -1,5 +1,6 @@
 using LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels;
 using LanviTia.Gen7.Swimming.ClientWin32.MainModule.Views;
+using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
 using Prism.Ioc;
 using Prism.Modularity;
 
@@ -22,6 +23,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule
             containerRegistry.RegisterForNavigation<MainView, MainViewModel>("MainView");
             containerRegistry.RegisterForNavigation<MainToolBar, MainToolBarViewModel>("MainToolBar");
             containerRegistry.RegisterForNavigation<QuickOptionsView, QuickOptionsViewModel>("QuickOptionsView");
+            // The lane menu's race distance dialog (ClientLaneController asks for it).
+            containerRegistry.Register<IChangeLaneRaceDistanceViewModel, ChangeLaneRaceDistanceViewModel>();
         }
     }
 }

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows.Input;
 using LanviTia.CommonData.Enums;
 using LanviTia.CommonData.Helpers;
+using LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels;
 using LanviTia.Gen7.Swimming.ClientWin32.Services;
 using LanviTia.Gen7.Swimming.Common;
 using LanviTia.Gen7.Swimming.Common.DatabaseModels;
@@ -20,6 +21,7 @@ using LanviTia.Gen7.Swimming.WpfCommon.PubSubEvents;
 using LanviTia.KeySequenceLibrary;
 using LanviTia.WpfHelpers.Data;
 using Microsoft.Extensions.Logging;
+using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Ioc;
@@ -33,7 +35,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
     /// current event's record times and time standards, and the operator's race commands and keyboard shortcuts.
     /// On its first showing it waits for the timer, lets the operator pick the course (when several are connected)
     /// and a session (when the course has none). It serves the shared commands of the race (new session or meet,
-    /// race data, unexpected start, scoreboard lanes, home/guest swap, lane order, reload), and opens the client's
+    /// race data, unexpected start, scoreboard lanes, state and names, home/guest swap, lane order, screen extras, reload,
+    /// race log replay, and the print on reset), prints the race just finished while shown, and opens the client's
     /// meet-management listener while the timer's settings have it listen on this computer.
     /// </summary>
     public class MainViewModel : BindableBase, INavigationAware
@@ -51,6 +54,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             (ModifierKeys.Control, Key.M, l => l.MinusTouchCommand)
         };
 
+        private readonly CommandService _commandService;
         private readonly IContainerProvider _containerProvider;
         private readonly IDialogService _dialogService;
         private readonly IEventAggregator _eventAggregator;
@@ -60,7 +64,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
         private readonly ITimerClientManager _timerClientManager;
         private ObservableCollection<ClientLaneController> _lanes = new();
         private bool _loaded;
+        private bool _showsMeetMgmtExtras;
         private LaneMapping _onScreenLaneOrder = LaneMapping.Even;
+        private readonly DelegateCommand<bool?> _printCurrentRaceCommand;
         private List<RecordTime> _recordTimes = new();
 
         public MainViewModel(ClientRaceController clientRaceController, ITimerClientManager timerClientManager,
@@ -73,6 +79,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             _containerProvider = containerProvider;
             _regionManager = regionManager;
             _dialogService = dialogService;
+            _commandService = commandService;
             _logger = logger;
 
             ChooseSessionCommand = new DelegateCommand(() => _ = NewSessionOrMeetAsync(false), () => ClientRaceController.IsReset);
@@ -100,6 +107,20 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             {
                 if (p is LaneMapping order) OnScreenLaneOrder = order;
             }));
+            commandService.SetMainScreenExtrasCommand.RegisterCommand(new DelegateCommand<object>(p =>
+            {
+                if (p is MainScreenExtras extras) ShowsMeetMgmtExtras = extras == MainScreenExtras.MeetMgmt;
+            }));
+            commandService.ScoreboardChangeStateCommand.RegisterCommand(new DelegateCommand<object>(p =>
+            {
+                if (p is ScoreboardState state) _ = ClientRaceController.SetScoreboardStateAsync(state);
+            }));
+            commandService.LoadScbFilesCommand.RegisterCommand(new DelegateCommand<object>(_ => _ = LoadScoreboardNamesAsync()));
+            commandService.ClearScoreboardNamesCommand.RegisterCommand(new DelegateCommand<object>(_ => _ = ClientRaceController.ClearScoreboardNamesAsync()));
+            commandService.RequestLogFilesCommand.RegisterCommand(new DelegateCommand<object>(_ => _ = ReplayLogAsync()));
+            // Print current race, served while this screen is shown: the race just finished (race data serves its own).
+            _printCurrentRaceCommand = new DelegateCommand<bool?>(_ =>
+                RaceDataViewModel.PrintFinishedRaceAsync(ClientRaceController, commandService.ShowReportCommand));
 
             _eventAggregator.GetEvent<SettingsChangedEvent>().Subscribe(settings => _ = ApplyMeetMgmtServiceModeAsync(), ThreadOption.UIThread);
 
@@ -160,6 +181,13 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             set => SetProperty(ref _onScreenLaneOrder, value, UpdateLanes);
         }
 
+        /// <summary>The screen also shows its meet-management extras (the team scores): the MeetMgmt main screen extras.</summary>
+        public bool ShowsMeetMgmtExtras
+        {
+            get => _showsMeetMgmtExtras;
+            private set => SetProperty(ref _showsMeetMgmtExtras, value);
+        }
+
         /// <summary>The current event's records and time standards (the view splits them).</summary>
         public List<RecordTime> RecordTimes
         {
@@ -183,6 +211,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
 
         public void OnNavigatedFrom(NavigationContext navigationContext)
         {
+            _commandService.PrintCurrentRaceCommand.UnregisterCommand(_printCurrentRaceCommand);
             _keyBindings.ForEach(b => _eventAggregator.GetEvent<KeySequenceUnregistrationEvent>().Publish(b));
         }
 
@@ -190,6 +219,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
         {
             _regionManager.RequestNavigate("ToolBarRegion", new Uri("MainToolBar", UriKind.Relative));
             _regionManager.RequestNavigate("QuickOptionsRegion", new Uri("QuickOptionsView", UriKind.Relative));
+            _commandService.PrintCurrentRaceCommand.RegisterCommand(_printCurrentRaceCommand);
             _keyBindings.ForEach(b => _eventAggregator.GetEvent<KeySequenceRegistrationEvent>().Publish(b));
             if (!_loaded)
             {
@@ -472,13 +502,18 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             }
         }
 
-        /// <summary>Opens the client's meet-management UDP listener on its port in the Client mode of the settings, closes it in any other.</summary>
+        /// <summary>
+        /// Opens the client's meet-management UDP listener on its port in the Client mode of the settings, closes it in any other;
+        /// the MM6 and MM7 modes show the screen's meet-management extras, as the quick options do.
+        /// </summary>
         private async Task ApplyMeetMgmtServiceModeAsync()
         {
             try
             {
                 var service = _containerProvider.Resolve<BaseMeetMgmtAlphaService>();
-                var onClient = (await TimerClient.GetSwimmingSettingsAsync()).MMAlphaUdpServiceMode == MMAlphaUdpServiceMode.Client;
+                var mode = (await TimerClient.GetSwimmingSettingsAsync()).MMAlphaUdpServiceMode;
+                ShowsMeetMgmtExtras = mode is MMAlphaUdpServiceMode.MM6 or MMAlphaUdpServiceMode.MM7;
+                var onClient = mode == MMAlphaUdpServiceMode.Client;
                 if (onClient && !service.IsOpen)
                 {
                     await service.ChangePort(MeetMgmtAlphaProtocol.ClientUdpPort);
@@ -492,6 +527,51 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             catch (Exception e)
             {
                 _logger.LogErrorWithCallerName(e);
+            }
+        }
+
+        /// <summary>Sends the swimmers' names of the scoreboard-name files the operator picks to the timer.</summary>
+        private async Task LoadScoreboardNamesAsync()
+        {
+            var dialog = new OpenFileDialog { Multiselect = true, Filter = "Scoreboard name files (*.scb)|*.scb" };
+            if (dialog.ShowDialog() != true)
+            {
+                return;
+            }
+
+            try
+            {
+                await ClientRaceController.LoadScoreboardNamesAsync(dialog.FileNames);
+            }
+            catch (Exception e)
+            {
+                _logger.LogErrorWithCallerName(e);
+                await _dialogService.ShowErrorAsync(e.Message);
+            }
+        }
+
+        /// <summary>Lists the timer's race logs; the one the operator picks is raced again on the current heat (while the race is reset).</summary>
+        private async Task ReplayLogAsync()
+        {
+            if (!ClientRaceController.IsReset)
+            {
+                return;
+            }
+
+            try
+            {
+                var courseId = ClientRaceController.CourseId;
+                var viewModel = await _dialogService.ShowDialogFromViewModelAsync(new ReplayLogViewModel(
+                    ClientRaceController.CurrentSession?.SessionNumber ?? 0, await TimerClient.GetLogFileNamesAsync(courseId)));
+                if (viewModel.Confirmed && viewModel.SelectedFile != null)
+                {
+                    await TimerClient.ReplayLogFileAsync(courseId, viewModel.SelectedFile);
+                }
+            }
+            catch (Exception e)
+            {
+                _logger.LogErrorWithCallerName(e);
+                await _dialogService.ShowErrorAsync(e.Message);
             }
         }
 
@@ -545,6 +625,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                     break;
                 case nameof(ClientRaceController.IsRunning):
                     ManualStartCommand.RaiseCanExecuteChanged();
+                    break;
+                case nameof(ClientRaceController.FinishedHeat) when ClientSettings.Instance.AutoPrintOnReset:
+                    _ = RaceDataViewModel.PrintFinishedRaceAsync(ClientRaceController, _commandService.ShowReportFromAutoCommand);
                     break;
             }
         }

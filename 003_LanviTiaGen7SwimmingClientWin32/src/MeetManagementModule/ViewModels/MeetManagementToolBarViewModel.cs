@@ -93,9 +93,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MeetManagementModule.ViewModels
 
         private void GoToRaceData()
         {
-            // prepare parameters
-            var parameters = new NavigationParameters { { "from", "MeetManagementView" } };
-            _regionManager.RequestNavigate("MainRegion", new Uri("RaceDataView", UriKind.Relative), parameters);
+            // As the main toolbar does: race data opens on the current meet and session.
+            _commandService.NavigateToRaceDataCommand.Execute(null);
         }
 
         private void GoToSettings()

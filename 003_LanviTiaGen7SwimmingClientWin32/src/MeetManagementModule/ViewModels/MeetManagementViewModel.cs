@@ -1,7 +1,9 @@
+using LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels;
 using LanviTia.Gen7.Swimming.ClientWin32.Services;
 using LanviTia.Gen7.Swimming.Common;
 using LanviTia.Gen7.Swimming.Common.Properties;
 using LanviTia.Gen7.Swimming.Common.BaseClasses;
+using LanviTia.Gen7.Swimming.WpfCommon.Controllers;
 using LanviTia.Gen7.Swimming.WpfCommon.PubSubEvents;
 using LanviTia.WpfHelpers;
 using LanviTia.WpfHelpers.BaseClasses;
@@ -19,7 +21,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MeetManagementModule.ViewModels
 {
     /// <summary>
     /// View model for the meet management screen; arriving here also fills the toolbar and quick
-    /// options regions.
+    /// options regions. While shown it prints the race just finished (Print current race).
     /// </summary>
     public class MeetManagementViewModel : ModelBase, INavigationAware
     {
@@ -27,11 +29,14 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MeetManagementModule.ViewModels
 
         public MeetManagementViewModel(IRegionManager regionManager,
             IEventAggregator eventAggregator,
-            CommandService commandService)
+            CommandService commandService,
+            ClientRaceController clientRaceController)
         {
             _regionManager = regionManager;
             _eventAggregator = eventAggregator;
             _commandService = commandService;
+            _printCurrentRaceCommand = new DelegateCommand<bool?>(_ =>
+                RaceDataViewModel.PrintFinishedRaceAsync(clientRaceController, commandService.ShowReportCommand));
         }
         #endregion Constructors
        
@@ -46,7 +51,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MeetManagementModule.ViewModels
         /// <inheritdoc />
         public void OnNavigatedFrom(NavigationContext navigationContext)
         {
-           
+            _commandService.PrintCurrentRaceCommand.UnregisterCommand(_printCurrentRaceCommand);
         }
 
         /// <inheritdoc />
@@ -58,6 +63,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MeetManagementModule.ViewModels
                 ("ToolBarRegion", new Uri("MeetManagementToolBar", UriKind.Relative), navigationContext.Parameters);
             // Quick options get no parameters.
             _regionManager.RequestNavigate("QuickOptionsRegion", new Uri("MeetManagementQuickOptionsView", UriKind.Relative));
+            _commandService.PrintCurrentRaceCommand.RegisterCommand(_printCurrentRaceCommand);
         }
 
         #endregion INavigationAware Methods
@@ -67,6 +73,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MeetManagementModule.ViewModels
         private readonly CommandService _commandService;
         private readonly IEventAggregator _eventAggregator;
         private readonly IRegionManager _regionManager;
+        private readonly DelegateCommand<bool?> _printCurrentRaceCommand;
 
         #endregion Member Variables
     }

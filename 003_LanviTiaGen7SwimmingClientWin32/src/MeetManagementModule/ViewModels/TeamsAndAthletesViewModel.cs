@@ -165,6 +165,7 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
             await TimerClient.AddAthleteAsync(new Athlete()
                                               {
                                                   FamilyName = results.FamilyName ,
+                                                  GivenName = results.GivenName ,
                                                   Team = SelectedTeam
                                               } , SelectedTeam.Id);
             await RefreshAthletes(SelectedTeam);
@@ -288,7 +289,7 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
     {
         try
         {
-            var vm = new AddEditAthleteViewModel(true) { FamilyName = SelectedAthlete.FamilyName };
+            var vm = new AddEditAthleteViewModel(true) { FamilyName = SelectedAthlete.FamilyName, GivenName = SelectedAthlete.GivenName };
             var results = await _dialogService.ShowDialogFromViewModelAsync<AddEditAthleteViewModel>(vm);
             if ( results.Confirmed is false )
             {
@@ -298,6 +299,7 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
             // The selected instance is changed before the server update. If the update fails, the
             // local object keeps the new name until the next refresh.
             SelectedAthlete.FamilyName = results.FamilyName;
+            SelectedAthlete.GivenName = results.GivenName;
             // With ConfigureAwait(false), the refresh can continue off the UI thread.
             // RefreshAthletes still marshals its collection changes through _execute.
             await TimerClient.UpdateAthleteAsync(SelectedAthlete).ConfigureAwait(false);

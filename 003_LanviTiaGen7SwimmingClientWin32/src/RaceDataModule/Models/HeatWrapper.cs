@@ -119,6 +119,9 @@ public class HeatWrapper : ModelBase, IDisposable
         Heat.SwimEvent = await TimerClient.GetSwimEventAsync(newHeat.SwimEventId);
         // The session comes from the current selection, not from the timer.
         Heat.SwimEvent.Session = raceDataViewModel.SelectedSession;
+        // The header follows the heat shown.
+        SwimEvent = Heat.SwimEvent;
+        RaisePropertyChanged(nameof(NumberDescriptionRoundRaceNumber));
 
         // Lanes from the previous heat are dropped before repopulating, header row included.
         LaneWrappers.Clear();

@@ -28,6 +28,7 @@ using LanviTia.Gen7.Swimming.Common.OtherModels;
 using LanviTia.Gen7.Swimming.Common.PubSubEvents;
 using LanviTia.Gen7.Swimming.MMConnections.Helpers;
 using LanviTia.Gen7.Swimming.WpfCommon;
+using LanviTia.Gen7.Swimming.WpfCommon.Controllers;
 using LanviTia.Gen7.Swimming.WpfCommon.Extensions;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
@@ -422,7 +423,7 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 	/// </summary>
 	public int NavigationDepth => 2;
 
-	private void AddReportParameters(ReportViewerData rvData) {
+	private static void AddReportParameters(ReportViewerData rvData) {
 		var asmFile = Assembly.GetExecutingAssembly()
 		                      .Location;
 		var versionInfo = FileVersionInfo.GetVersionInfo(asmFile);
@@ -849,13 +850,7 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 		}
 		else if (SelectedItem is SwimmingHeatTreeViewModel) {
 			try {
-				var data = HeatWrapper!.Heat.GetRaceSummaryData()
-				                       .ToList();
-
-				var wideReport = HeatWrapper.Heat.Lanes.Count(l => !l.IsTurnedOff && l.IsActive) > 10;
-
-				var reportName = $"{HeatWrapper.Heat.SwimEvent.EventNumber}) {HeatWrapper.Heat.DescriptionAndRound} - {Properties.Resources.Heat} {HeatWrapper.Heat.HeatNumber} ({Properties.Resources.Race}# {HeatWrapper.Heat.RaceNumber})";
-				ShowReport(data, reportName, wideReport);
+				_commandService.ShowReportCommand.Execute(CreateRaceReport(HeatWrapper!.Heat));
 			}
 			catch (Exception e) {
 				_logger.LogErrorWithCallerName(e);
@@ -1002,7 +997,40 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 	                        string                 reportName,
 	                        bool                   wideReport,
 	                        bool                   doPrintEvent = false,
-	                        bool                   printAllRaces = false) {
+	                        bool                   printAllRaces = false) =>
+		_commandService.ShowReportCommand.Execute(CreateReport(data, reportName, wideReport, doPrintEvent, printAllRaces));
+
+	/// <summary>
+	/// The report of one race, as Print current race shows it. The main and meet-management screens print the race just
+	/// finished with it too.
+	/// </summary>
+	internal static ReportViewerDataEx CreateRaceReport(SwimHeat heat) {
+		var data = heat.GetRaceSummaryData()
+		               .ToList();
+
+		var wideReport = heat.Lanes.Count(l => !l.IsTurnedOff && l.IsActive) > 10;
+
+		var reportName = $"{heat.SwimEvent.EventNumber}) {heat.DescriptionAndRound} - {Properties.Resources.Heat} {heat.HeatNumber} ({Properties.Resources.Race}# {heat.RaceNumber})";
+		return CreateReport(data, reportName, wideReport);
+	}
+
+	/// <summary>
+	/// Hands the report of the race finished before the last reset to show: ShowReportCommand (preview or print), or
+	/// ShowReportFromAutoCommand (printed at once). Nothing before any race.
+	/// </summary>
+	internal static async Task PrintFinishedRaceAsync(ClientRaceController race, CompositeCommand show) {
+		var heat = await race.GetFinishedRaceAsync();
+		if (heat != null) {
+			show.Execute(CreateRaceReport(heat));
+		}
+	}
+
+	/// <summary>The race summary report of the rows, in landscape when wide, as the report commands take it.</summary>
+	internal static ReportViewerDataEx CreateReport(IList<RaceSummaryData> data,
+	                                                string                 reportName,
+	                                                bool                   wideReport,
+	                                                bool                   doPrintEvent = false,
+	                                                bool                   printAllRaces = false) {
 		// The report flags tell the viewer whether this is a single race, a whole event or the
 		// whole session.
 		var reportViewerData = new ReportViewerDataEx(new ObjectDataSource {
@@ -1029,7 +1057,7 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 		}
 
 		AddReportParameters(reportViewerData);
-		_commandService.ShowReportCommand.Execute(reportViewerData);
+		return reportViewerData;
 	}
 
 	private void SortLanesByLaneNumber() {
