@@ -131,28 +131,69 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
             await Push(pushes);
         }
 
-        /// <summary>The course's current heat with its event and its lanes' splits (null when the course has no session's heat).</summary>
+        /// <summary>
+        /// The course's current heat with its event and its lanes' splits (null when the course has no session's heat; a heat
+        /// of id 0 with the session's id in its event when the course is on a session without heats).
+        /// </summary>
         public SwimHeat GetCurrentHeat(int courseId)
         {
             lock (_store.Sync)
             {
-                var heat = _store.FindHeat(Course(courseId).HeatId ?? 0);
-                return heat == null || _store.LooseEvents.Any(e => e.Id == heat.SwimEventId) ? null : CopyForPush(heat);
+                var race = Course(courseId);
+                var heat = _store.FindHeat(race.HeatId ?? 0);
+                if (heat == null || _store.LooseEvents.Any(e => e.Id == heat.SwimEventId))
+                {
+                    return race.SessionId == null ? null : new SwimHeat { SwimEvent = new SwimEvent { SessionId = race.SessionId.Value } };
+                }
+
+                return CopyForPush(heat);
             }
         }
 
-        /// <summary>Makes a heat (the first of the session, or the event's heat of that number) the course's current race.</summary>
-        public Task ChangeCurrentHeatAsync(int courseId, Func<SwimHeat> heatToRace) => ChangeAsync(courseId, (race, pushes) =>
+        /// <summary>
+        /// Makes a heat (the first of the session, or the event's heat of that number) the course's current race; a
+        /// session without heats (sessionId) becomes the course's session with no race.
+        /// </summary>
+        public Task ChangeCurrentHeatAsync(int courseId, Func<SwimHeat> heatToRace, int sessionId = 0) => ChangeAsync(courseId, (race, pushes) =>
         {
             if (race.IsRunning || race.IsFinished)
             {
                 throw new HubException("The race is not reset.");
             }
 
-            var heat = heatToRace() ?? throw new HubException("No such heat.");
-            race.HeatId = heat.Id;
+            var heat = heatToRace();
+            if (heat == null && _store.FindSession(sessionId) != null)
+            {
+                (race.HeatId, race.SessionId) = (null, sessionId);
+                pushes.Add((nameof(CurrentRaceChangedEvent), GetCurrentHeat(courseId)));
+                return;
+            }
+
+            race.HeatId = (heat ?? throw new HubException("No such heat.")).Id;
+            race.SessionId = null;
             AddRaceChanged(heat, pushes);
         });
+
+        /// <summary>The courses that have a race or a session, and whether their race runs or has finished.</summary>
+        public Dictionary<int, bool> CoursesInUse()
+        {
+            lock (_store.Sync)
+            {
+                return _courses.Where(c => c.Value.HeatId != null || c.Value.SessionId != null)
+                    .ToDictionary(c => c.Key, c => c.Value.IsRunning || c.Value.IsFinished);
+            }
+        }
+
+        /// <summary>The course's session: its heat's, or the session without heats it is on (null: none).</summary>
+        public Session CurrentSession(int courseId)
+        {
+            lock (_store.Sync)
+            {
+                var race = Course(courseId);
+                var eventId = _store.FindHeat(race.HeatId ?? 0)?.SwimEventId;
+                return _store.Sessions.FirstOrDefault(s => s.Id == race.SessionId || s.Events.Any(e => e.Id == eventId));
+            }
+        }
 
         /// <summary>A start that came after the finish starts the next race, timed from that start.</summary>
         public async Task ResolveUnexpectedStartAsync(UnexpectedStartInfo info)
@@ -411,6 +452,9 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
             public TimeSpan Offset { get; set; }
 
             public int? HeatId { get; set; }
+
+            /// <summary>The session the course is on while it has no heat (null when it has one).</summary>
+            public int? SessionId { get; set; }
 
             public bool IsFinished { get; set; }
 

@@ -79,7 +79,11 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
 
         public async Task UpdateSessionSettingsAsync(UpdateSessionSettingsInfo info)
         {
-            Change(() => _store.FindSession(info.SessionId)?.Settings = info.Settings);
+            Change(() =>
+            {
+                info.Settings.Id = info.SessionId;
+                _store.FindSession(info.SessionId)?.Settings = info.Settings;
+            });
             await Clients.All.SendAsync(nameof(SessionSettingsChangedEvent), new SessionSettingsChangedEventInfo(info.CourseId, info.SessionId));
         }
 
@@ -117,6 +121,7 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
                             var known = session.Events.FirstOrDefault(e => e.Id == update.Id && e.Id != 0);
                             update.SessionId = session.Id;
                             update.Heats = known?.Heats ?? update.Heats;
+                            update.Heats.ForEach(h => Shape(h, update));
                             if (update.Heats.Count == 0)
                             {
                                 update.Heats.Add(NewHeat(update, 1, session.Settings.LanesInPool));
@@ -202,9 +207,9 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
         {
             switch (info.TimingEventType)
             {
-                case TimingEventType.BackupA: lane.BackupATime = info.Time; break;
-                case TimingEventType.BackupB: lane.BackupBTime = info.Time; break;
-                case TimingEventType.BackupC: lane.BackupCTime = info.Time; break;
+                case TimingEventType.BackupFinish: lane.BackupATime = info.Time; break;
+                case TimingEventType.BackupFinish2: lane.BackupBTime = info.Time; break;
+                case TimingEventType.BackupFinish3: lane.BackupCTime = info.Time; break;
                 case TimingEventType.StartReaction: lane.StartReaction = info.Time; break;
                 default: lane.OfficialFinishTime = info.Time; break;
             }
@@ -318,14 +323,22 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
         /// <summary>A heat of the event with the pool's lanes, all in use.</summary>
         public static SwimHeat NewHeat(SwimEvent swimEvent, int heatNumber, int lanesInPool)
         {
-            var lengths = swimEvent.PoolLength > 0 ? Math.Max(1, swimEvent.Distance / swimEvent.PoolLength) : 1;
-            var heat = new SwimHeat
-            {
-                HeatNumber = heatNumber, Lengths = lengths, IsRelay = swimEvent.IsRelay, PoolLength = swimEvent.PoolLength,
-                PoolUnit = swimEvent.PoolUnit, RaceOptions = swimEvent.RaceOptions, FinishEnd = TimingEventEnd.NearEnd,
-                StartEnd = lengths % 2 == 0 ? TimingEventEnd.NearEnd : TimingEventEnd.FarEnd
-            };
+            var heat = Shape(new SwimHeat { HeatNumber = heatNumber }, swimEvent);
             heat.Lanes.AddRange(Enumerable.Range(1, Math.Max(1, lanesInPool)).Select(n => new Lane(n) { IsActive = true }));
+            return heat;
+        }
+
+        /// <summary>Gives the heat the event's race: its lengths, pool, relay and options, and the ends it starts and finishes at.</summary>
+        private static SwimHeat Shape(SwimHeat heat, SwimEvent swimEvent)
+        {
+            var lengths = swimEvent.PoolLength > 0 ? Math.Max(1, swimEvent.Distance / swimEvent.PoolLength) : 1;
+            heat.Lengths = lengths;
+            heat.IsRelay = swimEvent.IsRelay;
+            heat.PoolLength = swimEvent.PoolLength;
+            heat.PoolUnit = swimEvent.PoolUnit;
+            heat.RaceOptions = swimEvent.RaceOptions;
+            heat.FinishEnd = TimingEventEnd.NearEnd;
+            heat.StartEnd = lengths % 2 == 0 ? TimingEventEnd.NearEnd : TimingEventEnd.FarEnd;
             return heat;
         }
 

@@ -25,12 +25,14 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
     public partial class TimerHub : Hub
     {
         private const int CourseCount = SwimmingSettings.MaxCourses;
+        private readonly InputService _inputs;
         private readonly PaceClockService _paceClock;
         private readonly RaceService _race;
         private readonly TimerStore _store;
 
-        public TimerHub(TimerStore store, RaceService race, PaceClockService paceClock)
+        public TimerHub(TimerStore store, RaceService race, PaceClockService paceClock, InputService inputs)
         {
+            _inputs = inputs;
             _store = store;
             _race = race;
             _paceClock = paceClock;
@@ -55,11 +57,17 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
         public List<Gen7DeviceNode> GetConnectedDevicesAsync() =>
             new() { new Gen7DeviceNode { ProductType = ProductTypeGen7.Gen7Server, FirmwareVersion = Version, FirmwareSemanticVersion = Version.ToString(3) } };
 
-        public SystemCourseStatus GetSystemCourseStatusAsync() => new()
+        /// <summary>The courses with a race or session count as connected (the demo meet's two), those racing as active.</summary>
+        public SystemCourseStatus GetSystemCourseStatusAsync()
         {
-            MaxSimultaneousCourses = CourseCount,
-            CourseStatus = Enumerable.Range(1, CourseCount).Select(c => new CourseStatus { CourseId = c, IsActive = c == 1, IsConnected = c == 1 }).ToList()
-        };
+            var inUse = _race.CoursesInUse();
+            return new()
+            {
+                MaxSimultaneousCourses = CourseCount,
+                CourseStatus = Enumerable.Range(1, CourseCount)
+                    .Select(c => new CourseStatus { CourseId = c, IsActive = inUse.GetValueOrDefault(c), IsConnected = inUse.ContainsKey(c) }).ToList()
+            };
+        }
 
         public bool GetRaceRunningStatusAsync() => _race.IsAnyRaceRunning;
 
@@ -68,7 +76,11 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
         public Task SimulatorInjectStartAsync(SimulatorInjectStartInfo info) =>
             info.StartSignal ? _race.StartAsync(info.CourseId, info.StartEnd, info.MmClockTime) : Task.CompletedTask;
 
-        public Task SimulatorInjectEventAsync(SimulatorInjectEventInfo info) => _race.InjectEventAsync(info);
+        public Task SimulatorInjectEventAsync(SimulatorInjectEventInfo info)
+        {
+            _inputs.Press(info);
+            return _race.InjectEventAsync(info);
+        }
 
         /// <summary>The operator's manual start (the client's ManualStartEvent).</summary>
         public Task ManualStartAsync(int courseId) => _race.StartAsync(courseId, TimingEventEnd.Course, null);
@@ -79,7 +91,7 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
         public SwimHeat GetCurrentSwimHeatAsync(int courseId) => _race.GetCurrentHeat(courseId);
 
         public Task ChangeCurrentSessionAsync(int courseId, int sessionId) => _race.ChangeCurrentHeatAsync(courseId, () =>
-            _store.FindSession(sessionId)?.Events.OrderBy(e => e.Order).SelectMany(e => e.Heats.OrderBy(h => h.HeatNumber)).FirstOrDefault());
+            _store.FindSession(sessionId)?.Events.OrderBy(e => e.Order).SelectMany(e => e.Heats.OrderBy(h => h.HeatNumber)).FirstOrDefault(), sessionId);
 
         public Task ChangeCurrentEventHeatAsync(int courseId, int swimEventId, int heatNumber) =>
             _race.ChangeCurrentHeatAsync(courseId, () => _store.FindEvent(swimEventId)?.Heats.FirstOrDefault(h => h.HeatNumber == heatNumber));
@@ -187,9 +199,9 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
 
         public int GetCurrentSerialCourseConfigAsync(GetCurrentCourseSerialCourseConfigInfo info) => 0;
 
-        public List<LaneInputDetectionStatus> GetLaneDetectionStatusAsync(int courseId) => new();
+        public List<LaneInputDetectionStatus> GetLaneDetectionStatusAsync(int courseId) => _inputs.DetectLanes(courseId);
 
-        public FlashSpeedlightSegmentResult FlashSpeedlightSegmentAsync(byte segmentId) => Acknowledge(new FlashSpeedlightSegmentResult());
+        public FlashSpeedlightSegmentResult FlashSpeedlightSegmentAsync(byte segmentId) => _inputs.FlashSegment(segmentId);
 
         public async Task ClearAdcLaneAsync(ClearAdcLaneInfo info)
         {
@@ -207,9 +219,9 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
 
         public void RefreshStartNodePlugStatesAsync(int courseId) => Acknowledge(courseId);
 
-        public void StartAdcStreamsAsync(StartAdcStreamsInfo info) => Acknowledge(info, $"AdcStreams:{info.CourseId}");
+        public void StartAdcStreamsAsync(StartAdcStreamsInfo info) => _inputs.StartStreams(info);
 
-        public void StopAdcStreamsAsync(StopAdcStreamsInfo info) => Acknowledge<object>(null, $"AdcStreams:{info.CourseId}");
+        public void StopAdcStreamsAsync(StopAdcStreamsInfo info) => _inputs.StopStreams(info.CourseId);
 
         public void StartStepResponseAsync(StartStepResponseInfo info) => Acknowledge(info);
 

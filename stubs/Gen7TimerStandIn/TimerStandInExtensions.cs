@@ -14,6 +14,7 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
         {
             services.AddSingleton<TimerStore>();
             services.AddSingleton<PaceClockService>();
+            services.AddSingleton<InputService>();
             services.AddSingleton(provider =>
             {
                 var race = ActivatorUtilities.CreateInstance<RaceService>(provider);
@@ -27,7 +28,10 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
             return services;
         }
 
-        /// <summary>A meet of four teams with one session of individual and relay events, two heats each; its first heat is current.</summary>
+        /// <summary>
+        /// A meet of four teams with one session of individual and relay events, two heats each, raced on two courses: the
+        /// first heat of the first event on course 1, of the second on course 2.
+        /// </summary>
         private static void SeedDemoMeet(TimerStore store, RaceService race)
         {
             lock (store.Sync)
@@ -89,6 +93,7 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
                 }
 
                 race.SetCurrentHeat(1, session.Events[0].Heats[0].Id);
+                race.SetCurrentHeat(2, session.Events[1].Heats[0].Id);
             }
         }
     }

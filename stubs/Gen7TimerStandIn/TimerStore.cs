@@ -92,6 +92,7 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
                     break;
                 case Session session:
                     session.Id = session.Id == 0 ? NextId() : session.Id;
+                    WholeSettings(session);
                     session.Events.ForEach(e => { e.SessionId = session.Id; AssignIds(e); });
                     break;
                 case SwimEvent swimEvent:
@@ -155,12 +156,38 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
                     break;
                 case Lane lane:
                     lane.SplitTimes = Keep(lane.SplitTimes, includes, nameof(Lane.SplitTimes));
+                    lane.RelayAthletes.ForEach(r => r.Athlete = FindAthlete(r.AthleteId));
+                    lane.Athlete = FindAthlete(lane.AthleteId);
+                    var laneTeam = FindTeam((lane.Athlete ?? lane.RelayAthletes.FirstOrDefault()?.Athlete)?.TeamId ?? 0);
+                    lane.Team = laneTeam == null ? null : new Team { Id = laneTeam.Id, SwimMeetId = laneTeam.SwimMeetId, FullName = laneTeam.FullName, Abbreviation = laneTeam.Abbreviation };
                     break;
                 case Team team:
                     team.Athletes = Keep(team.Athletes, includes, nameof(Team.Athletes));
                     break;
             }
         }
+
+        /// <summary>
+        /// The session's settings carry its id, one lane set-up per course and scoreboard mappings: the timer's
+        /// defaults for those it came without.
+        /// </summary>
+        private void WholeSettings(Session session)
+        {
+            var defaults = Settings.GetSessionSpecificCopy();
+            session.Settings.Id = session.Id;
+            if (session.Settings.PerCourseLaneMappings.Count == 0)
+            {
+                session.Settings.PerCourseLaneMappings = defaults.PerCourseLaneMappings;
+            }
+
+            if (session.Settings.ScoreboardMappings.Count == 0)
+            {
+                session.Settings.ScoreboardMappings = defaults.ScoreboardMappings;
+            }
+        }
+
+        /// <summary>A copy of the athlete (null when not known).</summary>
+        private Athlete FindAthlete(int? athleteId) => Copy(Teams.SelectMany(t => t.Athletes).FirstOrDefault(a => a.Id == athleteId));
 
         private List<TItem> Keep<TItem>(List<TItem> items, string[] includes, string navigation)
         {

@@ -44,6 +44,12 @@ namespace LanviTia.Gen7.Swimming.Common.DatabaseModels
 
         public List<RelayAthlete> RelayAthletes { get; set; } = new();
 
+        /// <summary>The athlete of AthleteId, as the timer sends the lane.</summary>
+        public Athlete Athlete { get; set; }
+
+        /// <summary>The team of the lane's athlete or relay (without its athletes), as the timer sends the lane.</summary>
+        public Team Team { get; set; }
+
         public TimeSpan? StartReaction { get => _startReaction; set => SetProperty(ref _startReaction, value); }
 
         public TimeSpan? OfficialFinishTime { get => _officialFinishTime; set => SetProperty(ref _officialFinishTime, value); }

@@ -7,9 +7,7 @@ namespace LanviTia.Gen7.Swimming.Common.DatabaseModels
     {
         public int? AthleteId { get; set; }
 
-        /// <summary>The athlete, looked up by the client.</summary>
-        [System.Text.Json.Serialization.JsonIgnore]
-        [Newtonsoft.Json.JsonIgnore]
+        /// <summary>The athlete, as the timer sends the lane, or looked up by the client.</summary>
         public Athlete Athlete { get; set; }
     }
 }

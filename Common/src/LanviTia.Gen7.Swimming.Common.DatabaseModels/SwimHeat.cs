@@ -81,7 +81,8 @@ namespace LanviTia.Gen7.Swimming.Common.DatabaseModels
         /// <summary>
         /// One race summary report row per lane that is active and not turned off, in lane order,
         /// with times at the heat's resolution. Meet and event come from SwimEvent (and its
-        /// Session.SwimMeet) when they are set; the name is the family names of the relay swimmers looked up.
+        /// Session.SwimMeet) when they are set; the name is the lane's athlete's, or the family names of the relay
+        /// swimmers, the team the lane's.
         /// </summary>
         public List<RaceSummaryData> GetRaceSummaryData()
         {
@@ -100,7 +101,8 @@ namespace LanviTia.Gen7.Swimming.Common.DatabaseModels
                     : l.IsNoShow ? Resources.NoShowAbbrev
                     : l.IsExhibition ? Resources.ExhibitionAbbrev
                     : l.Place?.ToString() ?? string.Empty,
-                Name = string.Join(", ", l.RelayAthletes.Where(r => r.Athlete != null).Select(r => r.Athlete.FamilyName)),
+                Name = l.Athlete?.FormattedName ?? string.Join(", ", l.RelayAthletes.Where(r => r.Athlete != null).Select(r => r.Athlete.FamilyName)),
+                Team = l.Team?.Abbreviation,
                 FinalTime = Time(l.OfficialFinishTime),
                 BackupTimes = string.Join(" / ", new[] { l.BackupATime, l.BackupBTime, l.BackupCTime }.Where(t => t.HasValue).Select(Time)),
                 Splits = string.Join(" ", l.SplitTimes.Where(s => !s.DisregardThisSplit && s.Length != int.MaxValue)

@@ -4,6 +4,7 @@ using LanviTia.CommonData.Enums;
 using LanviTia.Gen7.Swimming.Common.BaseClasses;
 using LanviTia.Gen7.Swimming.Common.DatabaseModels;
 using LanviTia.Gen7.Swimming.Common.Enums;
+using LanviTia.Gen7.Swimming.Common.Helpers;
 using LanviTia.Gen7.Swimming.WpfCommon.Services.ClientOptions;
 
 namespace LanviTia.Gen7.Swimming.Common.Settings
@@ -279,8 +280,8 @@ namespace LanviTia.Gen7.Swimming.Common.Settings
 
         public string DefaultScoreboardSingleLineModuleListString { get => _defaultScoreboardSingleLineModuleListString; set => SetProperty(ref _defaultScoreboardSingleLineModuleListString, value); }
 
-        /// <summary>The default scoreboard channel mappings.</summary>
-        public ObservableCollection<ScoreboardMapping> ScoreboardMappings { get; set; } = new();
+        /// <summary>The default scoreboard channel mappings (at first the standard layout).</summary>
+        public ObservableCollection<ScoreboardMapping> ScoreboardMappings { get; set; } = new(ScoreboardDefaults.DefaultMappings);
 
         /// <summary>New session settings holding these defaults, with the same lane set-up for every course.</summary>
         public SessionSettings GetSessionSpecificCopy()

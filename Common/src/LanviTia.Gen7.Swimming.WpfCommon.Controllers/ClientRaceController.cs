@@ -241,6 +241,13 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Controllers
                     CurrentEvent = null;
                 }
 
+                // A heat without id: the session has no heat to race yet, the screen shows it empty.
+                if (heat.Id == 0)
+                {
+                    Clear();
+                    return;
+                }
+
                 var swimEvent = Events.FirstOrDefault(e => e.Id == heat.SwimEventId) ?? heat.SwimEvent;
                 if (CurrentEvent?.Id != swimEvent?.Id || Heats.All(h => h.Id != heat.Id))
                 {

@@ -11,7 +11,10 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Interfaces
     /// </summary>
     public interface ITimerRaceFunctions
     {
-        /// <summary>The heat the course is on, with its SwimEvent and its Lanes (with SplitTimes); null when the course has no session.</summary>
+        /// <summary>
+        /// The heat the course is on, with its SwimEvent and its Lanes (with SplitTimes); null when the course has no session,
+        /// a heat of id 0 with only its SwimEvent's SessionId when the session has no heat.
+        /// </summary>
         Task<SwimHeat> GetCurrentSwimHeatAsync(int courseId);
 
         /// <summary>Makes a session the course's current one (at its first event and heat).</summary>
