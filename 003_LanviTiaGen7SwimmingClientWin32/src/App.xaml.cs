@@ -86,6 +86,15 @@ namespace LanviTia.Gen7.Swimming.ClientWin32
         }
 
         /// <inheritdoc />
+        protected override System.Windows.Window CreateShell()
+        {
+            // Made at start, before the shell's view model starts the timer connection, so that it refreshes the
+            // licence on every connection.
+            _ = Container.Resolve<ILicensingService>();
+            return base.CreateShell();
+        }
+
+        /// <inheritdoc />
         protected override void InitializeShell(System.Windows.Window shell)
         {
             base.InitializeShell(shell);
@@ -103,8 +112,6 @@ namespace LanviTia.Gen7.Swimming.ClientWin32
         protected override void OnInitialized()
         {
             base.OnInitialized();
-            // Made at start, before the timer connection is made, so that it refreshes the licence on every connection.
-            _ = Container.Resolve<ILicensingService>();
 
             // This runs after module initialization, so views registered by modules can be found
             // when navigating MainRegion.

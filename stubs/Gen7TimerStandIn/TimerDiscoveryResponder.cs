@@ -1,5 +1,6 @@
-// The timer's answer to the clients' search for timers on the local network (their "auto" server mode).
+// Stand-in for the timer's hardware side: the timer's answer to the clients' search for timers on the local network (their "auto" server mode).
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
@@ -12,7 +13,8 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
 {
     /// <summary>
     /// Answers a datagram holding the hub path on the discovery port with the address the server's hub listens on.
-    /// Several servers on one machine share the port; where it cannot be had, the server runs without answering.
+    /// Several servers on one machine share the port; where it cannot be had, the server runs without answering. A hub
+    /// that listens on this machine only (a loopback address) answers only requests from this machine.
     /// </summary>
     public sealed class TimerDiscoveryResponder : BackgroundService
     {
@@ -45,7 +47,8 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
                 {
                     var request = await udp.ReceiveAsync(stoppingToken);
                     var address = _server.Features.Get<IServerAddressesFeature>()?.Addresses.FirstOrDefault();
-                    if (address != null && Encoding.UTF8.GetString(request.Buffer) == HubTimerClient.HubPath)
+                    if (address != null && Encoding.UTF8.GetString(request.Buffer) == HubTimerClient.HubPath
+                        && (!(Uri.TryCreate(address, UriKind.Absolute, out var uri) && uri.IsLoopback) || IsThisMachine(request.RemoteEndPoint.Address)))
                     {
                         await udp.SendAsync(Encoding.UTF8.GetBytes(address), request.RemoteEndPoint, stoppingToken);
                     }
@@ -56,5 +59,9 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
                 }
             }
         }
+
+        /// <summary>Whether a request came from this machine: from a loopback address or one of its own.</summary>
+        private static bool IsThisMachine(IPAddress address) => IPAddress.IsLoopback(address)
+            || NetworkInterface.GetAllNetworkInterfaces().Any(n => n.GetIPProperties().UnicastAddresses.Any(a => a.Address.Equals(address)));
     }
 }

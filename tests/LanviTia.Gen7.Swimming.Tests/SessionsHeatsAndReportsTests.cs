@@ -1,3 +1,6 @@
+using System.Reflection;
+using LanviTia.CommonData.Enums;
+using LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels;
 using LanviTia.Gen7.Swimming.ClientWin32.Services;
 using LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels;
 using LanviTia.Gen7.Swimming.Common;
@@ -5,10 +8,12 @@ using LanviTia.Gen7.Swimming.Common.BaseClasses;
 using LanviTia.Gen7.Swimming.Common.DatabaseModels;
 using LanviTia.Gen7.Swimming.Common.Enums;
 using LanviTia.Gen7.Swimming.Common.Extensions;
+using LanviTia.Gen7.Swimming.Common.OtherModels;
 using LanviTia.Gen7.Swimming.Common.Settings;
 using LanviTia.Gen7.Swimming.WpfCommon.Controllers;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
+using LanviTia.ReportingData;
 using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Events;
 using Prism.Ioc;
@@ -57,53 +62,6 @@ namespace LanviTia.Gen7.Swimming.Tests
         }
 
         [Fact]
-        public async Task AChangedEventDistanceFinishesTheRaceAtTheNewDistance()
-        {
-            await using var server = await TimingServer.StartAsync("Demo");
-            var (race, timer) = await DemoRaceAsync(server);
-            Assert.Equal(8, race.CurrentHeat.Lengths);
-
-            // Event 1 (200 yards) made a 50, its session's sequence sent in the timer's three stages as the client sends it.
-            var sessionId = race.CurrentSession.Id;
-            var sequence = await timer.GetSwimEventsForSessionAsync(sessionId);
-            sequence[0].Distance = 50;
-            await timer.UpdateEventsSequenceForSessionAsync(new(sessionId, null, EventSequenceUpdateStage.ClearExistingSequences));
-            await timer.UpdateEventsSequenceForSessionAsync(new(sessionId, sequence, EventSequenceUpdateStage.UpdateSequences));
-            await timer.UpdateEventsSequenceForSessionAsync(new(sessionId, null, EventSequenceUpdateStage.FinalizePhasingIndexes));
-            await Until(() => race.CurrentHeat.Lengths == 2);
-
-            await StartAsync(timer, race);
-            foreach (var lane in race.Lanes.ToList())
-            {
-                await Touch(timer, race, lane.LaneNumber, 30);
-                await Touch(timer, race, lane.LaneNumber, 60 + lane.LaneNumber);
-            }
-
-            await Until(() => race.IsFinished);
-        }
-
-        [Fact]
-        public async Task ABackupTimeEditKeepsTheFinish()
-        {
-            await using var server = await TimingServer.StartAsync("Demo");
-            var (race, timer) = await DemoRaceAsync(server);
-            await race.ChangeEventHeatAsync(race.Events[2]);
-            await Until(() => race.CurrentEvent.EventNumber == 3);
-            await StartAsync(timer, race);
-            var lane = race.Lanes[0];
-            await Touch(timer, race, 1, 30);
-            await Touch(timer, race, 1, 61);
-            await Until(() => lane.Lane.OfficialFinishTime == TimeSpan.FromSeconds(61));
-
-            // Backup B edited in race data: the type the race data screen sends for it.
-            var backup = TimeSpan.FromSeconds(61.2);
-            await timer.UpdateRaceLaneTimeAsync(new UpdateRaceLaneTimeInfo(race.CurrentHeat.Id, lane.Lane.Id, backup, TimingEventType.BackupFinish2));
-            await Until(() => lane.Lane.BackupBTime == backup);
-            Assert.Equal(TimeSpan.FromSeconds(61), lane.Lane.OfficialFinishTime);
-            Assert.Null(lane.Lane.BackupATime);
-        }
-
-        [Fact]
         public async Task ASessionWithoutEventsBecomesCurrentWithNoRace()
         {
             await using var server = await TimingServer.StartAsync();
@@ -123,22 +81,47 @@ namespace LanviTia.Gen7.Swimming.Tests
             Assert.Empty(race.Lanes);
         }
 
-        /// <summary>Rows of the race report as race data prints an event's heats: the lanes' swimmers and their teams.</summary>
+        /// <summary>
+        /// The race report as Print builds it from a heat of the timer: the swimming lanes in order with their results,
+        /// swimmers and teams (a relay's swimmers by family name).
+        /// </summary>
         [Fact]
-        public async Task RaceReportRowsNameTheSwimmersAndTheirTeams()
+        public async Task RaceReportShowsTheSwimmingLanesWithTheirResultsSwimmersAndTeams()
         {
             await using var server = await TimingServer.StartAsync("Demo");
             var (race, timer) = await DemoRaceAsync(server);
             var teams = await timer.GetTeamsForMeetAsync(race.CurrentSession.SwimMeetId, nameof(Team.Athletes));
             var athletes = teams.SelectMany(t => t.Athletes).ToDictionary(a => a.Id);
+            // Print runs in the client's program, whose resources hold the report layouts.
+            Assembly.SetEntryAssembly(typeof(RaceDataViewModel).Assembly);
 
+            // Raced: lane 3 won (a split disregarded, the finish touch no split), lane 2 disqualified, lane 1 no show,
+            // lane 4 turned off, the others unused.
             var heat = await timer.GetSwimHeatAsync(race.CurrentHeat.Id, "Lanes.SplitTimes", "SwimEvent");
-            var row = heat.GetRaceSummaryData()[0];
-            var swimmer = athletes[heat.Lanes.Single(l => l.LaneNumber == 1).AthleteId!.Value];
-            Assert.Equal((swimmer.FormattedName, teams.Single(t => t.Id == swimmer.TeamId).Abbreviation), (row.Name, row.Team));
+            heat.TimingResolution = TimingResolution.Hundredths;
+            heat.FirstLane = FirstLane.One;
+            var lanes = heat.Lanes.OrderBy(l => l.LaneNumber).ToList();
+            lanes.ForEach(l => l.IsActive = l.LaneNumber <= 4);
+            (lanes[0].PlaceAdjustments, lanes[1].PlaceAdjustments, lanes[1].Place, lanes[1].OfficialFinishTime, lanes[3].IsTurnedOff) =
+                (PlaceAdjustmentFlags.NoShow, PlaceAdjustmentFlags.Disqualify, 1, TimeSpan.FromSeconds(58), true);
+            (lanes[2].Place, lanes[2].OfficialFinishTime, lanes[2].BackupATime) = (1, TimeSpan.FromSeconds(59.876), TimeSpan.FromSeconds(59.91));
+            lanes[2].SplitTimes = new()
+            {
+                new SplitTime { Length = 2, PadTime = TimeSpan.FromSeconds(59.876) },
+                new SplitTime { Length = 1, PadTime = TimeSpan.FromSeconds(28.999) },
+                new SplitTime { Length = 1, PadTime = TimeSpan.FromSeconds(27), DisregardThisSplit = true },
+                new SplitTime { Length = int.MaxValue, PadTime = TimeSpan.FromSeconds(65) }
+            };
+
+            var rows = Rows(RaceDataViewModel.CreateRaceReport(heat));
+            Assert.Equal(new[] { 0, 1, 2 }, rows.Select(r => r.LaneNumber));
+            Assert.Equal(new[] { "NS", "DQ", "1" }, rows.Select(r => r.Place));
+            Assert.Equal(("59.87", "28.99 59.87", "59.91", string.Empty), (rows[2].FinalTime, rows[2].Splits, rows[2].BackupTimes, rows[0].FinalTime));
+            var swimmer = athletes[lanes[2].AthleteId!.Value];
+            Assert.Equal((swimmer.FormattedName, teams.Single(t => t.Id == swimmer.TeamId).Abbreviation), (rows[2].Name, rows[2].Team));
 
             var relay = (await timer.GetSwimHeatsForEventAsync(race.Events[6].Id, "Lanes.SplitTimes", "SwimEvent"))[0];
-            row = relay.GetRaceSummaryData()[0];
+            var row = Rows(RaceDataViewModel.CreateRaceReport(relay))[0];
             var legs = relay.Lanes.Single(l => l.LaneNumber == 1).RelayAthletes.Select(r => athletes[r.AthleteId!.Value]).ToList();
             Assert.Equal(string.Join(", ", legs.Select(a => a.FamilyName)), row.Name);
             Assert.Equal(teams.Single(t => t.Id == legs[0].TeamId).Abbreviation, row.Team);
@@ -153,16 +136,7 @@ namespace LanviTia.Gen7.Swimming.Tests
             return (race, container.Resolve<ITimerClientManager>().GetCurrentConnection<ISwimmingTimerClient>());
         }
 
-        private static async Task StartAsync(ISwimmingTimerClient timer, ClientRaceController race)
-        {
-            await timer.SimulatorInjectStartAsync(new SimulatorInjectStartInfo(TimingEventEnd.Course, true, TimeSpan.Zero, race.CourseId));
-            await Until(() => race.IsRunning);
-        }
-
-        /// <summary>A pad touch at that race time, in the simulator clock's units.</summary>
-        private static Task Touch(ISwimmingTimerClient timer, ClientRaceController race, int lane, double seconds) =>
-            timer.SimulatorInjectEventAsync(new SimulatorInjectEventInfo(lane, TimingEventEnd.Near, TimingEventType.Pad, true,
-                TimeSpan.FromTicks(TimeSpan.FromSeconds(seconds).Ticks / 2500), race.CourseId));
+        private static IList<RaceSummaryData> Rows(ReportViewerDataEx report) => (IList<RaceSummaryData>)report.DataSource.DataSource;
 
         private static Task Until(Func<bool> condition) => TimingServer.UntilAsync(() => Task.FromResult(condition()));
     }

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels;
 using LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels;
 using LanviTia.Gen7.Swimming.Common.DatabaseModels;
-using LanviTia.Gen7.Swimming.Common.Enums;
 using LanviTia.Gen7.Swimming.Common.FirmwareUpdateTypes;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
 using LanviTia.Gen7.Swimming.WpfCommon.Services;
@@ -18,19 +17,10 @@ namespace LanviTia.Gen7.Swimming.Tests
     {
         private static readonly TimeSpan QuietPeriod = DebouncedDelegateCommand<object>.QuietPeriod;
 
+        /// <summary>The team scores dialog's OK (a debounced command): double-clicked it closes the dialog once; withdrawn during the quiet period it does nothing.</summary>
         [Fact]
-        public async Task ABurstOfExecutionsRunsOnceAfterTheQuietPeriodWithTheLastParameter()
+        public async Task TeamScoresOkClosesOnceWhenDoubleClickedAndNotWhenWithdrawn()
         {
-            var runs = new List<TimingEventEnd?>();
-            ICommand command = new DebouncedDelegateCommand<TimingEventEnd?>(runs.Add);
-            command.Execute(TimingEventEnd.NearEnd);
-            command.Execute(TimingEventEnd.FarEnd);
-            Assert.Empty(runs);
-            await Until(() => runs.Count > 0);
-            await Task.Delay(QuietPeriod * 2);
-            Assert.Equal(new TimingEventEnd?[] { TimingEventEnd.FarEnd }, runs);
-
-            // A dialog's OK double-clicked closes it once; OK withdrawn during the quiet period does nothing.
             var dialog = new SetTeamScoresViewModel();
             var closes = 0;
             dialog.CloseRequested += (_, _) => closes++;

@@ -779,18 +779,23 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             CheckForUpdatesAsync(false);
         }
 
+        /// <inheritdoc />
+        protected override bool IsWhatsNewHidden => ClientAskedQuestions.Instance.GetSetting<bool?>(HideWhatsNewKey) == true;
+
+        // The key is built from the version parts. With a patch number above 900 the major is
+        // raised by one and the minor lowered by one; above 800 the minor is raised by one.
+        // Otherwise the key uses the version's own major and minor. For major 7, minor 2:
+        // patch 950 gives "HideWhatsNew_8_1_0", patch 850 gives "HideWhatsNew_7_3_0", and
+        // patch 5 gives "HideWhatsNew_7_2_0".
+        private static string HideWhatsNewKey =>
+            $"HideWhatsNew_{(SwimmingConstants.Version.PatchVersion > 900 ? SwimmingConstants.Version.MajorVersion + 1 : SwimmingConstants.Version.MajorVersion)}_{(SwimmingConstants.Version.PatchVersion > 900 ? SwimmingConstants.Version.MinorVersion - 1 : SwimmingConstants.Version.PatchVersion > 800 ? SwimmingConstants.Version.MinorVersion + 1 : SwimmingConstants.Version.MinorVersion)}_{0}";
+
         protected override void ShowWhatsNew(bool allowHide)
         {
             // Returns only when a client exists and reports that it is not connected. A null
             // client falls through and the dialog still shows.
             if (TimerClient?.IsConnected == false) return;
-            // The key is built from the version parts. With a patch number above 900 the major is
-            // raised by one and the minor lowered by one; above 800 the minor is raised by one.
-            // Otherwise the key uses the version's own major and minor. For major 7, minor 2:
-            // patch 950 gives "HideWhatsNew_8_1_0", patch 850 gives "HideWhatsNew_7_3_0", and
-            // patch 5 gives "HideWhatsNew_7_2_0".
-            _hideWhatsNewSetting =
-                $"HideWhatsNew_{(SwimmingConstants.Version.PatchVersion > 900 ? SwimmingConstants.Version.MajorVersion + 1 : SwimmingConstants.Version.MajorVersion)}_{(SwimmingConstants.Version.PatchVersion > 900 ? SwimmingConstants.Version.MinorVersion - 1 : SwimmingConstants.Version.PatchVersion > 800 ? SwimmingConstants.Version.MinorVersion + 1 : SwimmingConstants.Version.MinorVersion)}_{0}";
+            _hideWhatsNewSetting = HideWhatsNewKey;
             var key = _hideWhatsNewSetting;
             var whatsNewViewModel = new WhatsNewViewModel
             {

@@ -17,7 +17,7 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.BaseClasses
     /// <summary>
     /// Base of the shell window's view model: the title, the clock (Now, advanced by TimerTick every 100 ms), this
     /// computer's battery and power line, the running state, the quick options panel, the blocking message, the
-    /// Escape key, "what's new" once the timer is first connected, and the confirmation before the shell closes.
+    /// Escape key, "what's new" once the timer is first connected (unless hidden), and the confirmation before the shell closes.
     /// </summary>
     public abstract class ShellWindowViewModelBase : BindableBase
     {
@@ -142,7 +142,10 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.BaseClasses
         {
         }
 
-        /// <summary>Shows the release notes; the base calls it once, when the timer is first connected.</summary>
+        /// <summary>Whether the user chose to hide the release notes for this release: the first connection then skips them.</summary>
+        protected virtual bool IsWhatsNewHidden => false;
+
+        /// <summary>Shows the release notes; the base calls it once, when the timer is first connected, unless they are hidden.</summary>
         protected virtual void ShowWhatsNew(bool allowHide)
         {
         }
@@ -188,7 +191,7 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.BaseClasses
             if (!_whatsNewShown && _timerClientManager?.GetCurrentConnection<ITimerClient>()?.IsConnected == true)
             {
                 _whatsNewShown = true;
-                ShowWhatsNew(true);
+                if (!IsWhatsNewHidden) ShowWhatsNew(true);
             }
 
             // In demo mode the derived view model sets the power state itself.

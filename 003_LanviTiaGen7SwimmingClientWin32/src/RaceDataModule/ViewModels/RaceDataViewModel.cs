@@ -1004,7 +1004,7 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 	/// The report of one race, as Print current race shows it. The main and meet-management screens print the race just
 	/// finished with it too.
 	/// </summary>
-	internal static ReportViewerDataEx CreateRaceReport(SwimHeat heat) {
+	public static ReportViewerDataEx CreateRaceReport(SwimHeat heat) {
 		var data = heat.GetRaceSummaryData()
 		               .ToList();
 
