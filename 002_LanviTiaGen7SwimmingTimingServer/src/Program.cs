@@ -1,3 +1,4 @@
+using LanviTia.Gen7.Swimming.Common.Enums;
 using LanviTia.Gen7.Swimming.TimerStandIn;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
 
@@ -18,7 +19,11 @@ namespace LanviTia.Gen7.Swimming.TimingServer
             builder.Services.AddHostedService<DmesgLoggingService>();
             // Meets and results can be larger than SignalR's default message limit.
             builder.Services.AddSignalR(options => options.MaximumReceiveMessageSize = null);
-            builder.Services.AddGen7TimerStandIn(builder.Environment.IsEnvironment("Demo"));
+            // The timer's hardware: Timer:BackplaneType (a BackplaneType name), else Parallel in demo mode and BlueSquare otherwise.
+            var demo = builder.Environment.IsEnvironment("Demo");
+            builder.Services.AddGen7TimerStandIn(demo,
+                builder.Configuration.GetValue("Timer:BackplaneType", demo ? BackplaneType.Parallel : BackplaneType.BlueSquare),
+                builder.Configuration["Timer:SerialConfigFile"]);
             builder.Services.AddHostedService<TimerDiscoveryResponder>();
             var app = builder.Build();
             app.MapHub<TimerHub>(HubTimerClient.HubPath);

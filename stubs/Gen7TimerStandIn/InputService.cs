@@ -89,6 +89,18 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
         /// <summary>The segment's speed lights all light: its lanes in the serial configuration file are good.</summary>
         public FlashSpeedlightSegmentResult FlashSegment(byte segmentId)
         {
+            var courses = SerialCourses();
+            var segments = courses.Where(c => c.NearEndSegmentId == segmentId).Select(c => c.NearEndSegment)
+                .Concat(courses.Where(c => c.FarEndSegmentId == segmentId).Select(c => c.FarEndSegment));
+            return new FlashSpeedlightSegmentResult
+            {
+                GoodLanes = segments.Where(s => s?.LaneMappings != null).SelectMany(s => s.LaneMappings).Select(m => m.LaneNumber).Distinct().Order().ToList()
+            };
+        }
+
+        /// <summary>The course configurations of the serial configuration file, read from its first '{' (none without a file).</summary>
+        public List<CourseMapping> SerialCourses()
+        {
             string text;
             lock (_store.Sync)
             {
@@ -96,13 +108,7 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
             }
 
             var start = text.IndexOf('{');
-            var courses = (start < 0 ? null : SerialSystemNodeConfiguration.Deserialize(text[start..]))?.Courses ?? new();
-            var segments = courses.Where(c => c.NearEndSegmentId == segmentId).Select(c => c.NearEndSegment)
-                .Concat(courses.Where(c => c.FarEndSegmentId == segmentId).Select(c => c.FarEndSegment));
-            return new FlashSpeedlightSegmentResult
-            {
-                GoodLanes = segments.Where(s => s?.LaneMappings != null).SelectMany(s => s.LaneMappings).Select(m => m.LaneNumber).Distinct().Order().ToList()
-            };
+            return (start < 0 ? null : SerialSystemNodeConfiguration.Deserialize(text[start..]))?.Courses ?? new();
         }
 
         public void Dispose()

@@ -50,7 +50,7 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
         }
 
         public ServerInfo GetServerInfoAsync() =>
-            new() { BackplaneType = BackplaneType.BlueSquare, SerialNumber = $"STANDIN-{Environment.MachineName}" };
+            new() { BackplaneType = _store.BackplaneType, SerialNumber = $"STANDIN-{Environment.MachineName}" };
 
         public string GetServerSemanticVersionAsync() => Version.ToString(3);
 
@@ -193,11 +193,21 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
 
         #region Hardware (acknowledged; the state they name is kept)
 
-        public List<SerialCourseConfig> GetAllSerialCourseConfigsAsync() => new();
+        /// <summary>The serial configuration file's course configurations: each can be used (every node answers), by the course that names it.</summary>
+        public List<SerialCourseConfig> GetAllSerialCourseConfigsAsync() => _inputs.SerialCourses().Select(c => new SerialCourseConfig
+        {
+            Id = c.Id, Name = c.Name, NearEndSegmentId = c.NearEndSegmentId, FarEndSegmentId = c.FarEndSegmentId, IsValidUnderCurrentConfig = true,
+            AssignedCourseId = Enumerable.Range(1, CourseCount).Where(course => GetCurrentSerialCourseConfigAsync(new(course)) == c.Id).Cast<int?>().FirstOrDefault()
+        }).ToList();
 
-        public List<Gen7SerialSegment> GetAllSerialSegmentsAsync() => new();
+        /// <summary>The segments the file's course configurations wire, each under the id its configuration gives it.</summary>
+        public List<Gen7SerialSegment> GetAllSerialSegmentsAsync() => _inputs.SerialCourses()
+            .SelectMany(c => new[] { (Id: c.NearEndSegmentId, Segment: c.NearEndSegment), (Id: c.FarEndSegmentId, Segment: c.FarEndSegment) })
+            .Where(s => s.Segment != null).DistinctBy(s => s.Id).Select(s => new Gen7SerialSegment { Id = s.Id, LaneMappings = s.Segment.LaneMappings }).ToList();
 
-        public int GetCurrentSerialCourseConfigAsync(GetCurrentCourseSerialCourseConfigInfo info) => 0;
+        /// <summary>The configuration the course's current session names (0: none).</summary>
+        public int GetCurrentSerialCourseConfigAsync(GetCurrentCourseSerialCourseConfigInfo info) =>
+            _race.CurrentSession(info.CourseId)?.GetSerialCourseConfigId(info.CourseId) ?? 0;
 
         public List<LaneInputDetectionStatus> GetLaneDetectionStatusAsync(int courseId) => _inputs.DetectLanes(courseId);
 

@@ -9,10 +9,17 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
 {
     public static class TimerStandInExtensions
     {
-        /// <summary>The timer's data, race and pace clocks (the hub is mapped by the server); demo mode starts with a demo meet.</summary>
-        public static IServiceCollection AddGen7TimerStandIn(this IServiceCollection services, bool demo)
+        /// <summary>
+        /// The timer's data, race and pace clocks (the hub is mapped by the server) on that backplane, with the serial configuration
+        /// file read as if uploaded (none: null); demo mode starts with a demo meet.
+        /// </summary>
+        public static IServiceCollection AddGen7TimerStandIn(this IServiceCollection services, bool demo, BackplaneType backplaneType,
+            string serialConfigFile)
         {
-            services.AddSingleton<TimerStore>();
+            services.AddSingleton(new TimerStore
+            {
+                BackplaneType = backplaneType, SerialConfigFile = serialConfigFile == null ? null : File.ReadAllBytes(serialConfigFile)
+            });
             services.AddSingleton<PaceClockService>();
             services.AddSingleton<InputService>();
             services.AddSingleton(provider =>

@@ -2,6 +2,7 @@
 using System.Text.Json;
 using LanviTia.Gen7.Swimming.Common.BaseClasses;
 using LanviTia.Gen7.Swimming.Common.DatabaseModels;
+using LanviTia.Gen7.Swimming.Common.Enums;
 using LanviTia.Gen7.Swimming.Common.Extensions;
 using LanviTia.Gen7.Swimming.Common.Settings;
 
@@ -33,6 +34,9 @@ namespace LanviTia.Gen7.Swimming.TimerStandIn
         public byte[] LicenseFile { get; set; }
 
         public byte[] SerialConfigFile { get; set; }
+
+        /// <summary>The kind of timing hardware the timer reports.</summary>
+        public BackplaneType BackplaneType { get; init; }
 
         /// <summary>State the hardware-only commands name (measure mode, scoreboard intensity, ...), by command.</summary>
         public Dictionary<string, object> HardwareState { get; } = new();

@@ -41,8 +41,12 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
     /// </summary>
     public class MainViewModel : BindableBase, INavigationAware
     {
-        /// <summary>The lane chords of KeyGestures: the chord's key, then the lane's digit, each with the same modifiers.</summary>
-        private static readonly (ModifierKeys Modifiers, Key Key, Func<ClientLaneController, DelegateCommand> Command)[] LaneChords =
+        /// <summary>
+        /// The lane chords of KeyGestures: the chord's key, then the lane's digit, each with the same modifiers (built when asked
+        /// for, so that the type itself needs no WPF type).
+        /// </summary>
+        private static (ModifierKeys Modifiers, Key Key, Func<ClientLaneController, DelegateCommand> Command)[] LaneChords =>
+            new (ModifierKeys, Key, Func<ClientLaneController, DelegateCommand>)[]
         {
             (ModifierKeys.Control, Key.L, l => l.ToggleOnOffCommand),
             (ModifierKeys.Control, Key.D, l => l.DisqualifyCommand),
@@ -296,6 +300,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                 var meetViewModel = new CreateOrSelectMeetViewModel(sessionViewModel, _dialogService)
                 {
                     Settings = settings,
+                    IsSerial = TimerClient.ServerInfo.BackplaneType == BackplaneType.Serial,
                     FirstTime = firstTime,
                     ShowCancelButton = !firstTime,
                     ExitInsteadOfCancel = firstTime
@@ -365,6 +370,13 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                 AvailableCourse.Lcm => (50, PoolUnit.Meters),
                 _ => (25, PoolUnit.Meters)
             };
+            // The chosen serial course configuration is kept for the current course (the timer's defaults for the other courses).
+            if (data.SelectedCourseMapping != null)
+            {
+                session.Settings.PerCourseLaneMappings = (await TimerClient.GetSwimmingSettingsAsync()).GetSessionSpecificCopy().PerCourseLaneMappings;
+                session.Settings.PerCourseLaneMappings[ClientConstants.CurrentCourseId - 1].SerialCourseConfigId = data.SelectedCourseMapping.Id;
+            }
+
             await TimerClient.UpdateSessionAsync(new UpdateSessionInfo(session));
             var sessionId = (await TimerClient.GetSwimMeetAsync(meetId, nameof(SwimMeet.Sessions))).Sessions.FirstOrDefault(s => !known.Contains(s.Id))?.Id
                             ?? throw new InvalidOperationException("The timer did not add the session.");
