@@ -39,10 +39,9 @@ namespace LanviTia.Gen7.Swimming.Tests
         public Uri Address { get; }
 
         /// <param name="environment">The server's environment, e.g. "Demo" for the demo meet.</param>
-        /// <param name="settings">Further settings, e.g. "--Timer:BackplaneType=Serial".</param>
-        public static async Task<TimingServer> StartAsync(string environment = null, params string[] settings)
+        public static async Task<TimingServer> StartAsync(string environment = null)
         {
-            var args = new List<string>(settings) { "--urls", "http://127.0.0.1:0" };
+            var args = new List<string> { "--urls", "http://127.0.0.1:0" };
             if (environment != null)
             {
                 args.AddRange(new[] { "--environment", environment });

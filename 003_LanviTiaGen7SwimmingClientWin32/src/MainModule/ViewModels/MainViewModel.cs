@@ -41,12 +41,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
     /// </summary>
     public class MainViewModel : BindableBase, INavigationAware
     {
-        /// <summary>
-        /// The lane chords of KeyGestures: the chord's key, then the lane's digit, each with the same modifiers (built when asked
-        /// for, so that the type itself needs no WPF type).
-        /// </summary>
-        private static (ModifierKeys Modifiers, Key Key, Func<ClientLaneController, DelegateCommand> Command)[] LaneChords =>
-            new (ModifierKeys, Key, Func<ClientLaneController, DelegateCommand>)[]
+        /// <summary>The lane chords of KeyGestures: the chord's key, then the lane's digit, each with the same modifiers.</summary>
+        private static readonly (ModifierKeys Modifiers, Key Key, Func<ClientLaneController, DelegateCommand> Command)[] LaneChords =
         {
             (ModifierKeys.Control, Key.L, l => l.ToggleOnOffCommand),
             (ModifierKeys.Control, Key.D, l => l.DisqualifyCommand),
