@@ -31,6 +31,10 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
         /// </summary>
         private bool _firstTime = true;
         private DelegateCommand _requestResetCommand;
+        /// <summary>
+        /// Tabs removed on a visit without going back, shown again on the next visit that may go back.
+        /// </summary>
+        private readonly List<object> _removedTabs = new List<object>();
 
         public DiagnosticsViewModel(ITimerClientManager timerClientManager, IEventAggregator eventAggregator, IRegionManager regionManager)
         {
@@ -95,7 +99,19 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
                 foreach (object view in _regionManager.Regions["DiagnosticTabRegion"].Views.ToList().Where(view => view.GetType() != typeof(FirmwareUpdateView)))
                 {
                     _regionManager.Regions["DiagnosticTabRegion"].Remove(view);
+                    _removedTabs.Add(view);
                 }
+            }
+            else
+            {
+                // Tabs removed earlier come back, except those of a type navigation created again
+                // (input status).
+                foreach (object view in _removedTabs.Where(removed => _regionManager.Regions["DiagnosticTabRegion"].Views.All(shown => shown.GetType() != removed.GetType())))
+                {
+                    _regionManager.Regions["DiagnosticTabRegion"].Add(view);
+                }
+
+                _removedTabs.Clear();
             }
 
             // Input status is selected after any removals.

@@ -410,13 +410,16 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
                     inputStatus.SetDetectedType(detectionStatus.End, TimingEventType.Start, detectionStatus.DetectedStartInputType);
                 }
 
-                // Tells the rest of the client that diagnostics are idle again. This only happens
-                // on success; on failure the flag and the event stay as they were.
+                // Tells the rest of the client that diagnostics are idle again; a failure does the
+                // same after logging.
                 _eventAggregator.GetEvent<DiagnosticsChangedRunningEvent>().Publish(false);
             }
             catch (Exception ex)
             {
                 _logger.LogErrorWithCallerName(ex);
+                SlowStepRunning = false;
+                UpdateCommands();
+                _eventAggregator.GetEvent<DiagnosticsChangedRunningEvent>().Publish(false);
             }
         }
 
@@ -444,14 +447,15 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
 
                 if (leaving)
                 {
-                    // Streams are stopped and measure mode restored before unsubscribing, so the
-                    // timer is never left streaming after the page is gone.
+                    // The stream handlers subscribed on entry are dropped on every exit, then
+                    // running streams are stopped and measure mode restored, so the timer is never
+                    // left streaming after the page is gone.
+                    _eventAggregator.GetEvent<AdcStreamValuesEvent>().Unsubscribe(OnAdcStreamValuesEvent);
+                    _eventAggregator.GetEvent<AdcClearValuesEvent>().Unsubscribe(OnAdcClearValuesEvent);
                     if (StreamsRunning)
                     {
                         await TimerClient.StopAdcStreamsAsync(new StopAdcStreamsInfo(ClientConstants.CurrentCourseId));
                         await TimerClient.SetMeasureModeAsync(new MeasureModeInfo(ClientConstants.CurrentCourseId, true, true, true));
-                        _eventAggregator.GetEvent<AdcStreamValuesEvent>().Unsubscribe(OnAdcStreamValuesEvent);
-                        _eventAggregator.GetEvent<AdcClearValuesEvent>().Unsubscribe(OnAdcClearValuesEvent);
                         StreamsRunning = false;
                     }
 
@@ -488,32 +492,39 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
             if (!parameter.HasValue)
                 return;
 
-            // ConfigureAwait(true) keeps the rest on the UI thread, because the dialog and the
-            // view-model are created there.
-            var results = await TimerClient.FlashSpeedlightSegmentAsync((byte) parameter.Value).ConfigureAwait(true);
-            var good = results.GoodLanes;
-            var bad = results.BadLanes;
-            var lanesForSegment = new List<int>();
-            // The parameter is the zero-based segment id. Only lanes wired to that segment count
-            // as missing, so lanes on the other end are not reported.
-            if (_currentConfig.NearEndSegmentId == parameter.Value)
+            try
             {
-                lanesForSegment = _currentConfig.NearEndSegment.LaneMappings.Select(x => x.LaneNumber).ToList();
-            }
-            else if (_currentConfig.FarEndSegmentId == parameter.Value)
-            {
-                lanesForSegment = _currentConfig.FarEndSegment.LaneMappings.Select(x => x.LaneNumber).ToList();
-            }
+                // ConfigureAwait(true) keeps the rest on the UI thread, because the dialog and the
+                // view-model are created there.
+                var results = await TimerClient.FlashSpeedlightSegmentAsync((byte) parameter.Value).ConfigureAwait(true);
+                var good = results.GoodLanes;
+                var bad = results.BadLanes;
+                var lanesForSegment = new List<int>();
+                // The parameter is the zero-based segment id. Only lanes wired to that segment count
+                // as missing, so lanes on the other end are not reported.
+                if (_currentConfig.NearEndSegmentId == parameter.Value)
+                {
+                    lanesForSegment = _currentConfig.NearEndSegment.LaneMappings.Select(x => x.LaneNumber).ToList();
+                }
+                else if (_currentConfig.FarEndSegmentId == parameter.Value)
+                {
+                    lanesForSegment = _currentConfig.FarEndSegment.LaneMappings.Select(x => x.LaneNumber).ToList();
+                }
 
-            var missing = results.MissingLanes.Intersect(lanesForSegment).ToList();
-            var vm = new SpeedlightTestResultsViewModel
-            {
-                GoodLanes = good.ToList(),
-                BadLanes = bad.ToList(),
-                MissingLanes = missing
-            };
+                var missing = results.MissingLanes.Intersect(lanesForSegment).ToList();
+                var vm = new SpeedlightTestResultsViewModel
+                {
+                    GoodLanes = good.ToList(),
+                    BadLanes = bad.ToList(),
+                    MissingLanes = missing
+                };
 
-            await _dialogService.ShowDialogFromViewModelAsync(vm);
+                await _dialogService.ShowDialogFromViewModelAsync(vm);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogErrorWithCallerName(ex);
+            }
         }
 
         /// <summary>
@@ -890,6 +901,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
                 catch (Exception ex)
                 {
                     _logger.LogErrorWithCallerName(ex);
+                    SlowStepRunning = false;
+                    UpdateCommands();
+                    _eventAggregator.GetEvent<DiagnosticsChangedRunningEvent>().Publish(false);
                 }
             }
             else
@@ -1052,6 +1066,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
             catch (Exception ex)
             {
                 _logger.LogErrorWithCallerName(ex);
+                CanChangeStreamState = true;
+                UpdateCommands();
+                _eventAggregator.GetEvent<DiagnosticsChangedRunningEvent>().Publish(false);
             }
         }
 
@@ -1060,8 +1077,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
             try
             {
                 ShowClearButton = false;
-                // If a timer call throws, CanChangeStreamState stays false and the stream commands
-                // remain disabled.
+                // Blocks the stream commands while the timer is being switched; a failed call
+                // enables them again with the streams still marked running.
                 CanChangeStreamState = false;
                 UpdateCommands();
 
@@ -1077,6 +1094,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
             catch (Exception ex)
             {
                 _logger.LogErrorWithCallerName(ex);
+                CanChangeStreamState = true;
+                UpdateCommands();
             }
         }
 

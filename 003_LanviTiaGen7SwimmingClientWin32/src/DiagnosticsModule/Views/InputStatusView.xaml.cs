@@ -38,10 +38,11 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.Views
             set
             {
                 // Activation is forwarded to the view model only when the DataContext is also
-                // IActiveAware.
+                // IActiveAware, then the change is raised.
                 _isActive = value;
                 var activeAware = DataContext as IActiveAware;
                 if (activeAware != null) activeAware.IsActive = value;
+                IsActiveChanged(this, EventArgs.Empty);
             }
         }
     }
