@@ -38,8 +38,12 @@ namespace LanviTia.Gen7.Swimming.TimingServer
             _dmesgFile = Path.Combine(LoggingHelpers.DmesgDirectory, $"dmesg_{DateTime.Now:yyyyMMddHHmm}.txt");
             if (!Directory.Exists(LoggingHelpers.DmesgDirectory)) { Directory.CreateDirectory(LoggingHelpers.DmesgDirectory); }
 
-            // A due time of zero takes the first snapshot at once.
-            _timer = new Timer((state) => LogDmesg(state), null, TimeSpan.Zero, TimeSpan.FromMinutes(5));
+            // A due time of zero takes the first snapshot at once. A failed export is logged.
+            _timer = new Timer(async (state) =>
+            {
+                try { await LogDmesg(state); }
+                catch (Exception e) { _logger.LogError(e, "Could not export dmesg."); }
+            }, null, TimeSpan.Zero, TimeSpan.FromMinutes(5));
             return Task.CompletedTask;
         }
 

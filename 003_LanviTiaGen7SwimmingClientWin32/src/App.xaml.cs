@@ -186,7 +186,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32
                     // resource. In demo mode the last argument is false.
                     _ = services
                         .AddHttpClient()
-                        .AddFirmwareUpdateServiceHttpClient("http://updates.timing.example/software/gen7")
+                        .AddFirmwareUpdateServiceHttpClient("https://updates.timing.example/software/gen7")
                         .AddHubTimerClientHttpClient(ClientCertificate, ServerCertificateCustomValidationCallback,
                             !ClientSettings.Instance.IsDemo);
                 })

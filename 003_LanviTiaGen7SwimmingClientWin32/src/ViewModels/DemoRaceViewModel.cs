@@ -151,7 +151,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
                 {
                     // On cancel, the UI is reset before the throw. The resulting
                     // OperationCanceledException is caught and logged below like any other
-                    // failure.
+                    // failure (a cancel during a wait is reset there).
                     if (_ct.IsCancellationRequested)
                     {
                         _execute.OnUIThread(() =>
@@ -172,9 +172,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
                     // are we done with the race?
                     var elapsed = _elapsedRaceTime;
                     // The race ends once every event has a time earlier than the clock. An event
-                    // whose time is null counts as not done, so a lane with a missing backup time
-                    // keeps this check false.
-                    if (_allEvents.All(s => s.time != null && s.time < elapsed))
+                    // whose time is null is never sent, so it counts as done.
+                    if (_allEvents.All(s => s.time == null || s.time < elapsed))
                     {
                         break;
                     }
@@ -212,8 +211,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
                     await Task.Delay(250, _ct);
                 }
 
-                // This reset runs only on normal completion. If an exception other than
-                // cancellation is thrown, _raceRunning stays true and Start stays disabled.
+                // This reset runs on normal completion; a failure or cancel is reset in the catch.
                 _execute.OnUIThread(() =>
                 {
                     CurrentRaceTitle = "None";
@@ -224,6 +222,12 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             catch (Exception e)
             {
                 _logger.LogErrorWithCallerName(e);
+                _execute.OnUIThread(() =>
+                {
+                    CurrentRaceTitle = _ct.IsCancellationRequested ? "Cancelled" : "None";
+                    _raceRunning = false;
+                    RaiseCanExecuteChanged();
+                });
             }
         }
 
@@ -307,7 +311,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
 
             var fakeEvents = new List<(int laneNumber, TimeSpan? time, int length, TimingEventType eventType, TimingEventEnd if25)>();
             // Each lane adds a start reaction and three backup finish presses. These may have null
-            // times, which are never sent and keep the race from ending.
+            // times, which are never sent.
             foreach (var lane in _currentHeat.Lanes)
             {
                 fakeEvents.Add((lane.LaneNumber, lane.StartReaction, _currentHeat.Lengths, TimingEventType.BackupA,
@@ -335,7 +339,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
         private void StopRace()
         {
             // Only a cancel request is made here. The running flag is cleared by the race loop at
-            // its next pass, so RaiseCanExecuteChanged sees the old state until then.
+            // its next pass or when its wait is cancelled, so RaiseCanExecuteChanged sees the old
+            // state until then.
             _tokenSource.Cancel();
             RaiseCanExecuteChanged();
         }

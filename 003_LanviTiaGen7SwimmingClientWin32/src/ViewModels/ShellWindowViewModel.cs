@@ -380,7 +380,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
         {
             var (_, password) = await _dialogService.ShowLoginDialogAsync("Enter Admin Password", true, true, null);
 
-            if (password == "ADMIN_PASSWORD_PLACEHOLDER")
+            // The password is the one an administrator set in the client settings; without one, admin mode stays off.
+            var adminPassword = ClientSettings.Instance.AdminPassword;
+            if (!string.IsNullOrEmpty(adminPassword) && password == adminPassword)
             {
                 _eventAggregator.GetEvent<EnableAdminEvent>().Publish(true);
             }
@@ -718,9 +720,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             }
             try
             {
-                // Printing runs on a worker task, and errors there are only logged. The outer
-                // catch covers only a failure to schedule the work, and only shows an error for
-                // automatic prints.
+                // Printing runs on a worker task; errors there are logged and, for automatic
+                // prints, shown. The outer catch covers only a failure to schedule the work, and
+                // likewise only shows an error for automatic prints.
                 Execute.OnUIThreadAsync(async () =>
                 {
                     await Task.Run(() =>
@@ -731,7 +733,11 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
                         }
                         catch (Exception e)
                         {
-                            Logger.LogWarning("Could not find printer");
+                            Logger.LogWarning(e, "Could not print the report");
+                            if (fromAuto)
+                            {
+                                Execute.OnUIThread(() => _dialogService.ShowErrorAsync(Resources.ErrorPrinting));
+                            }
                         }
                     });
                 });
@@ -944,7 +950,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             // loop runs.
             _sparkle?.Dispose();
 
-            Icon apicon = Icon.ExtractAssociatedIcon(Assembly.GetEntryAssembly().ManifestModule.FullyQualifiedName);
+            using Icon apicon = Icon.ExtractAssociatedIcon(Assembly.GetEntryAssembly().ManifestModule.FullyQualifiedName);
             _sparkle = new ZipSparkleUpdater("https://updates.example/hubfs/Downloads/UpdateStatus/Gen7Swimming/appcast.xml",
                 new Ed25519Checker(SecurityMode.OnlyVerifySoftwareDownloads, "E7u2uFKTyTmxZTVGHvu6sDoavO+Lt0o5/Mn9j0XPgiU="))
             {

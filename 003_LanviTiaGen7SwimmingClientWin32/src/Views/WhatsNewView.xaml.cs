@@ -64,13 +64,13 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Views
                     // ToList copies the matches first, because removing from Items while it is
                     // being enumerated would throw. Every page must be a FrameworkElement, or Cast
                     // throws.
-                    foreach (var fe in FlipView1.Items.Cast<FrameworkElement>().Where(x => x.Name.StartsWith("SerialOnly", StringComparison.OrdinalIgnoreCase)).ToList())
+                    foreach (var fe in FlipView1.Items.Cast<FrameworkElement>().Where(x => x.Name.StartsWith("LegacyOnly", StringComparison.OrdinalIgnoreCase)).ToList())
                         FlipView1.Items.Remove(fe);
                 }
 
                 if (conn.IsConnected && conn.ServerInfo.BackplaneType == BackplaneType.Legacy)
                 {
-                    foreach(var fe in FlipView1.Items.Cast<FrameworkElement>().Where(x => x.Name.StartsWith("LegacyOnly", StringComparison.OrdinalIgnoreCase)).ToList())
+                    foreach(var fe in FlipView1.Items.Cast<FrameworkElement>().Where(x => x.Name.StartsWith("SerialOnly", StringComparison.OrdinalIgnoreCase)).ToList())
                         FlipView1.Items.Remove(fe);
                 }
             }

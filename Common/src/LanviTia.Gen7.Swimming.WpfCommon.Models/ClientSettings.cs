@@ -50,6 +50,9 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Models
 
         public bool AutoPrintOnReset { get; set; }
 
+        /// <summary>The password that enables admin mode; none by default, so admin mode stays off until an administrator sets one.</summary>
+        public string AdminPassword { get; set; }
+
         [JsonIgnore]
         public bool IsDemo { get; set; } = HasArgument("--demo");
 

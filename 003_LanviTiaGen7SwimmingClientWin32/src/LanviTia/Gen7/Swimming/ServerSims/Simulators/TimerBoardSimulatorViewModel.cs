@@ -135,7 +135,7 @@ public class TimerBoardSimulatorViewModel : ModelBase
         CourseId = i;
     }
 
-    private void EventDown(string s)
+    private async void EventDown(string s)
     {
         // Presses before Start, or after a reset, are dropped so that no event lacks a StartTime.
         if (!_isRunning)
@@ -153,10 +153,10 @@ public class TimerBoardSimulatorViewModel : ModelBase
 
         // The clock time is elapsed ticks divided by 2500, which is a quarter-millisecond unit.
         // For example, 1 second is 10,000,000 ticks, giving 4000.
-        _timerClient.SimulatorInjectEventAsync(new SimulatorInjectEventInfo(lane, near, eventType, sensorState: true, mmClockTime: new TimeSpan((DateTime.Now - StartTime).Ticks / 2500), courseId: _courseId));
+        await _timerClient.SimulatorInjectEventAsync(new SimulatorInjectEventInfo(lane, near, eventType, sensorState: true, mmClockTime: new TimeSpan((DateTime.Now - StartTime).Ticks / 2500), courseId: _courseId));
     }
 
-    private void EventUp(string s)
+    private async void EventUp(string s)
     {
         if (!_isRunning)
         {
@@ -170,7 +170,7 @@ public class TimerBoardSimulatorViewModel : ModelBase
 
         // One millisecond is added so that a release never shares a clock time with its press,
         // even when both land in the same tick. That is 4 units after division.
-        _timerClient.SimulatorInjectEventAsync(new SimulatorInjectEventInfo(lane, near, eventType, sensorState: false, mmClockTime: new TimeSpan(((DateTime.Now - StartTime) + TimeSpan.FromMilliseconds(1)).Ticks / 2500), courseId: _courseId));
+        await _timerClient.SimulatorInjectEventAsync(new SimulatorInjectEventInfo(lane, near, eventType, sensorState: false, mmClockTime: new TimeSpan(((DateTime.Now - StartTime) + TimeSpan.FromMilliseconds(1)).Ticks / 2500), courseId: _courseId));
     }
 
     public void MouseDown(object sender, RoutedEventArgs e)
