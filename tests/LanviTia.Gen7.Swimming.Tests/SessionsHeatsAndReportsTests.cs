@@ -1,4 +1,6 @@
+using System.Collections.Concurrent;
 using System.Reflection;
+using System.Windows.Input;
 using LanviTia.CommonData.Enums;
 using LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels;
 using LanviTia.Gen7.Swimming.ClientWin32.Services;
@@ -14,9 +16,12 @@ using LanviTia.Gen7.Swimming.WpfCommon.Controllers;
 using LanviTia.Gen7.Swimming.WpfCommon.Helpers;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
 using LanviTia.ReportingData;
+using LanviTia.WpfHelpers.Data;
+using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Events;
 using Prism.Ioc;
+using Prism.Unity;
 
 namespace LanviTia.Gen7.Swimming.Tests
 {
@@ -59,6 +64,90 @@ namespace LanviTia.Gen7.Swimming.Tests
             Assert.Equal(sessionId, saved.Id);
             Assert.Equal(SwimmingSettings.MaxCourses, saved.PerCourseLaneMappings.Count);
             Assert.Equal(new int?[] { 13, 12 }, saved.ScoreboardMappings.Where(m => m.ChannelNumber >= 14).OrderBy(m => m.ChannelNumber).Select(m => m.MappedModule));
+        }
+
+        /// <summary>The scoreboard settings page's name formatting dialog closed with Cancel leaves the names' format and casing unset.</summary>
+        [Fact]
+        public void CancelledNameFormattingLeavesTheScoreboardNamesAsTheyWere()
+        {
+            var page = new ScoreboardSettingsViewModel(new CommandService(), new UnityContainerExtension(), null, new EventAggregator(),
+                NullLogger<ScoreboardSettingsViewModel>.Instance, DispatchProxy.Create<IDialogService, Offline>());
+
+            page.ShowNameFormattingCommand.Execute();
+            Assert.Equal((NameFormat.None, NameCasing.None), (page.ShadowSession.Settings.NameFormat, page.ShadowSession.Settings.NameCasing));
+        }
+
+        /// <summary>
+        /// With no timer connection (the search for the timer still going), the scoreboard settings page's time sync,
+        /// unlock, revert and wireless change each log their failure: none reaches the UI thread unhandled.
+        /// </summary>
+        [Fact]
+        public async Task ScoreboardPageActionsWithNoTimerConnectionLogTheirFailure()
+        {
+            var ui = new UiThread();
+            var log = DispatchProxy.Create<ILogger<ScoreboardSettingsViewModel>, Offline>();
+            var commands = new CommandService();
+            ui.Post(_ =>
+            {
+                var page = new ScoreboardSettingsViewModel(commands, new UnityContainerExtension(),
+                    DispatchProxy.Create<ITimerClientManager, Offline>(), new EventAggregator(), log, null);
+                ((ICommand)page.SyncTimeOfDayCommand).Execute(null);
+                ((ICommand)page.UnlockIH232Command).Execute(null);
+                commands.RevertSettingsCommand.Execute(new SaveSettingsPackage());
+                page.ShadowSettings.WirelessChannel++;
+            }, null);
+
+            await Until(() => ((Offline)(object)log).Errors + ui.Thrown.Count >= 4);
+            Assert.Empty(ui.Thrown);
+        }
+
+        /// <summary>
+        /// Stands in for the timer connection while there is none, for the dialogs, each closed with Cancel (its callback
+        /// gets it unconfirmed), and for the log, counting its errors.
+        /// </summary>
+        public class Offline : DispatchProxy
+        {
+            private int _errors;
+
+            public int Errors => Volatile.Read(ref _errors);
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                if (method.Name == nameof(IDialogService.ShowDialogFromViewModel))
+                {
+                    ((Delegate)args[1]).DynamicInvoke(args[0]);
+                }
+                else if (method.Name == nameof(ILogger.Log) && (LogLevel)args[0] == LogLevel.Error)
+                {
+                    Interlocked.Increment(ref _errors);
+                }
+
+                return null;
+            }
+        }
+
+        /// <summary>The UI thread's context for the page's async void handlers: runs what is posted to it and keeps what that throws.</summary>
+        private sealed class UiThread : SynchronizationContext
+        {
+            public ConcurrentQueue<Exception> Thrown { get; } = new();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                var previous = Current;
+                SetSynchronizationContext(this);
+                try
+                {
+                    d(state);
+                }
+                catch (Exception ex)
+                {
+                    Thrown.Enqueue(ex);
+                }
+                finally
+                {
+                    SetSynchronizationContext(previous);
+                }
+            }
         }
 
         [Fact]

@@ -372,10 +372,7 @@ public sealed class GeneralSettingsViewModel : SettingsModelBase
         }
         catch (System.Exception ex)
         {
-            // The error is logged and rethrown. Because this method is async void, the rethrow
-            // goes to the UI synchronization context rather than to a caller.
             _logger.LogErrorWithCallerName(ex, "{0}|", nameof(EditIOCourseMappings));
-            throw;
         }
     }
 
@@ -529,7 +526,7 @@ public sealed class GeneralSettingsViewModel : SettingsModelBase
         if (_currentTheme != null)
         {
             ThemeManager.Current.ChangeThemeColorScheme(Application.Current, _currentTheme.ColorScheme);
-            ThemeManager.Current.ChangeThemeBaseColor(Application.Current, IsDarkTheme ? "Dark" : "Light");
+            ThemeManager.Current.ChangeThemeBaseColor(Application.Current, _currentTheme.BaseColorScheme);
             EventAggregator.GetEvent<SettingsChangedEvent>().Publish("Theme");
             // The persisted theme and accent are reset to the values captured at load, so a
             // cancelled preview does not survive a restart.
@@ -622,10 +619,17 @@ public sealed class GeneralSettingsViewModel : SettingsModelBase
     private async void ShowDatabaseMaintenance()
     {
         // The meet list is loaded before the dialog opens, so the dialog opens already populated.
-        var vm = new ArchiveMultipleMeetsViewModel(_timerClientManager);
-        await vm.RefreshMeetsAsync();
+        try
+        {
+            var vm = new ArchiveMultipleMeetsViewModel(_timerClientManager);
+            await vm.RefreshMeetsAsync();
 
-        _dialogService.ShowDialogFromViewModel(vm, null, false);
+            _dialogService.ShowDialogFromViewModel(vm, null, false);
+        }
+        catch (System.Exception ex)
+        {
+            _logger.LogErrorWithCallerName(ex, "{0}|", nameof(ShowDatabaseMaintenance));
+        }
     }
 
     private void TestBeeper()

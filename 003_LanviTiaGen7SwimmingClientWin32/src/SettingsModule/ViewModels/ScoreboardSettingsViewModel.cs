@@ -476,7 +476,14 @@ public sealed class ScoreboardSettingsViewModel : SettingsModelBase
 	{
 		// Brightness is pushed to the board live as it is edited, so a revert has to send the
 		// loaded value back.
-		await TimerClient.SetScoreboardIntensityAsync(_originalScoreboardIntensity);
+		try
+		{
+			await TimerClient.SetScoreboardIntensityAsync(_originalScoreboardIntensity);
+		}
+		catch (Exception ex)
+		{
+			_logger.LogErrorWithCallerName(ex);
+		}
 	}
 
 	void SaveSettings(SaveSettingsPackage settings)
@@ -554,7 +561,14 @@ public sealed class ScoreboardSettingsViewModel : SettingsModelBase
 		// is sent while loading.
 		if (!_isLoading && e.PropertyName is nameof(SwimmingSettings.WirelessChannel) or nameof(SwimmingSettings.WirelessPan) or nameof(SwimmingSettings.EnableWireless))
 		{
-			await TimerClient.UpdateWirelessSettings(new WirelessSettingsInfo(ShadowSettings.EnableWireless, ShadowSettings.WirelessChannel, ShadowSettings.WirelessPan));
+			try
+			{
+				await TimerClient.UpdateWirelessSettings(new WirelessSettingsInfo(ShadowSettings.EnableWireless, ShadowSettings.WirelessChannel, ShadowSettings.WirelessPan));
+			}
+			catch (Exception ex)
+			{
+				_logger.LogErrorWithCallerName(ex);
+			}
 		}
 	}
 
@@ -575,6 +589,9 @@ public sealed class ScoreboardSettingsViewModel : SettingsModelBase
 
 	void ShowNameFormattingCallback(NameFormattingViewModel vm)
 	{
+		if (!vm.Confirmed)
+			return;
+		
 		ShadowSession.Settings.NameFormat = vm.NameFormat;
 		ShadowSession.Settings.NameCasing = vm.NameCasing;
 	}
@@ -597,8 +614,6 @@ public sealed class ScoreboardSettingsViewModel : SettingsModelBase
 		catch (Exception ex)
 		{
 			_logger.LogErrorWithCallerName(ex);
-			// The error is logged and then rethrown.
-			throw;
 		}
 	}
 	
@@ -617,7 +632,6 @@ public sealed class ScoreboardSettingsViewModel : SettingsModelBase
 		catch (Exception ex)
 		{
 			_logger.LogErrorWithCallerName(ex);
-			throw;
 		}
 	}
 }

@@ -829,28 +829,28 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
 
         private async void EditSessionSettings()
         {
-            var id = _containerProvider.Resolve<Session>(ClientConstants.CurrentSession).Id;
-            Session session = await TimerClient.GetSessionAsync(id, nameof(Session.SwimMeet));
-            var currentSession = session;
-            var sessionViewModel = _containerProvider.Resolve<CreateOrSelectSessionViewModel>();
-            sessionViewModel.IsEditing = true;
-            sessionViewModel.IsSerial = false;
-            sessionViewModel.ShowPoolLengthAndUnit = false;
-            sessionViewModel.SessionNumber = ShadowSession?.SessionNumber;
-            sessionViewModel.SessionStartDateTime = ShadowSession?.StartTime;
-            sessionViewModel.MeetStartDate = ShadowSession?.SwimMeet?.StartDate;
-            sessionViewModel.MeetEndDate = ShadowSession?.SwimMeet?.EndDate;
-            sessionViewModel.SessionTag = ShadowSession?.Tag;
-            sessionViewModel.ShowCancelButton = true;
-
-            sessionViewModel = await _dialogService.ShowDialogFromViewModelAsync(sessionViewModel);
-            if (!sessionViewModel.Confirmed)
-            {
-                return;
-            }
-
             try
             {
+                var id = _containerProvider.Resolve<Session>(ClientConstants.CurrentSession).Id;
+                Session session = await TimerClient.GetSessionAsync(id, nameof(Session.SwimMeet));
+                var currentSession = session;
+                var sessionViewModel = _containerProvider.Resolve<CreateOrSelectSessionViewModel>();
+                sessionViewModel.IsEditing = true;
+                sessionViewModel.IsSerial = false;
+                sessionViewModel.ShowPoolLengthAndUnit = false;
+                sessionViewModel.SessionNumber = ShadowSession?.SessionNumber;
+                sessionViewModel.SessionStartDateTime = ShadowSession?.StartTime;
+                sessionViewModel.MeetStartDate = ShadowSession?.SwimMeet?.StartDate;
+                sessionViewModel.MeetEndDate = ShadowSession?.SwimMeet?.EndDate;
+                sessionViewModel.SessionTag = ShadowSession?.Tag;
+                sessionViewModel.ShowCancelButton = true;
+
+                sessionViewModel = await _dialogService.ShowDialogFromViewModelAsync(sessionViewModel);
+                if (!sessionViewModel.Confirmed)
+                {
+                    return;
+                }
+
                 currentSession.SessionNumber = sessionViewModel.SessionNumber ?? 1;
                 currentSession.StartTime = sessionViewModel.SessionStartDateTime;
                 currentSession.Tag = sessionViewModel.SessionTag;
