@@ -17,6 +17,7 @@ using LanviTia.ReportingData;
 using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Events;
 using Prism.Ioc;
+using Prism.Regions;
 
 namespace LanviTia.Gen7.Swimming.Tests
 {
@@ -59,6 +60,45 @@ namespace LanviTia.Gen7.Swimming.Tests
             Assert.Equal(sessionId, saved.Id);
             Assert.Equal(SwimmingSettings.MaxCourses, saved.PerCourseLaneMappings.Count);
             Assert.Equal(new int?[] { 13, 12 }, saved.ScoreboardMappings.Where(m => m.ChannelNumber >= 14).OrderBy(m => m.ChannelNumber).Select(m => m.MappedModule));
+        }
+
+        /// <summary>
+        /// The settings toolbar as the settings screen opens it with and then without the defaults button, and the
+        /// scoreboard page once its mappings are cleared: the page counts as changed, so the toolbar offers to save.
+        /// </summary>
+        [Fact]
+        public async Task SettingsToolBarFollowsItsNavigationAndAClearedListCountsAsAChange()
+        {
+            await using var server = await TimingServer.StartAsync("Demo");
+            var events = new EventAggregator();
+            var container = await server.ClientContainerAsync(events);
+            await container.Resolve<ClientRaceController>().SetCourseAsync(1);
+            var manager = container.Resolve<ITimerClientManager>();
+            var timer = manager.GetCurrentConnection<ISwimmingTimerClient>();
+            var commands = new CommandService();
+            var page = new ScoreboardSettingsViewModel(commands, container, manager, events, NullLogger<ScoreboardSettingsViewModel>.Instance, null);
+            var toolbar = new SettingsToolBarViewModel(null, null, events, commands);
+            var changed = new List<string>();
+            toolbar.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+            // Opened with the defaults button (the parameter left out), then again without it.
+            toolbar.OnNavigatedTo(new NavigationContext(null, new Uri("SettingsToolBar", UriKind.Relative),
+                new NavigationParameters { { "from", "MainView" }, { "canGoBack", true } }));
+            toolbar.OnNavigatedTo(new NavigationContext(null, new Uri("SettingsToolBar", UriKind.Relative),
+                new NavigationParameters { { "from", "MainView" }, { "canGoBack", true }, { "ShowDefaultButton", false } }));
+            Assert.Equal(new[] { nameof(SettingsToolBarViewModel.ShowDefaultsButton), nameof(SettingsToolBarViewModel.ShowDefaultsButton) }, changed);
+            var sessionId = container.Resolve<Session>(ClientConstants.CurrentSession).Id;
+            commands.LoadSettingsCommand.Execute(new SaveSettingsPackage
+            {
+                SwimmingSettings = await timer.GetSwimmingSettingsAsync(),
+                SessionSpecificSettings = (await timer.GetSessionAsync(sessionId, "Settings", "Settings.ScoreboardMappings",
+                    "Settings.PerCourseLaneMappings")).Settings
+            });
+            Assert.False(((System.Windows.Input.ICommand)toolbar.SaveAndGoBackCommand).CanExecute(null));
+
+            page.ShadowSession.Settings.ScoreboardMappings.Clear();
+            Assert.True(page.IsChanged);
+            Assert.True(((System.Windows.Input.ICommand)toolbar.SaveAndGoBackCommand).CanExecute(null));
         }
 
         [Fact]

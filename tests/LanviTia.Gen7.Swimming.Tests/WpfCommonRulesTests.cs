@@ -2,8 +2,11 @@ using System.IO.Compression;
 using System.Windows.Input;
 using LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels;
 using LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels;
+using LanviTia.Gen7.Swimming.ClientWin32.Services;
+using LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels;
 using LanviTia.Gen7.Swimming.Common.DatabaseModels;
 using LanviTia.Gen7.Swimming.Common.FirmwareUpdateTypes;
+using LanviTia.Gen7.Swimming.Common.Interfaces;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
 using LanviTia.Gen7.Swimming.WpfCommon.Services;
 using LanviTia.WpfHelpers.Data.Commands;
@@ -106,6 +109,31 @@ namespace LanviTia.Gen7.Swimming.Tests
             {
                 File.Delete(package);
             }
+        }
+
+        /// <summary>The firmware screen (003 FirmwareUpdateViewModel): a device ticked and then unticked stays unticked.</summary>
+        [Fact]
+        public void FirmwareDeviceUntickedStaysUnticked()
+        {
+            // Built through reflection: its file dialog parameter is typed in the WPF library, which the tests don't reference.
+            var page = (FirmwareUpdateViewModel)Activator.CreateInstance(typeof(FirmwareUpdateViewModel), new EventAggregator(), null, null, null,
+                new NoUiThread(), null, NullLogger<FirmwareUpdateViewModel>.Instance, new CommandService());
+            var device = new Gen7DeviceNodeFirmwareUpdate { ProductType = ProductTypeGen7.Gen7Server };
+            page.Devices.Add(device);
+
+            device.IsSelected = true;
+            device.IsSelected = false;
+            Assert.False(device.IsSelected);
+        }
+
+        /// <summary>No UI thread here: the command refreshes the page hands it are left undone.</summary>
+        private sealed class NoUiThread : IExecute
+        {
+            public void OnUIThread(Action action)
+            {
+            }
+
+            public Task OnUIThreadAsync(Func<Task> action) => Task.CompletedTask;
         }
 
         private static void Write(ZipArchive zip, string name, string text)

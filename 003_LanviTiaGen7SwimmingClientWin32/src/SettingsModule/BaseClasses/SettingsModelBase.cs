@@ -103,6 +103,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.BaseClasses
         protected virtual void ConfigureTrackedCollections(params object[] trackedObjects)
         {
             trackedObjects.ForEach(ConfigureTrackedCollection);
+            // Each collection's starting count is recorded under the key a reset (Clear) updates.
+            trackedObjects.OfType<ICollection>().ForEach(c => TrackedPropertyChanged(c.Count, c.GetType().GetGenericArguments().FirstOrDefault()?.Name ?? ""));
             // Accepting straight after setup makes the recorded starting values the baseline, so
             // setup alone never marks the page changed.
             AcceptChanges();

@@ -23,14 +23,13 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.Converters
                 var status = (FirmwareUpdateTypes.FirmwareUpdateStatus)value;
                 switch (status)
                 {
-                    // The when guards mean a reversed converter never takes these cases, so every
-                    // status then falls through to the hidden result below.
-                    case FirmwareUpdateTypes.FirmwareUpdateStatus.OutDated when !IsReversed:
-                    case FirmwareUpdateTypes.FirmwareUpdateStatus.OutDatedWithRampFailures when !IsReversed:
-                    case FirmwareUpdateTypes.FirmwareUpdateStatus.UnableToUpdateForUnknownReason when !IsReversed:
-                    case FirmwareUpdateTypes.FirmwareUpdateStatus.VersionConflict when !IsReversed:
+                    // These statuses are hidden normally and visible when reversed.
+                    case FirmwareUpdateTypes.FirmwareUpdateStatus.OutDated:
+                    case FirmwareUpdateTypes.FirmwareUpdateStatus.OutDatedWithRampFailures:
+                    case FirmwareUpdateTypes.FirmwareUpdateStatus.UnableToUpdateForUnknownReason:
+                    case FirmwareUpdateTypes.FirmwareUpdateStatus.VersionConflict:
                         // UseHidden keeps the card's layout space, and Collapsed frees it.
-                        return UseHidden ? Visibility.Hidden : Visibility.Collapsed;
+                        return IsReversed ? Visibility.Visible : (UseHidden ? Visibility.Hidden : Visibility.Collapsed);
                 }
             }
             // Any other status, or a value that is not a FirmwareUpdateStatus, is visible normally

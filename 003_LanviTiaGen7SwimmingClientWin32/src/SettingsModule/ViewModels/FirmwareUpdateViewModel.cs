@@ -310,15 +310,22 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
                 return;
             }
 
-            IsAdminMode = false;
-            // Admin mode is reset before each rescan, so it has to be enabled again through
-            // EnableAdminEvent.
-            Devices.Clear();
-            // ConfigureAwait(true) keeps the Devices updates on the UI thread that owns the
-            // collection.
-            var devices = await GetDevicesFromTimerAsync().ConfigureAwait(true);
-            Devices.AddRange(devices);
-            await CheckForDeviceUpdates(true).ConfigureAwait(false);
+            try
+            {
+                IsAdminMode = false;
+                // Admin mode is reset before each rescan, so it has to be enabled again through
+                // EnableAdminEvent.
+                Devices.Clear();
+                // ConfigureAwait(true) keeps the Devices updates on the UI thread that owns the
+                // collection.
+                var devices = await GetDevicesFromTimerAsync().ConfigureAwait(true);
+                Devices.AddRange(devices);
+                await CheckForDeviceUpdates(true).ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogErrorWithCallerName(ex);
+            }
         }
 
         #endregion
@@ -327,15 +334,22 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
 
         private async void AddDeviceToQueue(Gen7DeviceNodeFirmwareUpdate device)
         {
-            if (await CheckNumberOfConnectedPools())
+            try
             {
-                return;
-            }
+                if (await CheckNumberOfConnectedPools())
+                {
+                    return;
+                }
 
-            EnqueueDevice(_devicesToUpdate, device);
-            if (UpdatingNow == false)
+                EnqueueDevice(_devicesToUpdate, device);
+                if (UpdatingNow == false)
+                {
+                    await UpdateQueuedDevicesAsync(_devicesToUpdate);
+                }
+            }
+            catch (Exception ex)
             {
-                await UpdateQueuedDevicesAsync(_devicesToUpdate);
+                _logger.LogErrorWithCallerName(ex);
             }
         }
 
@@ -436,6 +450,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             catch (Exception ex)
             {
                 _logger.LogErrorWithCallerName(ex);
+                ReadyToScan = true;
             }
         }
 
@@ -494,12 +509,13 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             Gen7DeviceNodeFirmwareUpdate device, CancellationTokenSource cancellationTokenSource = null)
         {
             // A passed token source is shared by all devices in one popup run. Otherwise each
-            // device gets its own.
+            // device gets its own. A device already in the queue is not queued a second time.
             device.CancellationTokenSource = cancellationTokenSource ?? new CancellationTokenSource();
             device.IsSelected = true;
             device.IsCancellable = true;
             device.UpdateStatus = FirmwareUpdateStatus.Queued;
-            devices.Enqueue(device);
+            if (!devices.Contains(device))
+                devices.Enqueue(device);
         }
 
         private void EnteringOrLeavingSettings(bool leaving)
@@ -658,13 +674,13 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
         }
 
         /// <summary>
-        /// Any IsSelected change queues the device again, even when it was deselected, so the queue
-        /// can hold duplicates. The loop skips entries whose IsSelected is false.
+        /// Selecting a device queues it. A deselected device stays out of the queue, or stays in it
+        /// unselected, and the loop skips entries whose IsSelected is false.
         /// </summary>
         private void OnDevicesItemChanged(object sender, ItemChangedEventArgs itemChangedEventArgs)
         {
             var device = sender as Gen7DeviceNodeFirmwareUpdate;
-            if (device != null && itemChangedEventArgs.PropertyName == nameof(Gen7DeviceNodeFirmwareUpdate.IsSelected))
+            if (device != null && device.IsSelected && itemChangedEventArgs.PropertyName == nameof(Gen7DeviceNodeFirmwareUpdate.IsSelected))
             {
                 EnqueueDevice(_devicesToUpdate, device);
             }
@@ -765,11 +781,12 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
                     // We can only be running if the server can reboot us.
                     // Start update with server will work whether in package or advanced mode.
                     EnqueueDevice(_devicesToUpdate, clientDevice);
-                    // UpdateWithPopup awaits the whole update before the title is set. By then the
-                    // popup may already be closed and null.
-                    await UpdateWithPopup();
+                    // UpdateWithPopup opens the popup before its first await, so the title is set
+                    // while the update runs, before the popup can close.
+                    var update = UpdateWithPopup();
                     _popupViewModel.Title =
                         ClientWin32.Properties.Resources.FirmwareUpdateViewModel_PromptUserForClientUpdate_PopupTitle;
+                    await update;
                 }
             }
         }
@@ -800,7 +817,14 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
 
         private async void Rescan()
         {
-            await RescanTask();
+            try
+            {
+                await RescanTask();
+            }
+            catch (Exception ex)
+            {
+                _logger.LogErrorWithCallerName(ex);
+            }
         }
 
         private async Task RescanTask()
@@ -889,7 +913,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             {
                 releaseNotesViewModel.ReleaseNotes.Add(
                     new ReleaseNote {IsHeader = true, Note = $"v{fr.Version} - {fr.DateReleased:d}"});
-                foreach (var note in fr.ReleaseNotes)
+                foreach (var note in fr.ReleaseNotes ?? [])
                 {
                     releaseNotesViewModel.ReleaseNotes.Add(new ReleaseNote {IsHeader = false, Note = note});
                 }
@@ -900,42 +924,63 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
 
         private async void StartPeripheralsUpdateAuto()
         {
-            if (await CheckNumberOfConnectedPools())
+            try
             {
-                return;
-            }
+                if (await CheckNumberOfConnectedPools())
+                {
+                    return;
+                }
 
-            Devices.ForEach(d => d.IsSelected = false);
-            // We only match those field updates (remote and transmit), that is already available in the update folder.
-            Devices.Where(d => d.LatestVersion > d.FirmwareVersion && d.FwUpdateGroup == FwUpdateGroup.Peripheral)
-                .ForEach(d => d.IsSelected = true);
-            await UpdateWithPopup();
+                Devices.ForEach(d => d.IsSelected = false);
+                // We only match those field updates (remote and transmit), that is already available in the update folder.
+                Devices.Where(d => d.LatestVersion > d.FirmwareVersion && d.FwUpdateGroup == FwUpdateGroup.Peripheral)
+                    .ForEach(d => d.IsSelected = true);
+                await UpdateWithPopup();
+            }
+            catch (Exception ex)
+            {
+                _logger.LogErrorWithCallerName(ex);
+            }
         }
 
         private async void StartTimerUpdateAuto()
         {
-            if (await CheckNumberOfConnectedPools())
+            try
             {
-                return;
-            }
+                if (await CheckNumberOfConnectedPools())
+                {
+                    return;
+                }
 
-            Devices.ForEach(d => d.IsSelected = false);
-            Devices.Where(d => d.LatestVersion > d.FirmwareVersion && d.FwUpdateGroup == FwUpdateGroup.Timer)
-                .ForEach(d => d.IsSelected = true);
-            await _dialogService.ShowMessageAsync(Resources.YourGen7MayReboot).ConfigureAwait(true);
-            await UpdateWithPopup();
+                Devices.ForEach(d => d.IsSelected = false);
+                Devices.Where(d => d.LatestVersion > d.FirmwareVersion && d.FwUpdateGroup == FwUpdateGroup.Timer)
+                    .ForEach(d => d.IsSelected = true);
+                await _dialogService.ShowMessageAsync(Resources.YourGen7MayReboot).ConfigureAwait(true);
+                await UpdateWithPopup();
+            }
+            catch (Exception ex)
+            {
+                _logger.LogErrorWithCallerName(ex);
+            }
         }
 
         private async void StartUpdateManual()
         {
-            if (await CheckNumberOfConnectedPools())
+            try
             {
-                return;
-            }
-            Devices.Where(d => d.IsSelected)
-                .ForEach(device => EnqueueDevice(_devicesToUpdate, device));
+                if (await CheckNumberOfConnectedPools())
+                {
+                    return;
+                }
+                Devices.Where(d => d.IsSelected)
+                    .ForEach(device => EnqueueDevice(_devicesToUpdate, device));
 
-            await UpdateQueuedDevicesAsync(_devicesToUpdate);
+                await UpdateQueuedDevicesAsync(_devicesToUpdate);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogErrorWithCallerName(ex);
+            }
         }
 
         private async Task UpdateClientDeviceList(IEnumerable<Gen7DeviceNodeFirmwareUpdate> clientDevices)
@@ -1098,13 +1143,13 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
                         continue;
                     }
 
-                    // The timer server is updated before the other queued devices
-                    if (devicesToUpdate.Any(d => d.ProductType == ProductTypeGen7.Gen7Server))
+                    // The timer server is updated before the other queued devices, unless it was deselected
+                    if (devicesToUpdate.Any(d => d.ProductType == ProductTypeGen7.Gen7Server && d.IsSelected))
                     {
-                        // Rotates the queue until the server device comes to the front, putting
-                        // every other device back at the tail, so the server is flashed first
-                        // whatever the enqueue order.
-                        while (device?.ProductType != ProductTypeGen7.Gen7Server)
+                        // Rotates the queue until the selected server device comes to the front,
+                        // putting every other device back at the tail, so the server is flashed
+                        // first whatever the enqueue order.
+                        while (device?.ProductType != ProductTypeGen7.Gen7Server || !device.IsSelected)
                         {
                             devicesToUpdate.Enqueue(device);
                             devicesToUpdate.TryDequeue(out device);
@@ -1229,28 +1274,35 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
 
         private async void UploadNewSerialConfig()
         {
-            var dialogResult = await _dialogService.ShowYesNoQuestionAsync(LanviTia.Gen7.Swimming.Common.Properties.Resources.ReplaceSerialLaneMapping);
-
-            if (!dialogResult)
+            try
             {
-                return;
-            }
-            
-            var filter = new FileType("JSON File (*.json)", ".json");
-            var fileResult = _fileDialogService.ShowOpenFileDialog(types: [filter], initialType: filter);
-            if (!fileResult.IsValid || !File.Exists(fileResult.FileName))
-            {
-                return;
-            }
+                var dialogResult = await _dialogService.ShowYesNoQuestionAsync(LanviTia.Gen7.Swimming.Common.Properties.Resources.ReplaceSerialLaneMapping);
 
-            string filePath = fileResult.FileName;
+                if (!dialogResult)
+                {
+                    return;
+                }
             
-            // The file stream is handed straight to the upload.
-            var asyncEnumerable = File.OpenRead(filePath).ToAsyncEnumerable();
-            var wasUploaded = await TimerClient.UpdateSerialConfigFileAsync(asyncEnumerable, new SerialConfigFileInfo());
-            var msg = wasUploaded ? Resources.SerialLaneMappingUploadSucceeded : Resources.SerailLaneMappingUploadFailed;
-            // The outcome, success or failure, is shown through the error dialog.
-            await _dialogService.ShowErrorAsync(msg);
+                var filter = new FileType("JSON File (*.json)", ".json");
+                var fileResult = _fileDialogService.ShowOpenFileDialog(types: [filter], initialType: filter);
+                if (!fileResult.IsValid || !File.Exists(fileResult.FileName))
+                {
+                    return;
+                }
+
+                string filePath = fileResult.FileName;
+            
+                // The file stream is handed straight to the upload.
+                var asyncEnumerable = File.OpenRead(filePath).ToAsyncEnumerable();
+                var wasUploaded = await TimerClient.UpdateSerialConfigFileAsync(asyncEnumerable, new SerialConfigFileInfo());
+                var msg = wasUploaded ? Resources.SerialLaneMappingUploadSucceeded : Resources.SerailLaneMappingUploadFailed;
+                // A success is shown as a message and a failure through the error dialog.
+                await (wasUploaded ? _dialogService.ShowMessageAsync(msg) : _dialogService.ShowErrorAsync(msg));
+            }
+            catch (Exception ex)
+            {
+                _logger.LogErrorWithCallerName(ex);
+            }
         }
         #endregion
     }

@@ -114,13 +114,14 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             _from = (string)navigationContext.Parameters["from"];
             _canGoBack = (bool)navigationContext.Parameters["canGoBack"];
             // "ShowDefaultButton" is optional and defaults to true when absent.
-            _showDefaultsButton = (bool)(navigationContext.Parameters["ShowDefaultButton"] ?? true);
+            ShowDefaultsButton = (bool)(navigationContext.Parameters["ShowDefaultButton"] ?? true);
 
-            SaveAndGoBackCommand.RaiseCanExecuteChanged();
-            GoBackCommand.RaiseCanExecuteChanged();
             // Change flags from the previous visit are discarded so a new visit starts with
             // nothing to save.
             _settingsPropertiesChangedDict.Clear();
+            SaveAndGoBackCommand.RaiseCanExecuteChanged();
+            SaveDefaultsAndGoBackCommand.RaiseCanExecuteChanged();
+            GoBackCommand.RaiseCanExecuteChanged();
         }
 
         private bool CanGoBack()

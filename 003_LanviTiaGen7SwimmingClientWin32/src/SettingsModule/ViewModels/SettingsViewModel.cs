@@ -407,20 +407,27 @@ public class SettingsViewModel : ModelBase, INavigationAware, INavigationDepth
     }
 
     /// <summary>
-    /// This needs a completed load: _session is dereferenced with no null check or try, and as
-    /// async void any exception here escapes the handler.
+    /// async void command handler: it needs a completed load, and until one has filled _session
+    /// the failure is only logged.
     /// </summary>
     private async void SetCurrentSettingsAsDefaults()
     {
-        var saveSettingsPackage = new SaveSettingsPackage
-                                  {
-                                      SwimmingSettings = _settings,
-                                      SessionSpecificSettings = _session.Settings,
-                                      JustGatherDefaults = true
-                                  };
+        try
+        {
+            var saveSettingsPackage = new SaveSettingsPackage
+                                      {
+                                          SwimmingSettings = _settings,
+                                          SessionSpecificSettings = _session.Settings,
+                                          JustGatherDefaults = true
+                                      };
 
-        _commandService.SaveSettingsCommand.Execute(saveSettingsPackage);
-        await SetSettingsAsDefaultsAsync(saveSettingsPackage);
+            _commandService.SaveSettingsCommand.Execute(saveSettingsPackage);
+            await SetSettingsAsDefaultsAsync(saveSettingsPackage);
+        }
+        catch (Exception ex)
+        {
+            _logger.LogErrorWithCallerName(ex);
+        }
     }
 
     /// <summary>
