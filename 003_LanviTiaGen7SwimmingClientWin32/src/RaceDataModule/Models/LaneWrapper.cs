@@ -216,11 +216,11 @@ public class LaneWrapper : ModelBase
 
     private bool CanPromoteBackupTime() => CanUseCalculatedBackup;
 
-    private void Disqualify()
+    private async void Disqualify()
     {
         // Sends the inverse of the current flag. The caption only updates when a new Lane instance
         // is assigned, so the server's reply has to arrive as a new Lane.
-        TimerClient.UpdateRacePlaceAdjustmentFlagAsync(new UpdateRaceLanePlaceAdjustmentInfo(Lane.SwimHeatId, Lane.Id,
+        await TimerClient.UpdateRacePlaceAdjustmentFlagAsync(new UpdateRaceLanePlaceAdjustmentInfo(Lane.SwimHeatId, Lane.Id,
             PlaceAdjustmentFlags.Disqualify, !Lane.IsDisqualified));
     }
 
@@ -255,15 +255,15 @@ public class LaneWrapper : ModelBase
         }
     }
 
-    private void Exhibition()
+    private async void Exhibition()
     {
-        TimerClient.UpdateRacePlaceAdjustmentFlagAsync(new UpdateRaceLanePlaceAdjustmentInfo(Lane.SwimHeatId, Lane.Id,
+        await TimerClient.UpdateRacePlaceAdjustmentFlagAsync(new UpdateRaceLanePlaceAdjustmentInfo(Lane.SwimHeatId, Lane.Id,
             PlaceAdjustmentFlags.Exhibition, !Lane.IsExhibition));
     }
 
-    private void NoShow()
+    private async void NoShow()
     {
-        TimerClient.UpdateRacePlaceAdjustmentFlagAsync(new UpdateRaceLanePlaceAdjustmentInfo(Lane.SwimHeatId, Lane.Id,
+        await TimerClient.UpdateRacePlaceAdjustmentFlagAsync(new UpdateRaceLanePlaceAdjustmentInfo(Lane.SwimHeatId, Lane.Id,
             PlaceAdjustmentFlags.NoShow, !Lane.IsNoShow));
     }
 

@@ -123,8 +123,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels
 
         /// <summary>
         /// Runs are serialized: any running build is cancelled and awaited before a new one starts,
-        /// so two builds never fill Entries together. This is async void, so failures of the
-        /// awaited previous run are logged here and not rethrown to the caller.
+        /// so two builds never fill Entries together; a call overtaken by a later one while it waits
+        /// starts none. This is async void, so failures of the awaited previous run are logged here
+        /// and not rethrown to the caller.
         /// </summary>
         public async void PopulateEventData(IDictionary<int, Team> teams, IDictionary<int, Athlete> athletes, RaceDataViewModel raceDataViewModel)
         {
@@ -134,13 +135,20 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels
                 _athletes = athletes;
             }
 
-            if (_task != null)
+            // This call's source is stored before the wait, so a later call cancels and disposes
+            // this one's source, not a newer one.
+            var previousTask = _task;
+            var previousCts = _cts;
+            _cts = new CancellationTokenSource();
+            var ct = _ct = _cts.Token;
+
+            if (previousTask != null)
             {
                 Console.WriteLine("Cancelling Task");
-                _cts.Cancel();
+                previousCts.Cancel();
                 try
                 {
-                    await _task;
+                    await previousTask;
                 }
                 catch (OperationCanceledException e)
                 {
@@ -155,14 +163,17 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels
                     Console.WriteLine("Task Cancelled");
                     // The old source is disposed only after its task has finished, so the task
                     // never observes a disposed token.
-                    _cts.Dispose();
+                    previousCts.Dispose();
                 }
             }
 
-            _cts = new CancellationTokenSource();
-            _ct = _cts.Token;
+            if (ct.IsCancellationRequested)
+            {
+                return;
+            }
+
             // The task is stored, not awaited, so the next call can cancel it.
-            _task = PopulateEventTask(raceDataViewModel, _ct);
+            _task = PopulateEventTask(raceDataViewModel, ct);
         }
 
         private async Task PopulateEventTask(RaceDataViewModel raceDataViewModel, CancellationToken ct)
@@ -200,8 +211,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels
                 }
                 Console.WriteLine($"Starting Task {CurrentEventId}");
 
-                // Heats are requested with the event, and the loop below depends on them.
-                CurrentEvent = await TimerClient.GetSwimEventAsync(CurrentEventId, nameof(CurrentEvent.Heats));
+                // Heats and their lanes are requested with the event, and the loop below depends on them.
+                CurrentEvent = await TimerClient.GetSwimEventAsync(CurrentEventId, nameof(CurrentEvent.Heats) + '.' + nameof(SwimHeat.Lanes));
 
                 if (ct.IsCancellationRequested)
                 {
@@ -242,9 +253,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels
                         {
                             Time = lane.OfficialFinishTime,
                             IsDisqualified = lane.IsDisqualified,
-                            IsExhibition = lane.IsDisqualified,
+                            IsExhibition = lane.IsExhibition,
                             IsNoShow = lane.IsNoShow,
-                            HeatNumber = lane.SwimHeat?.HeatNumber ?? -1
+                            HeatNumber = lane.SwimHeat?.HeatNumber ?? heat.HeatNumber
                         };
 
                         // A relay row's name is the family names joined with ", ". Athletes not
@@ -270,9 +281,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels
                             if (lane.RelayAthletes.Count > 0)
                             {
                                 // A relay's team is taken from its first listed athlete.
-                                if (_athletes.GetValue(lane.RelayAthletes.First().Athlete!.Id) is { } athlete)
+                                if (lane.RelayAthletes.First().AthleteId is { } firstAthleteId && _athletes.GetValue(firstAthleteId) is { } athlete)
                                 {
-                                    ese.Team = _teams.GetValue(athlete.Team.Id)?.Abbreviation ?? string.Empty;
+                                    ese.Team = _teams.GetValue(athlete.TeamId)?.Abbreviation ?? string.Empty;
                                 }
                             }
                             else

@@ -415,6 +415,10 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 		}
 		catch (Exception e) {
 			_logger.LogErrorWithCallerName(e);
+			// A failed load from the main view leaves the handler detached: it is attached again,
+			// once, so later selections still load race details.
+			PropertyChanged -= OnPropertyChanged;
+			PropertyChanged += OnPropertyChanged;
 		}
 	}
 
@@ -561,8 +565,9 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 		if (!obj.Confirmed) return;
 
 		try {
-			// Optimistic local update so the display reflects the change immediately
-			obj.Lane!.OfficialFinishTime = obj.TimeToEdit;
+			// Optimistic local update of an edited finish time so the display reflects it immediately;
+			// backup and reaction edits come back with the timer's update of the race.
+			if (obj.TypeToEdit == TimingEventType.OfficialFinish) obj.Lane!.OfficialFinishTime = obj.TimeToEdit;
 			await TimerClient.UpdateRaceLaneTimeAsync(new(obj.Lane.SwimHeatId, obj.Lane.Id, obj.TimeToEdit, obj.TypeToEdit));
 		}
 		catch (Exception e) {
@@ -599,7 +604,7 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 	}
 
 	private async void NextEvent() {
-		var selected = false;
+		SwimmingEventTreeViewModel? selected = null;
 
 		if (SelectedItem is SwimmingEventTreeViewModel selectedEvent) {
 			// Navigation looks for EventNumber + 1 exactly. If event numbers have a gap (for
@@ -608,30 +613,29 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 
 			if (nextEvt != null) {
 				SelectedItem = nextEvt;
-				selected = true;
+				selected = nextEvt;
 			}
 		}
 		else if (SelectedItem is SwimmingHeatTreeViewModel selectHeat) {
 			var nextEvt = _eventViewModels!.FirstOrDefault(e => e.SwimmingEvent.EventNumber == selectHeat.Heat.SwimEvent.EventNumber + 1);
 			if (nextEvt != null) {
 				SelectedItem = nextEvt;
-				selected = true;
+				selected = nextEvt;
 			}
 		}
 
 
-		if (selected) {
+		if (selected != null) {
 			await Task.Run(async ()=> {
 				// The wait polls every 100 ms on a pool thread until the newly selected event has
-				// loaded its heats, with no timeout. The loop re-reads SelectedItem, so if the
-				// selection changes to a non-event meanwhile, the cast yields null and the loop
-				// throws.
-				while (!(SelectedItem as SwimmingEventTreeViewModel).ChildrenLoaded) {
+				// loaded its heats, with no timeout. It watches that event, not SelectedItem, which
+				// the selection handler moves to heat 1 meanwhile.
+				while (!selected.ChildrenLoaded) {
 					await Task.Delay(100);
 				}
 			});
-			if (SelectedItem.Children.Any()) {
-				var firstHeat = SelectedItem.Children.OfType<SwimmingHeatTreeViewModel>()
+			if (selected.Children.Any()) {
+				var firstHeat = selected.Children.OfType<SwimmingHeatTreeViewModel>()
 				                            .FirstOrDefault(h => h.Heat.HeatNumber == 1);
 				if (firstHeat != null) {
 					SelectedItem = firstHeat;
@@ -706,9 +710,6 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 		}
 		catch (Exception e) {
 			_logger.LogErrorWithCallerName(e);
-			// This handler is async void, so the rethrow does not reach a caller. It surfaces as
-			// an unhandled exception on the synchronization context.
-			throw;
 		}
 	}
 
@@ -729,34 +730,34 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 	}
 
 	private async void PreviousEvent() {
-		var selected = false;
+		SwimmingEventTreeViewModel? selected = null;
 
 		if (SelectedItem is SwimmingEventTreeViewModel selectedEvent) {
 			var prevEvt = _eventViewModels!.FirstOrDefault(e => e.SwimmingEvent.EventNumber == selectedEvent.SwimmingEvent.EventNumber - 1);
 
 			if (prevEvt != null) {
 				SelectedItem = prevEvt;
-				selected = true;
+				selected = prevEvt;
 			}
 		}
 		else if (SelectedItem is SwimmingHeatTreeViewModel selectHeat) {
 			var prevEvt = _eventViewModels!.FirstOrDefault(e => e.SwimmingEvent.EventNumber == selectHeat.Heat.SwimEvent.EventNumber - 1);
 			if (prevEvt != null) {
 				SelectedItem = prevEvt;
-				selected = true;
+				selected = prevEvt;
 			}
 		}
 
 
-		if (selected) {
+		if (selected != null) {
 
 			await Task.Run(async ()=> {
-				while (!(SelectedItem as SwimmingEventTreeViewModel).ChildrenLoaded) {
+				while (!selected.ChildrenLoaded) {
 					await Task.Delay(100);
 				}
 			});
-			if (SelectedItem.Children.Any()) {
-				var firstHeat = SelectedItem.Children.OfType<SwimmingHeatTreeViewModel>()
+			if (selected.Children.Any()) {
+				var firstHeat = selected.Children.OfType<SwimmingHeatTreeViewModel>()
 				                            .FirstOrDefault(h => h.Heat.HeatNumber == 1);
 				if (firstHeat != null) {
 					SelectedItem = firstHeat;
@@ -865,8 +866,13 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 
 	private async void SavedRaceUpdated(SavedRaceUpdatedEventInfo info) {
 		if (HeatWrapper?.Heat != null && HeatWrapper.Heat.Id == info.HeatId ) {
-			await UiThreadAwaiter.Thread;
-			await PopulateHeatData(HeatWrapper.Heat);
+			try {
+				await UiThreadAwaiter.Thread;
+				await PopulateHeatData(HeatWrapper.Heat);
+			}
+			catch (Exception e) {
+				_logger.LogErrorWithCallerName(e);
+			}
 		}
 	}
 
@@ -961,10 +967,9 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 			var       unzippedPath        = Path.Combine(tempSubPath, raceLogFileName);
 			var       raceLogLineItemList = (await File.ReadAllLinesAsync(unzippedPath, ct)).Select(RaceLogLineItem.Parse).ToList();
 			try {
-				// RaceLogLineItem.Parse can return null. This counts the nulls and then skips that
-				// many items from the front, so it only removes them all when every null line sits
-				// at the start of the file.
-				vm.LogItems = new ObservableCollection<RaceLogLineItem>(raceLogLineItemList.Skip(raceLogLineItemList.Count(x => x == null)));
+				// RaceLogLineItem.Parse returns null for a line it cannot read; those lines are left
+				// out wherever they sit in the file.
+				vm.LogItems = new ObservableCollection<RaceLogLineItem>(raceLogLineItemList.Where(x => x != null));
 			}
 			catch (InvalidDataException) {
 			}
