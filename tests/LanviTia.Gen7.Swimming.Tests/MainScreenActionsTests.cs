@@ -16,7 +16,7 @@ namespace LanviTia.Gen7.Swimming.Tests
 {
     /// <summary>
     /// The race screen's actions that its toolbar, quick options and lane menu hand to the race controllers (Print's race,
-    /// a lane's race distance, the scoreboard names), on the demo meet of Gen7Server.
+    /// a lane's race distance, the scoreboard names), on the demo meet of Gen7Server, and its event properties dialog.
     /// </summary>
     public class MainScreenActionsTests
     {
@@ -90,6 +90,14 @@ namespace LanviTia.Gen7.Swimming.Tests
             Assert.Equal(TimeSpan.FromSeconds(60), lanes[0].Lane.OfficialFinishTime);
             Assert.Null(lanes[1].Lane.OfficialFinishTime);
             Assert.True(race.IsRunning);
+        }
+
+        [Fact]
+        public void TheEventDialogOfALongCourseYardsPoolOffersCustomDistancesInStepsOf50()
+        {
+            // Neither flag is set for this pool (metric, short course).
+            var dialog = new SetEventPropertiesViewModel(new TeamsAndAthletesTests.OperatorDialogs(), false, false);
+            Assert.Equal((50, 50), (dialog.CustomMinimum, dialog.CustomInterval));
         }
 
         [Fact]

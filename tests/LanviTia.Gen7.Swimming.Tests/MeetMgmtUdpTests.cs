@@ -88,6 +88,24 @@ namespace LanviTia.Gen7.Swimming.Tests
             Assert.Equal(0, first.Available);
         }
 
+        [Fact]
+        public async Task ResultsAndScoresTheTimerCannotTakeEndNeitherTheClientNorItsListening()
+        {
+            await using var server = await TimingServer.StartAsync("Demo");
+            await using var client = await Client.StartAsync(server);
+            using var first = Sender();
+            using var second = Sender();
+            await server.App.StopAsync();
+            await TimingServer.UntilAsync(() => Task.FromResult(!client.Timer.IsConnected));
+
+            // With the timer gone, the results and scores are lost (and logged), and the listener still answers a new sender.
+            Send(first, client.Port, "RESULTS|1|2|1|Girls 200 Free", "1|Swimmer 1|SHK|2:01.00");
+            Assert.Equal("REQ|STARTLIST|1|1\r\n", await ReceiveAsync(first));
+            Send(first, client.Port, "TEAMSCORES|1|12", "1|Team 1|99.5");
+            Send(second, client.Port, "HELLO");
+            Assert.Equal("REQ|STARTLIST|1|1\r\n", await ReceiveAsync(second));
+        }
+
         private static UdpClient Sender() => new(new IPEndPoint(IPAddress.Loopback, 0));
 
         private static IEnumerable<string> Lines(int count, Func<int, string> line) => Enumerable.Range(1, count).Select(line);

@@ -93,6 +93,39 @@ namespace LanviTia.Gen7.Swimming.Tests
             Assert.Equal(!yes, (await page.TeamsAsync()).Any(t => t.Id == team.Id));
         }
 
+        [Fact]
+        public async Task WhatTheTimerCannotTakeEndsNothingAndLeavesTheTeamAndTheAthleteAsTheyWere()
+        {
+            await using var server = await TimingServer.StartAsync("Demo");
+            var page = await Page.OpenAsync(server);
+            var team = (await page.TeamsAsync())[0];
+            var athlete = team.Athletes[0];
+            await page.DoAsync(() => page.Vm.SelectedTeam = team);
+            page.Vm.SelectedAthlete = athlete;
+            var before = new[] { team.FullName, team.Abbreviation, athlete.FamilyName, athlete.GivenName };
+            var renames = 0;
+            team.PropertyChanged += (_, e) => Interlocked.Add(ref renames, e.PropertyName == nameof(Team.FullName) ? 1 : 0);
+            athlete.PropertyChanged += (_, e) => Interlocked.Add(ref renames, e.PropertyName == nameof(Athlete.FamilyName) ? 1 : 0);
+            await server.App.StopAsync();
+
+            page.Dialogs.Fill = vm => (((AddEditTeamViewModel)vm).TeamName, ((AddEditTeamViewModel)vm).TeamAbbrev) = ("Renamed", "RNM");
+            page.Vm.EditTeamCommand.Execute();
+            page.Dialogs.Fill = vm => (((AddEditAthleteViewModel)vm).FamilyName, ((AddEditAthleteViewModel)vm).GivenName) = ("Renamed", "Given");
+            page.Vm.EditAthleteCommand.Execute();
+
+            // Each name is changed by its edit, then changed back once the timer has failed to take it.
+            await TimingServer.UntilAsync(() => Task.FromResult(Volatile.Read(ref renames) == 4));
+            Assert.Equal(before, new[] { team.FullName, team.Abbreviation, athlete.FamilyName, athlete.GivenName });
+
+            // Deleting the team and opening the page again fail as well; the page's reload still refreshes the commands.
+            page.Vm.DeleteTeamCommand.Execute();
+            await page.DoAsync(() =>
+            {
+                page.Vm.IsActive = false;
+                page.Vm.IsActive = true;
+            }, 1);
+        }
+
         /// <summary>The page, activated on the session that the client's race controller loaded from the timer.</summary>
         private sealed class Page
         {

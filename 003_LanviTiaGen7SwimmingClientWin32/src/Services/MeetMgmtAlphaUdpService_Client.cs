@@ -116,6 +116,8 @@ internal class
             // Unsubscribe from events
             _eventAggregator.GetEvent<CurrentRaceChangedEvent>().Unsubscribe(_eventHeatChangedSubscription!);
             _eventHeatChangedSubscription?.Dispose();
+            // Ends the receive loop as Close does.
+            _running = false;
             _listener?.Close();
             _listener?.Dispose();
             _listener = null;
@@ -156,16 +158,24 @@ internal class
 
     /// <summary>
     /// Loops until Close clears _running; a pending receive on a closed socket throws, which ends
-    /// this task.
+    /// this task. An error while running (e.g. a receive failing after a reply to a vanished
+    /// sender) is logged and the loop goes on.
     /// </summary>
     private async Task ReceiveTask()
     {
         while (_running)
         {
-            var result = await _listener!.ReceiveAsync().ConfigureAwait(false);
-            // Set before parsing so any reply written during parsing goes back to this sender.
-            LastReceiveAddress = result.RemoteEndPoint;
-            ParseData(result.Buffer);
+            try
+            {
+                var result = await _listener!.ReceiveAsync().ConfigureAwait(false);
+                // Set before parsing so any reply written during parsing goes back to this sender.
+                LastReceiveAddress = result.RemoteEndPoint;
+                ParseData(result.Buffer);
+            }
+            catch (Exception ex) when (_running)
+            {
+                _logger.LogErrorWithCallerName(ex, "{0}|", nameof(ReceiveTask));
+            }
         }
     }
 
@@ -175,17 +185,24 @@ internal class
     /// </summary>
     protected override async void SaveCompleteResults(MeetMgmtEventResults results)
     {
-        foreach (var resultLines in results.ResultLines.Chunk(20))
+        try
         {
-            var results2 = new MeetMgmtEventResults()
-                { ResultLines = resultLines.ToList(), Title = results.Title, ThroughHeat = results.ThroughHeat, EventRound = results.EventRound, EventNumber = results.EventNumber };
+            foreach (var resultLines in results.ResultLines.Chunk(20))
+            {
+                var results2 = new MeetMgmtEventResults()
+                    { ResultLines = resultLines.ToList(), Title = results.Title, ThroughHeat = results.ThroughHeat, EventRound = results.EventRound, EventNumber = results.EventNumber };
 
-            await TimerClient!.UpdateCompleteResultsAsync(new(results2, false));
+                await TimerClient!.UpdateCompleteResultsAsync(new(results2, false));
+            }
+
+            var completeResult = new MeetMgmtEventResults()
+                { Title = results.Title, ThroughHeat = results.ThroughHeat, EventRound = results.EventRound, EventNumber = results.EventNumber };
+            await TimerClient!.UpdateCompleteResultsAsync(new(completeResult, true));
         }
-
-        var completeResult = new MeetMgmtEventResults()
-            { Title = results.Title, ThroughHeat = results.ThroughHeat, EventRound = results.EventRound, EventNumber = results.EventNumber };
-        await TimerClient!.UpdateCompleteResultsAsync(new(completeResult, true));
+        catch (Exception ex)
+        {
+            _logger.LogErrorWithCallerName(ex, "{0}|", nameof(SaveCompleteResults));
+        }
     }
 
     protected override async void SaveStartList(StartList startList)
@@ -207,15 +224,22 @@ internal class
     /// </summary>
     protected override async void SaveTeamScores(MeetMgmtTeamScores scores)
     {
-        foreach (var teamScores in scores.Scores.Chunk(20))
+        try
         {
-            var results2 = new MeetMgmtTeamScores() { Scores = teamScores.ToList(), LastReceived = scores.LastReceived, ScoreThru = scores.ScoreThru, Gender = scores.Gender };
+            foreach (var teamScores in scores.Scores.Chunk(20))
+            {
+                var results2 = new MeetMgmtTeamScores() { Scores = teamScores.ToList(), LastReceived = scores.LastReceived, ScoreThru = scores.ScoreThru, Gender = scores.Gender };
 
-            await TimerClient!.UpdateTeamScoresAsync(new(results2, false));
+                await TimerClient!.UpdateTeamScoresAsync(new(results2, false));
+            }
+
+            var completeResult = new MeetMgmtTeamScores() { LastReceived = scores.LastReceived, ScoreThru = scores.ScoreThru, Gender = scores.Gender };
+            await TimerClient!.UpdateTeamScoresAsync(new(completeResult, true));
         }
-
-        var completeResult = new MeetMgmtTeamScores() { LastReceived = scores.LastReceived, ScoreThru = scores.ScoreThru, Gender = scores.Gender };
-        await TimerClient!.UpdateTeamScoresAsync(new(completeResult, true));
+        catch (Exception ex)
+        {
+            _logger.LogErrorWithCallerName(ex, "{0}|", nameof(SaveTeamScores));
+        }
     }
 
     /// <summary>

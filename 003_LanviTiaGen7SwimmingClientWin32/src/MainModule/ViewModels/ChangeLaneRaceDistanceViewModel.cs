@@ -88,12 +88,10 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             if (OriginalDistance > 200)
                 Distances.Add(200);
 
-            // The 400/500 and 800/1000 steps use inclusive comparisons, so an original distance
-            // equal to the step is listed.
-            if (OriginalDistance >= (isMeters ? 400 : 500))
+            if (OriginalDistance > (isMeters ? 400 : 500))
                 Distances.Add(isMeters ? 400 : 500);
 
-            if (OriginalDistance >= (isMeters ? 800 : 1000))
+            if (OriginalDistance > (isMeters ? 800 : 1000))
                 Distances.Add(isMeters ? 800 : 1000);
 
             // Meters pools step 400, 800, 1500 and other units step 500, 1000, 1650.

@@ -350,7 +350,9 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                 }
                 else
                 {
-                    // A meet with no sessions can only take a new session.
+                    // A meet with no sessions can only take a new session, numbered from 1.
+                    SessionViewModel.MinSessionNumber = 1;
+                    SessionViewModel.SessionNumber = 1;
                     SessionViewModel.CreateNewSession = true;
                 }
 
@@ -359,8 +361,9 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                 break;
             case nameof(CreateNewMeet):
                 SessionViewModel.CreateNewMeet = CreateNewMeet;
-                // Switching to an existing meet reads SelectedMeet directly, so a meet has to be
-                // selected before CreateNewMeet is cleared.
+                // Switching to an existing meet copies the selected meet's dates and session
+                // number; with no meet selected (an empty or fully archived list) the dates are
+                // cleared.
                 if (!CreateNewMeet)
                 {
                     SessionViewModel.UseExistingMeet = true;
@@ -368,10 +371,10 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                     SessionViewModel.NewMeetName = string.Empty;
                     SessionViewModel.SelectedMeet = SelectedMeet;
                     SessionViewModel.CreateNewSession = false;
-                    SessionViewModel.MeetStartDate = SelectedMeet.StartDate;
-                    SessionViewModel.MeetEndDate = SelectedMeet.EndDate;
-                    SessionViewModel.SessionStartDateTime = SelectedMeet.StartDate;
-                    if (SelectedMeet.Sessions.Any())
+                    SessionViewModel.MeetStartDate = SelectedMeet?.StartDate;
+                    SessionViewModel.MeetEndDate = SelectedMeet?.EndDate;
+                    SessionViewModel.SessionStartDateTime = SelectedMeet?.StartDate;
+                    if (SelectedMeet?.Sessions.Any() == true)
                     {
                         SessionViewModel.MinSessionNumber = SelectedMeet.Sessions.Max(s => s.SessionNumber) + 1;
                         SessionViewModel.SessionNumber = SessionViewModel.MinSessionNumber;

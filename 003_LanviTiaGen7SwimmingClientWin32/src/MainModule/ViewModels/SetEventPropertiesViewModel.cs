@@ -22,8 +22,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
     public class SetEventPropertiesViewModel : ConfirmationViewModelBindableBase
     {
         private readonly IDialogService _dialogService;
-        private int _customInterval;
-        private int _customMinimum;
+        // Long-course values: a long-course yards pool leaves both flags false, so no change sets them.
+        private int _customInterval = 50;
+        private int _customMinimum = 50;
         private ObservableCollection<int> _distances;
         private int _distancesHeight;
         private SwimEvent _event;

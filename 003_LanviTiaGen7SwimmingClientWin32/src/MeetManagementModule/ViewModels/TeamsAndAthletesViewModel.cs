@@ -64,7 +64,7 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
 
     public DelegateCommand AddAthleteCommand
     {
-        get => _addAthleteCommand ?? ( _addAthleteCommand = new DelegateCommand(AddAthlete) );
+        get => _addAthleteCommand ?? ( _addAthleteCommand = new DelegateCommand(AddAthlete , CanAddAthlete) );
     }
 
     public DelegateCommand AddTeamCommand
@@ -142,7 +142,7 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
     {
         get => _isActive;
 
-        set => SetProperty(ref _isActive , value);
+        set => SetProperty(ref _isActive , value , () => IsActiveChanged?.Invoke(this , EventArgs.Empty));
     }
 
     /// <summary>
@@ -160,8 +160,7 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
 
         try
         {
-            // The new athlete is attached to the selected team. SelectedTeam is not checked here,
-            // so with no team selected this throws and the failure is only logged.
+            // The new athlete is attached to the selected team; the command needs one selected.
             await TimerClient.AddAthleteAsync(new Athlete()
                                               {
                                                   FamilyName = results.FamilyName ,
@@ -204,6 +203,11 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
         }
     }
 
+    private bool CanAddAthlete ()
+    {
+        return SelectedTeam != null;
+    }
+
     private bool CanDeleteAthlete ()
     {
         return SelectedAthlete != null;
@@ -225,8 +229,8 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
     }
 
     /// <summary>
-    /// Deletes only after a yes answer. Failures are logged and swallowed, unlike the team
-    /// handlers, which rethrow.
+    /// Deletes only after a yes answer. Failures are logged and swallowed, as in the other
+    /// handlers.
     /// </summary>
     private async void DeleteAthlete ()
     {
@@ -275,18 +279,18 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
         catch ( Exception ex )
         {
             _logger.LogErrorWithCallerName(ex , "{0}|");
-            // Rethrowing from async void raises the exception on the captured context, and no
-            // caller can catch it there.
-            throw;
         }
     }
 
     /// <summary>
     /// SelectedAthlete is read before the dialog. With no athlete selected this throws inside the
-    /// try block, and the exception is logged and rethrown.
+    /// try block, and the exception is logged.
     /// </summary>
     private async void EditAthlete ()
     {
+        // Set while the selected athlete holds an edit that the timer has not yet taken.
+        Athlete edited = null;
+        string familyName = null , givenName = null;
         try
         {
             var vm = new AddEditAthleteViewModel(true) { FamilyName = SelectedAthlete.FamilyName, GivenName = SelectedAthlete.GivenName };
@@ -296,19 +300,24 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
                 return;
             }
 
-            // The selected instance is changed before the server update. If the update fails, the
-            // local object keeps the new name until the next refresh.
+            // The selected instance is changed before the server update; if the update fails, it
+            // gets its stored name back.
+            (edited , familyName , givenName) = (SelectedAthlete , SelectedAthlete.FamilyName , SelectedAthlete.GivenName);
             SelectedAthlete.FamilyName = results.FamilyName;
             SelectedAthlete.GivenName = results.GivenName;
             // With ConfigureAwait(false), the refresh can continue off the UI thread.
             // RefreshAthletes still marshals its collection changes through _execute.
             await TimerClient.UpdateAthleteAsync(SelectedAthlete).ConfigureAwait(false);
+            edited = null;
             await RefreshAthletes(SelectedTeam).ConfigureAwait(false);
         }
         catch ( Exception ax )
         {
             _logger.LogErrorWithCallerName(ax , "{0}|");
-            throw;
+            if ( edited != null )
+            {
+                (edited.FamilyName , edited.GivenName) = (familyName , givenName);
+            }
         }
     }
 
@@ -318,6 +327,9 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
         // not logged here.
         var addEditTeamViewModel = new AddEditTeamViewModel(true) { TeamName = SelectedTeam.FullName , TeamAbbrev = SelectedTeam.Abbreviation };
         var results = await _dialogService.ShowDialogFromViewModelAsync<AddEditTeamViewModel>(addEditTeamViewModel);
+        // Set while the selected team holds an edit that the timer has not yet taken.
+        Team edited = null;
+        string fullName = null , abbreviation = null;
 
         try
         {
@@ -326,50 +338,62 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
                 return;
             }
 
-            // The selected team is changed in place before the server call. On failure, the local
-            // name and abbreviation stay changed.
+            // The selected team is changed in place before the server call. If the update fails,
+            // it gets its stored name and abbreviation back.
+            (edited , fullName , abbreviation) = (SelectedTeam , SelectedTeam.FullName , SelectedTeam.Abbreviation);
             SelectedTeam.FullName = results.TeamName;
             SelectedTeam.Abbreviation = results.TeamAbbrev;
 
             await TimerClient.UpdateTeamAsync(SelectedTeam);
+            edited = null;
             await RefreshTeamsAsync(_currentMeet);
         }
         catch ( Exception ax )
         {
             _logger.LogErrorWithCallerName(ax , "{0}|");
-            throw;
+            if ( edited != null )
+            {
+                (edited.FullName , edited.Abbreviation) = (fullName , abbreviation);
+            }
         }
     }
 
     private async void OnPropertyChanged (object sender , PropertyChangedEventArgs e)
     {
-        switch (e.PropertyName)
+        try
         {
-            case nameof(IsActive):
-                // Deactivation does nothing. Only activation publishes the header and reloads the
-                // meet from the current session.
-                if ( !IsActive )
-                {
+            switch (e.PropertyName)
+            {
+                case nameof(IsActive):
+                    // Deactivation does nothing. Only activation publishes the header and reloads the
+                    // meet from the current session.
+                    if ( !IsActive )
+                    {
+                        break;
+                    }
+
+                    _eventAggregator.GetEvent<CurrentMeetMgmtPageChangedEvent>().Publish(HeaderInfo);
+                    // The meet is read again from the session container on each activation, so a
+                    // session change shows up the next time the page is opened.
+                    _currentMeet = _containerProvider.Resolve<Session>(ClientConstants.CurrentSession).SwimMeet;
+                    await RefreshTeamsAsync(_currentMeet);
+                    UpdateCommands();
                     break;
-                }
 
-                _eventAggregator.GetEvent<CurrentMeetMgmtPageChangedEvent>().Publish(HeaderInfo);
-                // The meet is read again from the session container on each activation, so a
-                // session change shows up the next time the page is opened.
-                _currentMeet = _containerProvider.Resolve<Session>(ClientConstants.CurrentSession).SwimMeet;
-                await RefreshTeamsAsync(_currentMeet);
-                UpdateCommands();
-                break;
+                case nameof(SelectedTeam):
+                    // A null team yields an empty athlete list, so the lists are cleared when the team
+                    // selection is cleared.
+                    await RefreshAthletes(SelectedTeam);
+                    break;
 
-            case nameof(SelectedTeam):
-                // A null team yields an empty athlete list, so the lists are cleared when the team
-                // selection is cleared.
-                await RefreshAthletes(SelectedTeam);
-                break;
-
-            case nameof(SelectedAthlete):
-                UpdateCommands();
-                break;
+                case nameof(SelectedAthlete):
+                    UpdateCommands();
+                    break;
+            }
+        }
+        catch ( Exception ex )
+        {
+            _logger.LogErrorWithCallerName(ex , "{0}|");
         }
     }
 
@@ -458,6 +482,7 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
     {
         _execute.OnUIThread(() =>
         {
+            AddAthleteCommand.RaiseCanExecuteChanged();
             EditTeamCommand.RaiseCanExecuteChanged();
             EditAthleteCommand.RaiseCanExecuteChanged();
             DeleteAthleteCommand.RaiseCanExecuteChanged();
