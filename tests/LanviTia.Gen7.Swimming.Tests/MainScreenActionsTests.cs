@@ -95,7 +95,7 @@ namespace LanviTia.Gen7.Swimming.Tests
         [Fact]
         public void TheEventDialogOfALongCourseYardsPoolOffersCustomDistancesInStepsOf50()
         {
-            // Neither flag is set for this pool (metric, short course).
+            // A long-course pool in yards: neither the metric nor the short-course flag is set.
             var dialog = new SetEventPropertiesViewModel(new TeamsAndAthletesTests.OperatorDialogs(), false, false);
             Assert.Equal((50, 50), (dialog.CustomMinimum, dialog.CustomInterval));
         }

@@ -43,6 +43,16 @@ namespace LanviTia.Gen7.Swimming.Tests
             var timer = manager.GetCurrentConnection<ISwimmingTimerClient>();
             var commands = new CommandService();
             var page = new ScoreboardSettingsViewModel(commands, container, manager, events, NullLogger<ScoreboardSettingsViewModel>.Instance, null);
+            var toolbar = new SettingsToolBarViewModel(null, null, events, commands);
+            var changed = new List<string>();
+            toolbar.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+            // The toolbar opened with the defaults button (the parameter left out), then again without it.
+            toolbar.OnNavigatedTo(new NavigationContext(null, new Uri("SettingsToolBar", UriKind.Relative),
+                new NavigationParameters { { "from", "MainView" }, { "canGoBack", true } }));
+            toolbar.OnNavigatedTo(new NavigationContext(null, new Uri("SettingsToolBar", UriKind.Relative),
+                new NavigationParameters { { "from", "MainView" }, { "canGoBack", true }, { "ShowDefaultButton", false } }));
+            Assert.Equal(new[] { nameof(SettingsToolBarViewModel.ShowDefaultsButton), nameof(SettingsToolBarViewModel.ShowDefaultsButton) }, changed);
 
             // Loaded as the settings screen loads the current session: with its lane and scoreboard mappings.
             var sessionId = container.Resolve<Session>(ClientConstants.CurrentSession).Id;
@@ -54,6 +64,7 @@ namespace LanviTia.Gen7.Swimming.Tests
             };
             commands.LoadSettingsCommand.Execute(package);
             Assert.Equal(8, page.LanesInPool);
+            Assert.False(((ICommand)toolbar.SaveAndGoBackCommand).CanExecute(null));
 
             // Event/heat and home/guest swapped on the page, then saved as leaving the screen with "save" does.
             var mappings = page.ShadowSession.Settings.ScoreboardMappings;
@@ -65,6 +76,13 @@ namespace LanviTia.Gen7.Swimming.Tests
             Assert.Equal(sessionId, saved.Id);
             Assert.Equal(SwimmingSettings.MaxCourses, saved.PerCourseLaneMappings.Count);
             Assert.Equal(new int?[] { 13, 12 }, saved.ScoreboardMappings.Where(m => m.ChannelNumber >= 14).OrderBy(m => m.ChannelNumber).Select(m => m.MappedModule));
+
+            // Loaded again and a list cleared on the page: that counts as a change, so the toolbar offers to save.
+            commands.LoadSettingsCommand.Execute(package);
+            Assert.False(page.IsChanged);
+            page.ShadowSession.Settings.ScoreboardMappings.Clear();
+            Assert.True(page.IsChanged);
+            Assert.True(((ICommand)toolbar.SaveAndGoBackCommand).CanExecute(null));
         }
 
         /// <summary>The scoreboard settings page's name formatting dialog closed with Cancel leaves the names' format and casing unset.</summary>
@@ -100,92 +118,6 @@ namespace LanviTia.Gen7.Swimming.Tests
 
             await Until(() => ((Offline)(object)log).Errors + ui.Thrown.Count >= 4);
             Assert.Empty(ui.Thrown);
-        }
-
-        /// <summary>
-        /// Stands in for the timer connection while there is none, for the dialogs, each closed with Cancel (its callback
-        /// gets it unconfirmed), and for the log, counting its errors.
-        /// </summary>
-        public class Offline : DispatchProxy
-        {
-            private int _errors;
-
-            public int Errors => Volatile.Read(ref _errors);
-
-            protected override object Invoke(MethodInfo method, object[] args)
-            {
-                if (method.Name == nameof(IDialogService.ShowDialogFromViewModel))
-                {
-                    ((Delegate)args[1]).DynamicInvoke(args[0]);
-                }
-                else if (method.Name == nameof(ILogger.Log) && (LogLevel)args[0] == LogLevel.Error)
-                {
-                    Interlocked.Increment(ref _errors);
-                }
-
-                return null;
-            }
-        }
-
-        /// <summary>The UI thread's context for the page's async void handlers: runs what is posted to it and keeps what that throws.</summary>
-        private sealed class UiThread : SynchronizationContext
-        {
-            public ConcurrentQueue<Exception> Thrown { get; } = new();
-
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                var previous = Current;
-                SetSynchronizationContext(this);
-                try
-                {
-                    d(state);
-                }
-                catch (Exception ex)
-                {
-                    Thrown.Enqueue(ex);
-                }
-                finally
-                {
-                    SetSynchronizationContext(previous);
-                }
-            }
-        /// <summary>
-        /// The settings toolbar as the settings screen opens it with and then without the defaults button, and the
-        /// scoreboard page once its mappings are cleared: the page counts as changed, so the toolbar offers to save.
-        /// </summary>
-        [Fact]
-        public async Task SettingsToolBarFollowsItsNavigationAndAClearedListCountsAsAChange()
-        {
-            await using var server = await TimingServer.StartAsync("Demo");
-            var events = new EventAggregator();
-            var container = await server.ClientContainerAsync(events);
-            await container.Resolve<ClientRaceController>().SetCourseAsync(1);
-            var manager = container.Resolve<ITimerClientManager>();
-            var timer = manager.GetCurrentConnection<ISwimmingTimerClient>();
-            var commands = new CommandService();
-            var page = new ScoreboardSettingsViewModel(commands, container, manager, events, NullLogger<ScoreboardSettingsViewModel>.Instance, null);
-            var toolbar = new SettingsToolBarViewModel(null, null, events, commands);
-            var changed = new List<string>();
-            toolbar.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
-
-            // Opened with the defaults button (the parameter left out), then again without it.
-            toolbar.OnNavigatedTo(new NavigationContext(null, new Uri("SettingsToolBar", UriKind.Relative),
-                new NavigationParameters { { "from", "MainView" }, { "canGoBack", true } }));
-            toolbar.OnNavigatedTo(new NavigationContext(null, new Uri("SettingsToolBar", UriKind.Relative),
-                new NavigationParameters { { "from", "MainView" }, { "canGoBack", true }, { "ShowDefaultButton", false } }));
-            Assert.Equal(new[] { nameof(SettingsToolBarViewModel.ShowDefaultsButton), nameof(SettingsToolBarViewModel.ShowDefaultsButton) }, changed);
-            var sessionId = container.Resolve<Session>(ClientConstants.CurrentSession).Id;
-            commands.LoadSettingsCommand.Execute(new SaveSettingsPackage
-            {
-                SwimmingSettings = await timer.GetSwimmingSettingsAsync(),
-                SessionSpecificSettings = (await timer.GetSessionAsync(sessionId, "Settings", "Settings.ScoreboardMappings",
-                    "Settings.PerCourseLaneMappings")).Settings
-            });
-            Assert.False(((System.Windows.Input.ICommand)toolbar.SaveAndGoBackCommand).CanExecute(null));
-
-            page.ShadowSession.Settings.ScoreboardMappings.Clear();
-            Assert.True(page.IsChanged);
-            Assert.True(((System.Windows.Input.ICommand)toolbar.SaveAndGoBackCommand).CanExecute(null));
         }
 
         [Fact]
@@ -266,5 +198,54 @@ namespace LanviTia.Gen7.Swimming.Tests
         private static IList<RaceSummaryData> Rows(ReportViewerDataEx report) => (IList<RaceSummaryData>)report.DataSource.DataSource;
 
         private static Task Until(Func<bool> condition) => TimingServer.UntilAsync(() => Task.FromResult(condition()));
+
+        /// <summary>
+        /// Stands in for the timer connection while there is none, for the dialogs, each closed with Cancel (its callback
+        /// gets it unconfirmed), and for the log, counting its errors.
+        /// </summary>
+        public class Offline : DispatchProxy
+        {
+            private int _errors;
+
+            public int Errors => Volatile.Read(ref _errors);
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                if (method.Name == nameof(IDialogService.ShowDialogFromViewModel))
+                {
+                    ((Delegate)args[1]).DynamicInvoke(args[0]);
+                }
+                else if (method.Name == nameof(ILogger.Log) && (LogLevel)args[0] == LogLevel.Error)
+                {
+                    Interlocked.Increment(ref _errors);
+                }
+
+                return null;
+            }
+        }
+
+        /// <summary>The UI thread's context for the page's async void handlers: runs what is posted to it and keeps what that throws.</summary>
+        private sealed class UiThread : SynchronizationContext
+        {
+            public ConcurrentQueue<Exception> Thrown { get; } = new();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                var previous = Current;
+                SetSynchronizationContext(this);
+                try
+                {
+                    d(state);
+                }
+                catch (Exception ex)
+                {
+                    Thrown.Enqueue(ex);
+                }
+                finally
+                {
+                    SetSynchronizationContext(previous);
+                }
+            }
+        }
     }
 }

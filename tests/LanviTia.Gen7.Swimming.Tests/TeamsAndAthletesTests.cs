@@ -216,7 +216,7 @@ namespace LanviTia.Gen7.Swimming.Tests
         }
 
         /// <summary>No UI thread here: the work the page gives it (filling its lists' WPF views) is counted and left undone.</summary>
-        private sealed class NoUiThread : IExecute
+        internal sealed class NoUiThread : IExecute
         {
             private int _calls;
 

@@ -117,23 +117,13 @@ namespace LanviTia.Gen7.Swimming.Tests
         {
             // Built through reflection: its file dialog parameter is typed in the WPF library, which the tests don't reference.
             var page = (FirmwareUpdateViewModel)Activator.CreateInstance(typeof(FirmwareUpdateViewModel), new EventAggregator(), null, null, null,
-                new NoUiThread(), null, NullLogger<FirmwareUpdateViewModel>.Instance, new CommandService());
+                new TeamsAndAthletesTests.NoUiThread(), null, NullLogger<FirmwareUpdateViewModel>.Instance, new CommandService());
             var device = new Gen7DeviceNodeFirmwareUpdate { ProductType = ProductTypeGen7.Gen7Server };
             page.Devices.Add(device);
 
             device.IsSelected = true;
             device.IsSelected = false;
             Assert.False(device.IsSelected);
-        }
-
-        /// <summary>No UI thread here: the command refreshes the page hands it are left undone.</summary>
-        private sealed class NoUiThread : IExecute
-        {
-            public void OnUIThread(Action action)
-            {
-            }
-
-            public Task OnUIThreadAsync(Func<Task> action) => Task.CompletedTask;
         }
 
         private static void Write(ZipArchive zip, string name, string text)

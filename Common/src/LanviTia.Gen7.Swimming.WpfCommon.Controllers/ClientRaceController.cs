@@ -45,6 +45,7 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Controllers
         private Session _currentSession;
         private List<SwimEvent> _events = new();
         private SwimHeat _finishedHeat;
+        private SwimHeat _racedHeat;
         private List<SwimHeat> _heats = new();
         private bool _isFinished;
         private bool _isReset = true;
@@ -395,6 +396,7 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Controllers
 
         private void OnRaceStarted(RaceStartedEventInfo info)
         {
+            _racedHeat = CurrentHeat;
             RunningTime = TimeSpan.Zero;
             SetRaceState(isReset: false, isRunning: true, isFinished: false);
         }
@@ -408,11 +410,14 @@ namespace LanviTia.Gen7.Swimming.WpfCommon.Controllers
             _ = RefreshAsync();
         }
 
+        /// <summary>
+        /// The heat raced is the one current at the start: a refresh answered before this push may already show the next heat.
+        /// </summary>
         private void OnRaceReset(RaceResetEventInfo info)
         {
             if (!IsReset)
             {
-                FinishedHeat = CurrentHeat;
+                FinishedHeat = _racedHeat ?? CurrentHeat;
             }
 
             RunningTime = TimeSpan.Zero;

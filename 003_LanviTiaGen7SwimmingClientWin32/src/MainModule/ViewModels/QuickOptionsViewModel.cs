@@ -320,9 +320,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             {
                 var session = _containerProvider.Resolve<Session>(ClientConstants.CurrentSession);
                 var existingSettings = session.Settings;
-                // Reads fresh settings from the timer using the cached session's settings Id,
-                // rather than trusting the cached copy.
-                var settings = (await TimerClient.GetSessionAsync(existingSettings.Id, nameof(Session.Settings))).Settings;
+                // Reads fresh settings from the timer using the cached session's Id, rather than
+                // trusting the cached copy.
+                var settings = (await TimerClient.GetSessionAsync(session.Id, nameof(Session.Settings))).Settings;
                 _executeBackstrokeReactonChange = false;
                 // The setting is stored negated, so enabled means start reaction is not disabled
                 // for backstroke.

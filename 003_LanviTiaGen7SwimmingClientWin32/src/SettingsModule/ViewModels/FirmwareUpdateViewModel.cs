@@ -1227,9 +1227,17 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             finally
             {
                 // Test mode was set inside the loop, so normal measuring for the current course is
-                // restored on every exit path, including cancel and failure.
-                if (TimerClient != null) await TimerClient.SetMeasureModeAsync(new MeasureModeInfo(ClientConstants.CurrentCourseId,
-                    true, true, true));
+                // restored on every exit path, including cancel and failure; a timer that cannot be
+                // reached then is logged, and the page is still freed below.
+                try
+                {
+                    if (TimerClient != null) await TimerClient.SetMeasureModeAsync(new MeasureModeInfo(ClientConstants.CurrentCourseId,
+                        true, true, true));
+                }
+                catch (Exception exc)
+                {
+                    _logger.LogError(exc.Message);
+                }
                 // Only a successful peripheral flash leaves _canUpdate false, so no new update can
                 // begin before the restart.
                 if (serverUpdateSuccessful)
