@@ -149,19 +149,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
 
                 while (true)
                 {
-                    // On cancel, the UI is reset before the throw. The resulting
-                    // OperationCanceledException is caught and logged below like any other
-                    // failure (a cancel during a wait is reset there).
-                    if (_ct.IsCancellationRequested)
-                    {
-                        _execute.OnUIThread(() =>
-                        {
-                            CurrentRaceTitle = "Cancelled";
-                            _raceRunning = false;
-                            RaiseCanExecuteChanged();
-                        });
-                        _ct.ThrowIfCancellationRequested();
-                    }
+                    // A cancel throws here or in the wait below; the catch logs it and resets the
+                    // UI, as for any other failure.
+                    _ct.ThrowIfCancellationRequested();
 
                     var sw = Stopwatch.StartNew();
                     // Each loop pass advances the simulated race clock by a quarter second

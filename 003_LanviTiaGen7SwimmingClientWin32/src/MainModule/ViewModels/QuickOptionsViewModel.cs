@@ -319,7 +319,6 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             if (_containerProvider.IsRegistered<Session>(ClientConstants.CurrentSession))
             {
                 var session = _containerProvider.Resolve<Session>(ClientConstants.CurrentSession);
-                var existingSettings = session.Settings;
                 // Reads fresh settings from the timer using the cached session's Id, rather than
                 // trusting the cached copy.
                 var settings = (await TimerClient.GetSessionAsync(session.Id, nameof(Session.Settings))).Settings;

@@ -41,7 +41,6 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels
 
         private IDictionary<int, Athlete> _athletes;
 
-        private CancellationToken _ct;
         private CancellationTokenSource? _cts;
         private SwimEvent? _currentEvent;
         private int _currentEventId;
@@ -140,7 +139,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels
             var previousTask = _task;
             var previousCts = _cts;
             _cts = new CancellationTokenSource();
-            var ct = _ct = _cts.Token;
+            var ct = _cts.Token;
 
             if (previousTask != null)
             {
