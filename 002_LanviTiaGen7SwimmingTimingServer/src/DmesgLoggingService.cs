@@ -64,7 +64,7 @@ namespace LanviTia.Gen7.Swimming.TimingServer
         {
             _logger.LogDebug("Logging dmesg.");
             StringBuilder sb = new StringBuilder();
-            sb.AppendLine(await Trdx.GetDmesgText());
+            sb.AppendLine(await LinuxHelpers.GetDmesgText());
             sb.AppendLine($"Exported: {DateTime.Now:u}");
             await File.WriteAllTextAsync(_dmesgFile, sb.ToString());
         }

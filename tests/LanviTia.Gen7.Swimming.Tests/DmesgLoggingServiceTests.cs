@@ -22,7 +22,7 @@ namespace LanviTia.Gen7.Swimming.Tests
                     : null;
             }
             Assert.NotNull(file);
-            var kernelLog = await ServerCommon.Helpers.Trdx.GetDmesgText();
+            var kernelLog = await ServerCommon.Helpers.LinuxHelpers.GetDmesgText();
             Assert.StartsWith(kernelLog.Split('\n')[0], File.ReadAllText(file));
 
             File.WriteAllText(file, "");

@@ -2,7 +2,7 @@ using System.Diagnostics;
 
 namespace LanviTia.Gen7.Swimming.ServerCommon.Helpers
 {
-    public static class Trdx
+    public static class LinuxHelpers
     {
         /// <summary>Reads the kernel log by running dmesg and returns its text.</summary>
         public static async Task<string> GetDmesgText()
