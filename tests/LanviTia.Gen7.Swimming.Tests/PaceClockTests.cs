@@ -7,7 +7,6 @@ using LanviTia.Gen7.Swimming.Common.PubSubEvents;
 using LanviTia.Gen7.Swimming.PaceClockW32.Controllers;
 using LanviTia.Gen7.Swimming.PaceClockW32.MainModule.ViewModels;
 using LanviTia.Gen7.Swimming.PaceClockW32.ViewModels;
-using LanviTia.Gen7.Swimming.WpfCommon.Controllers;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
 using LanviTia.Gen7.Swimming.WpfCommon.Models;
 using LanviTia.WpfHelpers.Data;
@@ -27,7 +26,7 @@ namespace LanviTia.Gen7.Swimming.Tests
             await using var server = await TimingServer.StartAsync();
             var events = new EventAggregator();
             var controller = new ClientPaceClockController(events, await server.ConnectAsync(events), new AnsweringDialogService(),
-                NullLogger<ClientRaceController>.Instance);
+                NullLogger<ClientPaceClockController>.Instance);
             // The window's workout and group commands, each through the controller.
             var window = new ShellWindowViewModel(controller, new AnsweringDialogService(), null);
             Assert.False(window.AddGroupCommand.CanExecute());
@@ -56,7 +55,7 @@ namespace LanviTia.Gen7.Swimming.Tests
             // A pace clock started now shows the new group as the timer reads it, with no push: rep 1 of 4.
             var laterEvents = new EventAggregator();
             var started = new ClientPaceClockController(laterEvents, await server.ConnectAsync(laterEvents), new AnsweringDialogService(),
-                NullLogger<ClientRaceController>.Instance);
+                NullLogger<ClientPaceClockController>.Instance);
             await started.SetCurrentWorkout(await started.GetCurrentWorkout(), false);
             var shown = Assert.Single(started.CurrentWorkout.Groups);
             Assert.Equal((1, 4), (shown.CurrentRepCount, shown.CurrentSetTotalReps));
@@ -116,7 +115,7 @@ namespace LanviTia.Gen7.Swimming.Tests
             var events = new EventAggregator();
             var manager = await server.ConnectAsync(events);
             var dialogService = new AnsweringDialogService();
-            var controller = new ClientPaceClockController(events, manager, dialogService, NullLogger<ClientRaceController>.Instance);
+            var controller = new ClientPaceClockController(events, manager, dialogService, NullLogger<ClientPaceClockController>.Instance);
             // Each new workout comes back as new data; the dialog opens after both, so every later reload is its own.
             var pushes = new SemaphoreSlim(0);
             events.GetEvent<PaceClockNewDataLoadedEvent>().Subscribe(_ => pushes.Release());

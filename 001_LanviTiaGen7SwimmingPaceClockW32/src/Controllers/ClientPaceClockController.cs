@@ -8,7 +8,6 @@ using LanviTia.Gen7.Swimming.Common.DatabaseModels;
 using LanviTia.Gen7.Swimming.Common.Enums;
 using LanviTia.Gen7.Swimming.Common.Extensions;
 using LanviTia.Gen7.Swimming.Common.Properties;
-using LanviTia.Gen7.Swimming.WpfCommon.Controllers;
 using LanviTia.Gen7.Swimming.WpfCommon.Interfaces;
 using LanviTia.WpfHelpers.Controls;
 using LanviTia.WpfHelpers.Data;
@@ -26,11 +25,11 @@ public sealed class ClientPaceClockController : ModelBase
 {
     private readonly IDialogService _dialogService;
     private readonly IEventAggregator _eventAggregator;
-    private readonly ILogger<ClientRaceController> _logger;
+    private readonly ILogger<ClientPaceClockController> _logger;
     private readonly ITimerClientManager _timerClientManager;
 
     public ClientPaceClockController(IEventAggregator eventAggregator, ITimerClientManager timerClientManager,
-        IDialogService dialogService, ILogger<ClientRaceController> logger)
+        IDialogService dialogService, ILogger<ClientPaceClockController> logger)
     {
         _eventAggregator = eventAggregator;
         _timerClientManager = timerClientManager;
@@ -108,8 +107,8 @@ public sealed class ClientPaceClockController : ModelBase
             // After the server change, the whole workout is fetched again and replaces
             // CurrentWorkout. This re-attaches the Groups handler to the fresh copy, and the
             // server's ids for new groups become visible.
-            var result = new PaceClockAddGroupRequest(CurrentWorkout.Id, groupData);
-            await PaceClockTimerClient.PaceClockAddGroupAsync(result);
+            var request = new PaceClockAddGroupRequest(CurrentWorkout.Id, groupData);
+            await PaceClockTimerClient.PaceClockAddGroupAsync(request);
             var getRequest = new PaceClockGetWorkoutRequest(CurrentWorkout.Id);
             CurrentWorkout = await PaceClockTimerClient.PaceClockGetWorkoutAsync(getRequest);
         }
@@ -121,10 +120,9 @@ public sealed class ClientPaceClockController : ModelBase
     {
         try
         {
-            var pace = new PaceClockCreateNewWorkoutRequest(description, workoutDate);
+            var request = new PaceClockCreateNewWorkoutRequest(description, workoutDate);
 
-            var result = await PaceClockTimerClient.PaceClockCreateNewWorkoutAsync(pace);
-            return result;
+            return await PaceClockTimerClient.PaceClockCreateNewWorkoutAsync(request);
         }
         catch (Exception e) when (LogException(e))
         {

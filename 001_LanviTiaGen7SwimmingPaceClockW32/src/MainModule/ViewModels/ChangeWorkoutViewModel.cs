@@ -26,7 +26,7 @@ namespace LanviTia.Gen7.Swimming.PaceClockW32.MainModule.ViewModels;
 /// </summary>
 public sealed class ChangeWorkoutViewModel : ConfirmationViewModelBindableBase
 {
-	private readonly ClientPaceClockController _cpcc;
+	private readonly ClientPaceClockController _paceClockController;
 	private readonly IDialogService _dialogService;
 	private readonly IEventAggregator _eventAggregator;
 	private readonly IPaceClockTimerClient _paceClockTimerClient;
@@ -39,19 +39,19 @@ public sealed class ChangeWorkoutViewModel : ConfirmationViewModelBindableBase
 	private DelegateCommand _useSelectedWorkoutCommand;
 	private ObservableCollection<PaceClockWorkout> _workouts;
 
-	public ChangeWorkoutViewModel(IDialogService dialogService, IEventAggregator eventAggregator, IPaceClockTimerClient paceClockTimerClient, ClientPaceClockController cpcc)
+	public ChangeWorkoutViewModel(IDialogService dialogService, IEventAggregator eventAggregator, IPaceClockTimerClient paceClockTimerClient, ClientPaceClockController paceClockController)
 	{
 		_dialogService = dialogService;
 		_eventAggregator = eventAggregator;
 		_paceClockTimerClient = paceClockTimerClient;
-		_cpcc = cpcc;
-		base.Title = Resources.ChangeWorkout;
+		_paceClockController = paceClockController;
+		Title = Resources.ChangeWorkout;
 		UseExistingWorkout = true;
 		NewWorkoutStartTime = DateTime.Now.NextHour();
 		// The handler is attached before the first IsOk computation, so the initial value comes
 		// from the explicit call below rather than from the setters above.
-		base.PropertyChanged += OnPropertyChanged;
-		base.IsOk = ValidateManually();
+		PropertyChanged += OnPropertyChanged;
+		IsOk = ValidateManually();
 		// Unsubscribed in both Ok and Cancel; any other way of closing the dialog leaves this
 		// subscription in place.
 		_eventAggregator.GetEvent<PaceClockNewDataLoadedEvent>().Subscribe(NewDataLoaded);
@@ -65,7 +65,7 @@ public sealed class ChangeWorkoutViewModel : ConfirmationViewModelBindableBase
 		}
 		set
 		{
-			SetProperty(ref _createNewWorkout, value, "CreateNewWorkout");
+			SetProperty(ref _createNewWorkout, value);
 		}
 	}
 
@@ -85,7 +85,7 @@ public sealed class ChangeWorkoutViewModel : ConfirmationViewModelBindableBase
 		}
 		set
 		{
-			SetProperty(ref _newWorkoutDescription, value, "NewWorkoutDescription");
+			SetProperty(ref _newWorkoutDescription, value);
 		}
 	}
 
@@ -98,15 +98,13 @@ public sealed class ChangeWorkoutViewModel : ConfirmationViewModelBindableBase
 		}
 		set
 		{
-			DateTime? newWorkoutStartTime = value;
-			DateTime? newWorkoutStartTime2 = _newWorkoutStartTime;
 			// Skips validation and notification when the value is unchanged, treating two nulls as
 			// equal.
-			if (!(newWorkoutStartTime.HasValue == newWorkoutStartTime2.HasValue && (!newWorkoutStartTime.HasValue || newWorkoutStartTime.GetValueOrDefault() == newWorkoutStartTime2.GetValueOrDefault())))
+			if (value != _newWorkoutStartTime)
 			{
 				// Validation runs before the store, so the Required check sees the incoming value.
-				ValidateProperty(value, "NewWorkoutStartTime");
-				SetProperty(ref _newWorkoutStartTime, value, "NewWorkoutStartTime");
+				ValidateProperty(value);
+				SetProperty(ref _newWorkoutStartTime, value);
 			}
 		}
 	}
@@ -119,7 +117,7 @@ public sealed class ChangeWorkoutViewModel : ConfirmationViewModelBindableBase
 		}
 		set
 		{
-			SetProperty(ref _selectedWorkout, value, "SelectedWorkout");
+			SetProperty(ref _selectedWorkout, value);
 		}
 	}
 
@@ -131,7 +129,7 @@ public sealed class ChangeWorkoutViewModel : ConfirmationViewModelBindableBase
 		}
 		set
 		{
-			SetProperty(ref _useExistingWorkout, value, "UseExistingWorkout");
+			SetProperty(ref _useExistingWorkout, value);
 		}
 	}
 
@@ -151,7 +149,7 @@ public sealed class ChangeWorkoutViewModel : ConfirmationViewModelBindableBase
 		}
 		set
 		{
-			SetProperty(ref _workouts, value, "Workouts");
+			SetProperty(ref _workouts, value);
 		}
 	}
 
@@ -172,11 +170,11 @@ public sealed class ChangeWorkoutViewModel : ConfirmationViewModelBindableBase
 		// confirmed.
 		if (await _dialogService.ShowYesNoQuestionAsync($"Really delete workout {SelectedWorkout.Description}\r\n from {SelectedWorkout.WorkoutDate:yyyy-MMM-dd HH:mm}"))
 		{
-			_cpcc.DeleteWorkout(SelectedWorkout);
+			_paceClockController.DeleteWorkout(SelectedWorkout);
 			Workouts.Remove(SelectedWorkout);
 			// When the last workout is removed, the dialog switches to creating a new one, since
 			// no existing choice is left.
-			if (!global::System.Linq.Enumerable.Any(Workouts))
+			if (!Workouts.Any())
 			{
 				UseExistingWorkout = false;
 				CreateNewWorkout = true;
@@ -190,11 +188,11 @@ public sealed class ChangeWorkoutViewModel : ConfirmationViewModelBindableBase
 	/// </summary>
 	private async void NewDataLoaded(PaceClockNewDataInfo obj)
 	{
-		PaceClockGetWorkoutsRequest paceClockGetWorkoutsRequest = new PaceClockGetWorkoutsRequest(DateTime.MinValue, DateTime.MaxValue);
-		global::System.Collections.Generic.IEnumerable<PaceClockWorkout> enumerable = await _paceClockTimerClient.PaceClockGetWorkoutsAsync(paceClockGetWorkoutsRequest);
+		var request = new PaceClockGetWorkoutsRequest(DateTime.MinValue, DateTime.MaxValue);
+		var workouts = await _paceClockTimerClient.PaceClockGetWorkoutsAsync(request);
 		// Replacing the collection instead of editing it raises a single change notification for
 		// Workouts, sorted oldest first.
-		Workouts = global::System.Linq.Enumerable.OrderBy(enumerable, (PaceClockWorkout w) => w.WorkoutDate).ToObservableCollection();
+		Workouts = workouts.OrderBy(w => w.WorkoutDate).ToObservableCollection();
 	}
 
 	protected override void Ok(object obj)
@@ -205,22 +203,21 @@ public sealed class ChangeWorkoutViewModel : ConfirmationViewModelBindableBase
 
 	private void OnPropertyChanged(object sender, PropertyChangedEventArgs args)
 	{
-		string propertyName = args.PropertyName;
-		switch (propertyName)
+		switch (args.PropertyName)
 		{
 		// Only a change of selection affects whether delete is allowed; every listed property also
 		// affects OK.
-		case "SelectedWorkout":
+		case nameof(SelectedWorkout):
 			DeleteWorkoutCommand.RaiseCanExecuteChanged();
-			base.IsOk = ValidateManually();
-			base.OkCommand.RaiseCanExecuteChanged();
+			IsOk = ValidateManually();
+			OkCommand.RaiseCanExecuteChanged();
 			break;
-		case "UseExistingWorkout":
-		case "NewWorkoutDescription":
-		case "NewWorkoutStartTime":
-		case "CreateNewWorkout":
-			base.IsOk = ValidateManually();
-			base.OkCommand.RaiseCanExecuteChanged();
+		case nameof(UseExistingWorkout):
+		case nameof(NewWorkoutDescription):
+		case nameof(NewWorkoutStartTime):
+		case nameof(CreateNewWorkout):
+			IsOk = ValidateManually();
+			OkCommand.RaiseCanExecuteChanged();
 			break;
 		}
 	}
