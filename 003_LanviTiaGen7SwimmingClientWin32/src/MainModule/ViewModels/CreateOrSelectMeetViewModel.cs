@@ -60,49 +60,49 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
     public bool CreateNewMeet
     {
         get => _createNewMeet;
-        set => SetProperty(ref _createNewMeet, value, nameof(CreateNewMeet));
+        set => SetProperty(ref _createNewMeet, value);
     }
 
     public DateTime? EndDate
     {
         get => _endDate;
-        set => SetProperty(ref _endDate, value, nameof(EndDate));
+        set => SetProperty(ref _endDate, value);
     }
 
     public bool ExitInsteadOfCancel
     {
         get => _exitInsteadOfCancel;
-        set => SetProperty(ref _exitInsteadOfCancel, value, nameof(ExitInsteadOfCancel));
+        set => SetProperty(ref _exitInsteadOfCancel, value);
     }
 
     public ICollectionView FilteredMeets
     {
         get => _filteredMeets;
-        set => SetProperty(ref _filteredMeets, value, nameof(FilteredMeets));
+        set => SetProperty(ref _filteredMeets, value);
     }
 
     public bool FirstTime
     {
         get => _firstTime;
-        set => SetProperty(ref _firstTime, value, nameof(FirstTime));
+        set => SetProperty(ref _firstTime, value);
     }
 
     public GoverningBody GoverningBody
     {
         get => _governingBody;
-        set => SetProperty(ref _governingBody, value, nameof(GoverningBody));
+        set => SetProperty(ref _governingBody, value);
     }
 
     public bool IsArchived
     {
         get => _isArchived;
-        set => SetProperty(ref _isArchived, value, nameof(IsArchived));
+        set => SetProperty(ref _isArchived, value);
     }
 
     public bool IsEditing
     {
         get => _isEditing;
-        set => SetProperty(ref _isEditing, value, nameof(IsEditing));
+        set => SetProperty(ref _isEditing, value);
     }
 
     public bool IsNotEditing => !_isEditing;
@@ -110,49 +110,49 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
     public bool IsSerial
     {
         get => _isSerial;
-        set => SetProperty(ref _isSerial, value, nameof(IsSerial));
+        set => SetProperty(ref _isSerial, value);
     }
 
     public List<SwimMeet> Meets
     {
         get => _meets;
-        set => SetProperty(ref _meets, value, nameof(Meets));
+        set => SetProperty(ref _meets, value);
     }
 
     public string NewMeetName
     {
         get => _newMeetName;
-        set => SetProperty(ref _newMeetName, value, nameof(NewMeetName));
+        set => SetProperty(ref _newMeetName, value);
     }
 
     public SwimMeet SelectedMeet
     {
         get => _selectedMeet;
-        set => SetProperty(ref _selectedMeet, value, nameof(SelectedMeet));
+        set => SetProperty(ref _selectedMeet, value);
     }
 
     public CreateOrSelectSessionViewModel SessionViewModel
     {
         get => _sessionViewModel;
-        set => SetProperty(ref _sessionViewModel, value, nameof(SessionViewModel));
+        set => SetProperty(ref _sessionViewModel, value);
     }
 
     public SwimmingSettings Settings
     {
         get => _settings;
-        set => SetProperty(ref _settings, value, nameof(Settings));
+        set => SetProperty(ref _settings, value);
     }
 
     public bool ShowArchivedMeets
     {
         get => _showArchivedMeets;
-        set => SetProperty(ref _showArchivedMeets, value, nameof(ShowArchivedMeets));
+        set => SetProperty(ref _showArchivedMeets, value);
     }
 
     public bool ShowCancelButton
     {
         get => _showCancelButton;
-        set => SetProperty(ref _showCancelButton, value, nameof(ShowCancelButton));
+        set => SetProperty(ref _showCancelButton, value);
     }
 
     public DateTime? StartDate
@@ -162,13 +162,13 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
         // that only carries a day lands in the middle of it and a small time-zone shift does not
         // move it to the previous or next day.
         set => SetProperty(ref _startDate,
-            value?.Date.AddHours(12).ToLocalTime(), nameof(StartDate));
+            value?.Date.AddHours(12).ToLocalTime());
     }
 
     public bool UseExistingMeet
     {
         get => _useExistingMeet;
-        set => SetProperty(ref _useExistingMeet, value, nameof(UseExistingMeet));
+        set => SetProperty(ref _useExistingMeet, value);
     }
 
     /// <summary>

@@ -137,7 +137,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             {
                 if (value == _defaultSequenceViewModel) return;
                 _defaultSequenceViewModel = value;
-                RaisePropertyChanged(nameof(DefaultSequenceViewModel));
+                RaisePropertyChanged();
             }
         }
 
@@ -259,7 +259,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             {
                 if (value == _isAddingDefaultEvents) return;
                 _isAddingDefaultEvents = value;
-                RaisePropertyChanged(nameof(IsAddingDefaultEvents));
+                RaisePropertyChanged();
             }
         }
 

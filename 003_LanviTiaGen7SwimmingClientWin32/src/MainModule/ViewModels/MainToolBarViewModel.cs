@@ -67,13 +67,13 @@ public class MainToolBarViewModel : ModelBase, INavigationAware
     public bool IsReset
     {
         get => _isReset;
-        set => SetProperty(ref _isReset, value, nameof(IsReset));
+        set => SetProperty(ref _isReset, value);
     }
 
     public bool IsUpdateAvailable
     {
         get => _isUpdateAvailable;
-        set => SetProperty(ref _isUpdateAvailable, value, nameof(IsUpdateAvailable));
+        set => SetProperty(ref _isUpdateAvailable, value);
     }
 
     public DelegateCommand PrintCommand => _printCommand ??= new DelegateCommand(PrintCurrentRace, CanPrintCurrentRace);
@@ -81,7 +81,7 @@ public class MainToolBarViewModel : ModelBase, INavigationAware
     public string SettingsUpdateBadge
     {
         get => _settingsUpdateBadge;
-        set => SetProperty(ref _settingsUpdateBadge, value, nameof(SettingsUpdateBadge));
+        set => SetProperty(ref _settingsUpdateBadge, value);
     }
 
     public DelegateCommand ShowQuickOptionsCommand => _showQuickOptionsCommand ??= new DelegateCommand(ShowQuickOptions);
@@ -90,7 +90,7 @@ public class MainToolBarViewModel : ModelBase, INavigationAware
     public double ToolBarWidth
     {
         get => _toolBarWidth;
-        set => SetProperty(ref _toolBarWidth, value, nameof(ToolBarWidth));
+        set => SetProperty(ref _toolBarWidth, value);
     }
 
 
