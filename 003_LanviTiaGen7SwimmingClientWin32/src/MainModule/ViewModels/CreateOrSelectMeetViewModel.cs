@@ -262,7 +262,7 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
         _sessionViewModel.PropertyChanged += (sender, args) =>
         {
             IsOk = CanNewMeetNext();
-            ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+            OkCommand.RaiseCanExecuteChanged();
         };
         _sessionViewModel.InvokeCanNextSessionNext();
     }
@@ -334,7 +334,7 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                 if (SelectedMeet == null)
                 {
                     IsOk = CanNewMeetNext();
-                    ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                    OkCommand.RaiseCanExecuteChanged();
                     break;
                 }
 
@@ -357,7 +357,7 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                 }
 
                 IsOk = CanNewMeetNext();
-                ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                OkCommand.RaiseCanExecuteChanged();
                 break;
             case nameof(CreateNewMeet):
                 SessionViewModel.CreateNewMeet = CreateNewMeet;
@@ -401,7 +401,7 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                 // the mode changes.
                 ValidateMeetName(nameof(NewMeetName), NewMeetName);
                 IsOk = CanNewMeetNext();
-                ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                OkCommand.RaiseCanExecuteChanged();
                 break;
             case nameof(StartDate):
                 // EndDate is pushed forward so the meet never ends before it starts; it is never
@@ -411,7 +411,7 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                 SessionViewModel.MeetStartDate = StartDate;
                 SessionViewModel.SessionStartDateTime = StartDate;
                 IsOk = CanNewMeetNext();
-                ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                OkCommand.RaiseCanExecuteChanged();
                 break;
             case nameof(EndDate):
                 SessionViewModel.MeetEndDate = EndDate;
@@ -420,7 +420,7 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                 SessionViewModel.NewMeetName = NewMeetName;
                 ValidateMeetName(nameof(NewMeetName), NewMeetName);
                 IsOk = CanNewMeetNext();
-                ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                OkCommand.RaiseCanExecuteChanged();
                 break;
             case nameof(UseExistingMeet):
                 // Choosing an existing meet clears CreateNewMeet, which in turn runs the
@@ -428,7 +428,7 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                 if (UseExistingMeet) CreateNewMeet = false;
                 ValidateMeetName(nameof(NewMeetName), NewMeetName);
                 IsOk = CanNewMeetNext();
-                ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                OkCommand.RaiseCanExecuteChanged();
                 break;
             case nameof(Settings):
                 GoverningBody = Settings.GoverningBody;

@@ -467,23 +467,23 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                     // under the current course.
                     SetSerialConfig();
                     IsOk = CanNextSessionNext();
-                    ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                    OkCommand.RaiseCanExecuteChanged();
                     break;
                 case nameof(SelectedCourseMapping):
                     ValidateSessionNumber();
                     ValidateCourseMapping();
                     IsOk = CanNextSessionNext();
-                    ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                    OkCommand.RaiseCanExecuteChanged();
                     break;
                 case nameof(SessionNumber):
                     ValidateSessionNumber();
                     IsOk = CanNextSessionNext();
-                    ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                    OkCommand.RaiseCanExecuteChanged();
                     break;
                 case nameof(SessionStartDateTime):
                     ValidateSessionNumber();
                     IsOk = CanNextSessionNext();
-                    ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                    OkCommand.RaiseCanExecuteChanged();
                     break;
                 case nameof(Settings):
                     // Settings must not be null when it is assigned, or this line throws.
@@ -493,7 +493,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                 case nameof(ShowPoolLengthAndUnit):
                     ValidatePoolSelection();
                     IsOk = CanNextSessionNext();
-                    ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                    OkCommand.RaiseCanExecuteChanged();
                     break;
                 case nameof(IsEditing):
                     // Editing always works on session data as if it were new. Showing the cancel
@@ -511,7 +511,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                     }
                     ValidatePoolSelection();
                     IsOk = CanNextSessionNext();
-                    ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                    OkCommand.RaiseCanExecuteChanged();
                     break;
                 case nameof(ShowCancelButton):
                     CancelText = ShowCancelButton ? Resources.Cancel : Resources.Back;

@@ -58,7 +58,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                 if (value == _selectedCourse) return;
                 ValidateProperty(value, nameof(SelectedCourse));
                 SetProperty(ref _selectedCourse, value);
-                ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                OkCommand.RaiseCanExecuteChanged();
             }
         }
 
