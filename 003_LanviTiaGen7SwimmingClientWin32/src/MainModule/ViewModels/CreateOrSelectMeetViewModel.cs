@@ -310,7 +310,7 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
     {
         switch (args.PropertyName)
         {
-            case "Meets":
+            case nameof(Meets):
                 // The default view is shared by everything bound to the same list, so sort and
                 // filter set here apply to those bindings too.
                 FilteredMeets = CollectionViewSource.GetDefaultView(Meets);
@@ -321,14 +321,14 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                 // visible, newest-first list; it is null when the filter leaves nothing.
                 SelectedMeet = (SwimMeet)FilteredMeets.CurrentItem;
                 break;
-            case "ShowArchivedMeets":
+            case nameof(ShowArchivedMeets):
                 FilterMeets(FilteredMeets);
                 // Moving to the first item after the filter changes avoids keeping an archived
                 // meet selected once it is hidden.
                 FilteredMeets.MoveCurrentToFirst();
                 SelectedMeet = (SwimMeet)FilteredMeets.CurrentItem;
                 break;
-            case "SelectedMeet":
+            case nameof(SelectedMeet):
                 // With no meet selected there are no dates or sessions to copy, so only the OK
                 // state is refreshed.
                 if (SelectedMeet == null)

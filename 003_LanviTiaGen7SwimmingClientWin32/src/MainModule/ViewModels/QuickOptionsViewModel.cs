@@ -271,16 +271,16 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
         {
             switch (args.PropertyName)
             {
-                case "ScoreboardState":
+                case nameof(ScoreboardState):
                     if (_executeScoreboardStateChange) CommandService.ScoreboardChangeStateCommand.Execute(ScoreboardState);
                     break;
-                case "EventHeatHomeGuestSwapState":
+                case nameof(EventHeatHomeGuestSwapState):
                     if (_executeEventHeatHomeGuestSwapChange) CommandService.SetEventHeatHomeGuestSwapStateCommand.Execute(EventHeatHomeGuestSwapState);
                     break;
-                case "OnScreenLaneOrder":
+                case nameof(OnScreenLaneOrder):
                     if (_executeOnScreenLaneOrderChange) CommandService.SetOnScreenLaneOrderCommand.Execute(OnScreenLaneOrder);
                     break;
-                case "MainScreenExtras":
+                case nameof(MainScreenExtras):
                     if (_executeMainScreenExtrasChange) CommandService.SetMainScreenExtrasCommand.Execute(MainScreenExtras);
                     break;
             }

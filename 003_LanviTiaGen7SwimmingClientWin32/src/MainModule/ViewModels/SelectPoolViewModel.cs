@@ -96,7 +96,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
 
         private void OnPropertyChanged(object? sender, PropertyChangedEventArgs args)
         {
-            if (args.PropertyName == "SelectedCourse")
+            if (args.PropertyName == nameof(SelectedCourse))
             {
                 ValidateCourseSelection();
                 IsOk = SelectedCourse != null;
