@@ -43,7 +43,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.Views
 		#endregion
 
 		// Toggle a lane on or off when the lane is left-clicked
-		private void Border1_OnMouseDown(object sender, MouseButtonEventArgs e)
+		private void LaneNumberBorder_OnMouseDown(object sender, MouseButtonEventArgs e)
 		{
 			Border border = sender as Border;
 
@@ -61,7 +61,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.Views
 		}
 
 		// Key events to display menu for lane only for left-click
-		private void Border1_OnMouseUp(object sender, MouseButtonEventArgs e)
+		private void LaneNumberBorder_OnMouseUp(object sender, MouseButtonEventArgs e)
 		{
 			if (e.ChangedButton == MouseButton.Left)
 			{
@@ -72,7 +72,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.Views
 		}
 
 		// Key events to disable Context Menu when a race is in process
-		private void Border2_OnContextMenuOpening(object sender, ContextMenuEventArgs e)
+		private void LaneBorder_OnContextMenuOpening(object sender, ContextMenuEventArgs e)
 		{
 			Border border = sender as Border;
 			if (border != null)
