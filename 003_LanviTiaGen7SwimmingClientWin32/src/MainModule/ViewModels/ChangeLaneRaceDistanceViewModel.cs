@@ -133,8 +133,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
 
         bool IChangeLaneRaceDistanceViewModel.Confirmed
         {
-            get => base.Confirmed;
-            set => base.Confirmed = value;
+            get => Confirmed;
+            set => Confirmed = value;
         }
 
         #endregion

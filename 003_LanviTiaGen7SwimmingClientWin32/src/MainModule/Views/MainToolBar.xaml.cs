@@ -24,7 +24,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.Views
         /// </summary>
         public MainToolBar(MainToolBarViewModel vm):this()
         {
-            this.DataContext = vm;
+            DataContext = vm;
         }
     }
 }
