@@ -9,6 +9,7 @@ using LanviTia.Gen7.Swimming.Common;
 using LanviTia.Gen7.Swimming.Common.DatabaseModels;
 using LanviTia.Gen7.Swimming.Common.Enums;
 using LanviTia.Gen7.Swimming.Common.Extensions;
+using LanviTia.Gen7.Swimming.Common.Helpers;
 using LanviTia.Gen7.Swimming.Common.OtherModels;
 using LanviTia.Gen7.Swimming.Common.PubSubEvents;
 using LanviTia.Gen7.Swimming.MMConnections.Helpers;
@@ -494,8 +495,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             try
             {
                 var settings = (await TimerClient.GetSessionAsync(sessionId.Value, nameof(Session.Settings))).Settings;
-                var channel14 = settings.ScoreboardMappings.FirstOrDefault(m => m.ChannelNumber == 14);
-                var channel15 = settings.ScoreboardMappings.FirstOrDefault(m => m.ChannelNumber == 15);
+                var channel14 = settings.ScoreboardMappings.FirstOrDefault(m => m.ChannelNumber == ScoreboardDefaults.EventHeatChannel);
+                var channel15 = settings.ScoreboardMappings.FirstOrDefault(m => m.ChannelNumber == ScoreboardDefaults.HomeGuestChannel);
                 if (channel14 == null || channel15 == null)
                 {
                     return;

@@ -4,6 +4,7 @@ using LanviTia.Gen7.Swimming.Common.BaseClasses;
 using LanviTia.Gen7.Swimming.Common.DatabaseModels;
 using LanviTia.Gen7.Swimming.Common.Enums;
 using LanviTia.Gen7.Swimming.Common.Extensions;
+using LanviTia.Gen7.Swimming.Common.Helpers;
 using LanviTia.Gen7.Swimming.Common.Interfaces;
 using LanviTia.Gen7.Swimming.Common.OtherModels;
 using LanviTia.Gen7.Swimming.Common.PubSubEvents;
@@ -331,8 +332,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                 // Channels 14 and 15 mapped to modules 12 and 13 count as Normal, the reverse as
                 // Swapped, anything else as Custom; if either channel is missing the state stays
                 // as it was.
-                var channel14 = settings.ScoreboardMappings.FirstOrDefault(m => m.ChannelNumber == 14);
-                var channel15 = settings.ScoreboardMappings.FirstOrDefault(m => m.ChannelNumber == 15);
+                var channel14 = settings.ScoreboardMappings.FirstOrDefault(m => m.ChannelNumber == ScoreboardDefaults.EventHeatChannel);
+                var channel15 = settings.ScoreboardMappings.FirstOrDefault(m => m.ChannelNumber == ScoreboardDefaults.HomeGuestChannel);
                 if (channel14 != null && channel15 != null)
                 {
                     if (channel14.MappedModule == 12 && channel15.MappedModule == 13) EventHeatHomeGuestSwapState = EventHeatHomeGuestSwapState.Normal;
