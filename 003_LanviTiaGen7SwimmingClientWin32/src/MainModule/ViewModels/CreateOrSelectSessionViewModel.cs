@@ -522,8 +522,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                     // example, a start of 12 Mar 14:30 gives 12 Mar 00:00:00.
                     if (MeetStartDate.HasValue)
                     {
-                        var dt = MeetStartDate.Value;
-                        StartDateRangeBeginning = new DateTime(dt.Year, dt.Month, dt.Day, 0, 0, 0, DateTimeKind.Local);
+                        var startDate = MeetStartDate.Value;
+                        StartDateRangeBeginning = new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0, DateTimeKind.Local);
                     }
 
                     break;
@@ -534,8 +534,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                     // bound in place.
                     if (MeetEndDate.HasValue)
                     {
-                        var dt2 = MeetEndDate.Value;
-                        StartDateRangeEnd = new DateTime(dt2.Year, dt2.Month, dt2.Day, 23, 59, 59, DateTimeKind.Local);
+                        var endDate = MeetEndDate.Value;
+                        StartDateRangeEnd = new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59, DateTimeKind.Local);
                     }
 
                     break;
@@ -550,15 +550,15 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
         {
             try
             {
-                var response = await TimerClient.GetAllSerialSegmentsAsync().ConfigureAwait(true);
+                var segments = await TimerClient.GetAllSerialSegmentsAsync().ConfigureAwait(true);
                 var serialConfigs = await TimerClient.GetAllSerialCourseConfigsAsync()
                     .ConfigureAwait(true);
-                var serialCourseConfigs = _courseMappingMapper.Map<IEnumerable<CourseMapping>>(serialConfigs);
-                _segments = response.ToList();
+                var courseMappings = _courseMappingMapper.Map<IEnumerable<CourseMapping>>(serialConfigs);
+                _segments = segments.ToList();
                 // AvailableCourseMappings is bound to the UI and its items are changed below, so
                 // the rest runs on the UI thread.
                 await UiThreadAwaiter.Thread;
-                AvailableCourseMappings = serialCourseConfigs.ToObservableCollection();
+                AvailableCourseMappings = courseMappings.ToObservableCollection();
                 foreach (var mapping in AvailableCourseMappings)
                 {
                     // An id of zero or less means no segment is assigned. An id with no matching

@@ -174,7 +174,7 @@ public class MainToolBarViewModel : ModelBase, INavigationAware
         _commandService.PrintCurrentRaceCommand.Execute(true);
     }
 
-    private void RaceReset(RaceResetEventInfo obj)
+    private void RaceReset(RaceResetEventInfo info)
     {
         IsReset = true;
         // DelegateCommand does not re-query CanExecute by itself, so the toolbar buttons keep
@@ -200,9 +200,9 @@ public class MainToolBarViewModel : ModelBase, INavigationAware
         _commandService.ShowQuickOptionsCommand.Execute(true);
     }
 
-    private void UpdateAvailable(bool obj)
+    private void UpdateAvailable(bool isAvailable)
     {
         // The payload is taken as is, so a false event clears the flag again.
-        IsUpdateAvailable = obj;
+        IsUpdateAvailable = isAvailable;
     }
 }

@@ -123,7 +123,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             _printCurrentRaceCommand = new DelegateCommand<bool?>(_ =>
                 RaceDataViewModel.PrintFinishedRaceAsync(ClientRaceController, commandService.ShowReportCommand));
 
-            _eventAggregator.GetEvent<SettingsChangedEvent>().Subscribe(settings => _ = ApplyMeetMgmtServiceModeAsync(), ThreadOption.UIThread);
+            _eventAggregator.GetEvent<SettingsChangedEvent>().Subscribe(changedSetting => _ = ApplyMeetMgmtServiceModeAsync(), ThreadOption.UIThread);
 
             ClientRaceController.PropertyChanged += OnRaceControllerPropertyChanged;
             ClientRaceController.Lanes.CollectionChanged += (_, _) => UpdateLanes();

@@ -47,7 +47,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
         /// Each flag defaults to true so user edits are forwarded; code that applies state from
         /// outside sets one false around the assignment and back to true afterwards.
         /// </summary>
-        private bool _executeBackstrokeReactonChange = true;
+        private bool _executeBackstrokeReactionChange = true;
         private bool _executeEventHeatHomeGuestSwapChange = true;
         private bool _executeOnScreenLaneOrderChange = true;
         private bool _executeMainScreenExtrasChange = true;
@@ -76,7 +76,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             IsReset = true;
             
             _eventAggregator.GetEvent<CurrentRaceChangedEvent>()
-                .Subscribe(CurrentRaceChangedEvent, ThreadOption.UIThread);
+                .Subscribe(CurrentRaceChanged, ThreadOption.UIThread);
             _eventAggregator.GetEvent<SessionSettingsChangedEvent>()
                 .Subscribe(SessionSettingsChanged, ThreadOption.UIThread);
             _eventAggregator.GetEvent<LicenseChangedEvent>()
@@ -102,7 +102,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
         /// async void because it is an event handler; an exception after the await is not caught
         /// here.
         /// </summary>
-        private async void SettingsChanged(string obj)
+        private async void SettingsChanged(string changedSetting)
         {
             var settings = await TimerClient.GetSwimmingSettingsAsync();
             // The extras value comes from the server settings, so forwarding it would only send
@@ -207,7 +207,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             CommandService.ClearScoreboardNamesCommand.Execute();
         }
 
-        private void CurrentRaceChangedEvent(SwimHeat obj)
+        private void CurrentRaceChanged(SwimHeat heat)
         {
 
         }
@@ -310,7 +310,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             CommandService.ShowQuickOptionsCommand.Execute(false);
             CommandService.RequestLogFilesCommand.Execute();
         }
-        private void SessionSettingsChanged(SessionSettingsChangedEventInfo obj)
+        private void SessionSettingsChanged(SessionSettingsChangedEventInfo info)
         {
             SessionSettingsChanged();
         }
@@ -323,11 +323,11 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                 // Reads fresh settings from the timer using the cached session's Id, rather than
                 // trusting the cached copy.
                 var settings = (await TimerClient.GetSessionAsync(session.Id, nameof(Session.Settings))).Settings;
-                _executeBackstrokeReactonChange = false;
+                _executeBackstrokeReactionChange = false;
                 // The setting is stored negated, so enabled means start reaction is not disabled
                 // for backstroke.
                 IsBackstrokeStartReactionEnabled = !settings.DisableStartReactionForBackstroke;
-                _executeBackstrokeReactonChange = true;
+                _executeBackstrokeReactionChange = true;
                 _executeEventHeatHomeGuestSwapChange = false;
                 // Channels 14 and 15 mapped to modules 12 and 13 count as Normal, the reverse as
                 // Swapped, anything else as Custom; if either channel is missing the state stays
@@ -354,7 +354,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
         private async void SetBackstrokeStartReaction()
         {
             // Skips the server call while the value is being applied from session settings.
-            if (!_executeBackstrokeReactonChange) return;
+            if (!_executeBackstrokeReactionChange) return;
             try
             {
                 // Any failure, including a missing current session, is caught and logged, so the
