@@ -60,49 +60,49 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
     public bool CreateNewMeet
     {
         get => _createNewMeet;
-        set => SetProperty(ref _createNewMeet, value, nameof(CreateNewMeet));
+        set => SetProperty(ref _createNewMeet, value);
     }
 
     public DateTime? EndDate
     {
         get => _endDate;
-        set => SetProperty(ref _endDate, value, nameof(EndDate));
+        set => SetProperty(ref _endDate, value);
     }
 
     public bool ExitInsteadOfCancel
     {
         get => _exitInsteadOfCancel;
-        set => SetProperty(ref _exitInsteadOfCancel, value, nameof(ExitInsteadOfCancel));
+        set => SetProperty(ref _exitInsteadOfCancel, value);
     }
 
     public ICollectionView FilteredMeets
     {
         get => _filteredMeets;
-        set => SetProperty(ref _filteredMeets, value, nameof(FilteredMeets));
+        set => SetProperty(ref _filteredMeets, value);
     }
 
     public bool FirstTime
     {
         get => _firstTime;
-        set => SetProperty(ref _firstTime, value, nameof(FirstTime));
+        set => SetProperty(ref _firstTime, value);
     }
 
     public GoverningBody GoverningBody
     {
         get => _governingBody;
-        set => SetProperty(ref _governingBody, value, nameof(GoverningBody));
+        set => SetProperty(ref _governingBody, value);
     }
 
     public bool IsArchived
     {
         get => _isArchived;
-        set => SetProperty(ref _isArchived, value, nameof(IsArchived));
+        set => SetProperty(ref _isArchived, value);
     }
 
     public bool IsEditing
     {
         get => _isEditing;
-        set => SetProperty(ref _isEditing, value, nameof(IsEditing));
+        set => SetProperty(ref _isEditing, value);
     }
 
     public bool IsNotEditing => !_isEditing;
@@ -110,49 +110,49 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
     public bool IsSerial
     {
         get => _isSerial;
-        set => SetProperty(ref _isSerial, value, nameof(IsSerial));
+        set => SetProperty(ref _isSerial, value);
     }
 
     public List<SwimMeet> Meets
     {
         get => _meets;
-        set => SetProperty(ref _meets, value, nameof(Meets));
+        set => SetProperty(ref _meets, value);
     }
 
     public string NewMeetName
     {
         get => _newMeetName;
-        set => SetProperty(ref _newMeetName, value, nameof(NewMeetName));
+        set => SetProperty(ref _newMeetName, value);
     }
 
     public SwimMeet SelectedMeet
     {
         get => _selectedMeet;
-        set => SetProperty(ref _selectedMeet, value, nameof(SelectedMeet));
+        set => SetProperty(ref _selectedMeet, value);
     }
 
     public CreateOrSelectSessionViewModel SessionViewModel
     {
         get => _sessionViewModel;
-        set => SetProperty(ref _sessionViewModel, value, nameof(SessionViewModel));
+        set => SetProperty(ref _sessionViewModel, value);
     }
 
     public SwimmingSettings Settings
     {
         get => _settings;
-        set => SetProperty(ref _settings, value, nameof(Settings));
+        set => SetProperty(ref _settings, value);
     }
 
     public bool ShowArchivedMeets
     {
         get => _showArchivedMeets;
-        set => SetProperty(ref _showArchivedMeets, value, nameof(ShowArchivedMeets));
+        set => SetProperty(ref _showArchivedMeets, value);
     }
 
     public bool ShowCancelButton
     {
         get => _showCancelButton;
-        set => SetProperty(ref _showCancelButton, value, nameof(ShowCancelButton));
+        set => SetProperty(ref _showCancelButton, value);
     }
 
     public DateTime? StartDate
@@ -162,13 +162,13 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
         // that only carries a day lands in the middle of it and a small time-zone shift does not
         // move it to the previous or next day.
         set => SetProperty(ref _startDate,
-            value?.Date.AddHours(12).ToLocalTime(), nameof(StartDate));
+            value?.Date.AddHours(12).ToLocalTime());
     }
 
     public bool UseExistingMeet
     {
         get => _useExistingMeet;
-        set => SetProperty(ref _useExistingMeet, value, nameof(UseExistingMeet));
+        set => SetProperty(ref _useExistingMeet, value);
     }
 
     /// <summary>
@@ -262,7 +262,7 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
         _sessionViewModel.PropertyChanged += (sender, args) =>
         {
             IsOk = CanNewMeetNext();
-            ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+            OkCommand.RaiseCanExecuteChanged();
         };
         _sessionViewModel.InvokeCanNextSessionNext();
     }
@@ -310,7 +310,7 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
     {
         switch (args.PropertyName)
         {
-            case "Meets":
+            case nameof(Meets):
                 // The default view is shared by everything bound to the same list, so sort and
                 // filter set here apply to those bindings too.
                 FilteredMeets = CollectionViewSource.GetDefaultView(Meets);
@@ -321,20 +321,20 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                 // visible, newest-first list; it is null when the filter leaves nothing.
                 SelectedMeet = (SwimMeet)FilteredMeets.CurrentItem;
                 break;
-            case "ShowArchivedMeets":
+            case nameof(ShowArchivedMeets):
                 FilterMeets(FilteredMeets);
                 // Moving to the first item after the filter changes avoids keeping an archived
                 // meet selected once it is hidden.
                 FilteredMeets.MoveCurrentToFirst();
                 SelectedMeet = (SwimMeet)FilteredMeets.CurrentItem;
                 break;
-            case "SelectedMeet":
+            case nameof(SelectedMeet):
                 // With no meet selected there are no dates or sessions to copy, so only the OK
                 // state is refreshed.
                 if (SelectedMeet == null)
                 {
                     IsOk = CanNewMeetNext();
-                    ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                    OkCommand.RaiseCanExecuteChanged();
                     break;
                 }
 
@@ -357,7 +357,7 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                 }
 
                 IsOk = CanNewMeetNext();
-                ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                OkCommand.RaiseCanExecuteChanged();
                 break;
             case nameof(CreateNewMeet):
                 SessionViewModel.CreateNewMeet = CreateNewMeet;
@@ -401,7 +401,7 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                 // the mode changes.
                 ValidateMeetName(nameof(NewMeetName), NewMeetName);
                 IsOk = CanNewMeetNext();
-                ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                OkCommand.RaiseCanExecuteChanged();
                 break;
             case nameof(StartDate):
                 // EndDate is pushed forward so the meet never ends before it starts; it is never
@@ -411,7 +411,7 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                 SessionViewModel.MeetStartDate = StartDate;
                 SessionViewModel.SessionStartDateTime = StartDate;
                 IsOk = CanNewMeetNext();
-                ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                OkCommand.RaiseCanExecuteChanged();
                 break;
             case nameof(EndDate):
                 SessionViewModel.MeetEndDate = EndDate;
@@ -420,7 +420,7 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                 SessionViewModel.NewMeetName = NewMeetName;
                 ValidateMeetName(nameof(NewMeetName), NewMeetName);
                 IsOk = CanNewMeetNext();
-                ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                OkCommand.RaiseCanExecuteChanged();
                 break;
             case nameof(UseExistingMeet):
                 // Choosing an existing meet clears CreateNewMeet, which in turn runs the
@@ -428,7 +428,7 @@ public sealed class CreateOrSelectMeetViewModel : ConfirmationViewModelBindableB
                 if (UseExistingMeet) CreateNewMeet = false;
                 ValidateMeetName(nameof(NewMeetName), NewMeetName);
                 IsOk = CanNewMeetNext();
-                ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                OkCommand.RaiseCanExecuteChanged();
                 break;
             case nameof(Settings):
                 GoverningBody = Settings.GoverningBody;

@@ -137,7 +137,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             {
                 if (value == _defaultSequenceViewModel) return;
                 _defaultSequenceViewModel = value;
-                RaisePropertyChanged(nameof(DefaultSequenceViewModel));
+                RaisePropertyChanged();
             }
         }
 
@@ -259,7 +259,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
             {
                 if (value == _isAddingDefaultEvents) return;
                 _isAddingDefaultEvents = value;
-                RaisePropertyChanged(nameof(IsAddingDefaultEvents));
+                RaisePropertyChanged();
             }
         }
 
@@ -467,23 +467,23 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                     // under the current course.
                     SetSerialConfig();
                     IsOk = CanNextSessionNext();
-                    ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                    OkCommand.RaiseCanExecuteChanged();
                     break;
                 case nameof(SelectedCourseMapping):
                     ValidateSessionNumber();
                     ValidateCourseMapping();
                     IsOk = CanNextSessionNext();
-                    ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                    OkCommand.RaiseCanExecuteChanged();
                     break;
                 case nameof(SessionNumber):
                     ValidateSessionNumber();
                     IsOk = CanNextSessionNext();
-                    ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                    OkCommand.RaiseCanExecuteChanged();
                     break;
                 case nameof(SessionStartDateTime):
                     ValidateSessionNumber();
                     IsOk = CanNextSessionNext();
-                    ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                    OkCommand.RaiseCanExecuteChanged();
                     break;
                 case nameof(Settings):
                     // Settings must not be null when it is assigned, or this line throws.
@@ -493,7 +493,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                 case nameof(ShowPoolLengthAndUnit):
                     ValidatePoolSelection();
                     IsOk = CanNextSessionNext();
-                    ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                    OkCommand.RaiseCanExecuteChanged();
                     break;
                 case nameof(IsEditing):
                     // Editing always works on session data as if it were new. Showing the cancel
@@ -511,7 +511,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                     }
                     ValidatePoolSelection();
                     IsOk = CanNextSessionNext();
-                    ((DebouncedDelegateCommand<object>)OkCommand).RaiseCanExecuteChanged();
+                    OkCommand.RaiseCanExecuteChanged();
                     break;
                 case nameof(ShowCancelButton):
                     CancelText = ShowCancelButton ? Resources.Cancel : Resources.Back;
@@ -522,8 +522,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                     // example, a start of 12 Mar 14:30 gives 12 Mar 00:00:00.
                     if (MeetStartDate.HasValue)
                     {
-                        var dt = MeetStartDate.Value;
-                        StartDateRangeBeginning = new DateTime(dt.Year, dt.Month, dt.Day, 0, 0, 0, DateTimeKind.Local);
+                        var startDate = MeetStartDate.Value;
+                        StartDateRangeBeginning = new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0, DateTimeKind.Local);
                     }
 
                     break;
@@ -534,8 +534,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
                     // bound in place.
                     if (MeetEndDate.HasValue)
                     {
-                        var dt2 = MeetEndDate.Value;
-                        StartDateRangeEnd = new DateTime(dt2.Year, dt2.Month, dt2.Day, 23, 59, 59, DateTimeKind.Local);
+                        var endDate = MeetEndDate.Value;
+                        StartDateRangeEnd = new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59, DateTimeKind.Local);
                     }
 
                     break;
@@ -550,15 +550,15 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.ViewModels
         {
             try
             {
-                var response = await TimerClient.GetAllSerialSegmentsAsync().ConfigureAwait(true);
+                var segments = await TimerClient.GetAllSerialSegmentsAsync().ConfigureAwait(true);
                 var serialConfigs = await TimerClient.GetAllSerialCourseConfigsAsync()
                     .ConfigureAwait(true);
-                var serialCourseConfigs = _courseMappingMapper.Map<IEnumerable<CourseMapping>>(serialConfigs);
-                _segments = response.ToList();
+                var courseMappings = _courseMappingMapper.Map<IEnumerable<CourseMapping>>(serialConfigs);
+                _segments = segments.ToList();
                 // AvailableCourseMappings is bound to the UI and its items are changed below, so
                 // the rest runs on the UI thread.
                 await UiThreadAwaiter.Thread;
-                AvailableCourseMappings = serialCourseConfigs.ToObservableCollection();
+                AvailableCourseMappings = courseMappings.ToObservableCollection();
                 foreach (var mapping in AvailableCourseMappings)
                 {
                     // An id of zero or less means no segment is assigned. An id with no matching
