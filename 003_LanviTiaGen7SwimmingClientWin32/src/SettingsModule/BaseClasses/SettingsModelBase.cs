@@ -92,10 +92,10 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.BaseClasses
                 // Records each existing item's starting property values and then follows its later
                 // edits.
                 TrackedObjectChanged(item);
-                if (!(item is INotifyPropertyChanged obj))
+                if (!(item is INotifyPropertyChanged notifyingItem))
                     continue;
-                obj.PropertyChanged -= OnNotifyingObjectChanged;
-                obj.PropertyChanged += OnNotifyingObjectChanged;
+                notifyingItem.PropertyChanged -= OnNotifyingObjectChanged;
+                notifyingItem.PropertyChanged += OnNotifyingObjectChanged;
             }
 
         }

@@ -11,12 +11,12 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var setting = parameter as string;
-            var goverendBy = (value as GoverningBody?).GetValueOrDefault();
+            var governingBody = (value as GoverningBody?).GetValueOrDefault();
             // A null or non-GoverningBody value falls back to the enum default. Every setting is
             // shown unless it is AutomaticallyAdjustLaneMalfunction under NasaGroupFitness or
             // NasaAdaptive.
-            return (setting == null || goverendBy == GoverningBody.AquaticInternational) ||
-                            (setting != "AutomaticallyAdjustLaneMalfunction" || !(goverendBy == GoverningBody.NasaGroupFitness || goverendBy == GoverningBody.NasaAdaptive));
+            return (setting == null || governingBody == GoverningBody.AquaticInternational) ||
+                            (setting != "AutomaticallyAdjustLaneMalfunction" || !(governingBody == GoverningBody.NasaGroupFitness || governingBody == GoverningBody.NasaAdaptive));
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -345,11 +345,11 @@ public sealed class GeneralSettingsViewModel : SettingsModelBase
             // Wireless can only be mapped to courses with id 1 or 2.
             vm.AvailablePoolsForWireless = systemStatus.CourseStatus.Where(c => c.CourseId <= 2).ToList();
 
-            var candiateSegments = await TimerClient.GetAllSerialSegmentsAsync();
+            var candidateSegments = await TimerClient.GetAllSerialSegmentsAsync();
 
             // Segments at or above the disconnected pseudo id are excluded, so they can never be
             // chosen as a start input.
-            vm.AvailableSegments = candiateSegments.Where(s => s.Id < SerialSystemNodeConfiguration.DisconnectedSystemPseudoId).ToList();
+            vm.AvailableSegments = candidateSegments.Where(s => s.Id < SerialSystemNodeConfiguration.DisconnectedSystemPseudoId).ToList();
 
             // Each saved id is looked up in the lists just built. If the id is no longer present,
             // the selection comes up empty, and confirming then saves null.

@@ -294,10 +294,10 @@ public sealed class ScoreboardSettingsViewModel : SettingsModelBase
 		_dialogService.ShowDialogFromViewModel(viewModel, EditSingleLineListSequenceCallback, false);
 	}
 
-	void EditSingleLineListSequenceCallback(EditSingleLineSequenceViewModel obj)
+	void EditSingleLineListSequenceCallback(EditSingleLineSequenceViewModel vm)
 	{
-		if (obj.Confirmed)
-			ShadowSession.Settings.ScoreboardSingleLineModuleListString = string.Join(",", obj.GetSequenceList());
+		if (vm.Confirmed)
+			ShadowSession.Settings.ScoreboardSingleLineModuleListString = string.Join(",", vm.GetSequenceList());
 	}
 
 	/// <summary>
@@ -472,7 +472,7 @@ public sealed class ScoreboardSettingsViewModel : SettingsModelBase
 		}
 	}
 
-	async void RevertSettings(SaveSettingsPackage? obj)
+	async void RevertSettings(SaveSettingsPackage? settings)
 	{
 		// Brightness is pushed to the board live as it is edited, so a revert has to send the
 		// loaded value back.

@@ -95,8 +95,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             // The chosen text and the stored value are matched by position, so ValueTextList and
             // ValueToSetList must have the same length and order. For example, "On" is index 1,
             // which gives 1.
-            var ix = eventSet.ValueTextList.FindIndex(x => x == eventSet.SelectedValue);
-            var valueToSet = eventSet.ValueToSetList[ix];
+            var valueIndex = eventSet.ValueTextList.FindIndex(x => x == eventSet.SelectedValue);
+            var valueToSet = eventSet.ValueToSetList[valueIndex];
 
             var selectedOperator = eventSet.SelectedOperator;
             // "All" becomes ">= 0", which every event distance meets. The distance it writes is
@@ -144,7 +144,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
         /// <summary>
         /// Any change to a setter re-evaluates whether Apply is enabled.
         /// </summary>
-        private void OnGlobalEventSetterCollectionOnItemChanged(object o, ItemChangedEventArgs args)
+        private void OnGlobalEventSetterCollectionOnItemChanged(object sender, ItemChangedEventArgs args)
         {
             ApplyCommand.RaiseCanExecuteChanged();
         }
@@ -160,8 +160,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
 
             // The target property must be an enum. The stored int is converted to the enum's
             // underlying type before SetValue, so 2 becomes an int for an int-backed enum.
-            var convert = Convert.ChangeType(valueToSet, Enum.GetUnderlyingType(prop.PropertyType));
-            prop.SetValue(e, convert);
+            var convertedValue = Convert.ChangeType(valueToSet, Enum.GetUnderlyingType(prop.PropertyType));
+            prop.SetValue(e, convertedValue);
         }
 
         /// <summary>

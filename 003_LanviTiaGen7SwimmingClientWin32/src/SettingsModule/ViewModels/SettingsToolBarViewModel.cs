@@ -173,11 +173,11 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             }
         }
 
-        private void OnSettingsPropertyChanged(SettingsPropertyChangedEventParameters obj)
+        private void OnSettingsPropertyChanged(SettingsPropertyChangedEventParameters parameters)
         {
             // AddOrUpdate records the page's latest state, and both save buttons are refreshed to
             // match it.
-            _settingsPropertiesChangedDict.AddOrUpdate(obj.PageName, obj.IsChanged);
+            _settingsPropertiesChangedDict.AddOrUpdate(parameters.PageName, parameters.IsChanged);
             SaveAndGoBackCommand.RaiseCanExecuteChanged();
             SaveDefaultsAndGoBackCommand.RaiseCanExecuteChanged();
         }

@@ -180,9 +180,9 @@ public class SettingsViewModel : ModelBase, INavigationAware, INavigationDepth
                     // course.
                     await TimerClient.UpdateSwimmingSettingsAsync(_settings);
 
-                    var info2 = new UpdateSessionSettingsInfo(ClientConstants.CurrentCourseId, _session.Id,
+                    var sessionSettingsInfo = new UpdateSessionSettingsInfo(ClientConstants.CurrentCourseId, _session.Id,
                                                               _session.Settings);
-                    await TimerClient.UpdateSessionSettingsAsync(info2);
+                    await TimerClient.UpdateSessionSettingsAsync(sessionSettingsInfo);
                 }
                 else
                 {
@@ -271,13 +271,13 @@ public class SettingsViewModel : ModelBase, INavigationAware, INavigationDepth
     /// </summary>
     public int NavigationDepth => -1;
 
-    private void HelpContextChanged(HelpContextChangedEventArgs obj)
+    private void HelpContextChanged(HelpContextChangedEventArgs args)
     {
         // The match is ordinal and case-sensitive, so "settings" in lower case is ignored.
-        if (obj.IsActive && obj.ViewName.Contains("Settings", StringComparison.Ordinal))
+        if (args.IsActive && args.ViewName.Contains("Settings", StringComparison.Ordinal))
         {
-            _lastHelpContext = obj.HelpDictionary;
-            _lastHelpViewName = obj.ViewName;
+            _lastHelpContext = args.HelpDictionary;
+            _lastHelpViewName = args.ViewName;
         }
     }
 
