@@ -234,7 +234,7 @@ public sealed class ScoreboardSettingsViewModel : SettingsModelBase
 
 	public DebouncedDelegateCommand SyncTimeOfDayCommand => _syncTimeOfDayCommand ??= new DebouncedDelegateCommand(SyncTimeOfDay);
 	
-	public DebouncedDelegateCommand UnlockIH232Command => _unlockIh232Command ??= new DebouncedDelegateCommand(UnlockIh3232);
+	public DebouncedDelegateCommand UnlockIH232Command => _unlockIh232Command ??= new DebouncedDelegateCommand(UnlockIh232);
 	//Private properties
 	ISwimmingTimerClient TimerClient => _timerClientManager.GetCurrentConnection<ISwimmingTimerClient>();
 	//Private methods
@@ -622,7 +622,7 @@ public sealed class ScoreboardSettingsViewModel : SettingsModelBase
 		CurrentRssiMode = !CurrentRssiMode;
 	}
 
-	async void UnlockIh3232()
+	async void UnlockIh232()
 	{
 		try
 		{
