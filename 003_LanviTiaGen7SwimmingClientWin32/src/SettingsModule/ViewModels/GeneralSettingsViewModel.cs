@@ -608,7 +608,7 @@ public sealed class GeneralSettingsViewModel : SettingsModelBase
 
         // Only an explicit false cancels. A null result falls through and takes the dialog's
         // SelectedPath.
-        if (result.HasValue && result.Value == false)
+        if (result == false)
         {
             return;
         }
