@@ -163,11 +163,7 @@ public sealed class GeneralSettingsViewModel : SettingsModelBase
         set => SetTrackedProperty(ref _enableMeetMgmtExport, value);
     }
 
-    /// <summary>
-    /// This hides the base HeaderInfo. Code that reads it through the base type gets the base
-    /// value, not this one.
-    /// </summary>
-    public new string HeaderInfo => Common.Properties.Resources.General;
+    public string HeaderInfo => Common.Properties.Resources.General;
 
     public HelpDictionary HelpDictionary { get => _helpDictionary; set => SetProperty(ref _helpDictionary, value); }
 
