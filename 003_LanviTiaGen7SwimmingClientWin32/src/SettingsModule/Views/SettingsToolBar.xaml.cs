@@ -16,7 +16,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.Views
 
 		public SettingsToolBar(SettingsToolBarViewModel vm) : this()
 		{
-			this.DataContext = vm;
+			DataContext = vm;
 		}
 
 		/// <summary>

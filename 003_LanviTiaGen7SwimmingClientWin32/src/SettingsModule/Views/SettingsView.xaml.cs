@@ -19,7 +19,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.Views
 		/// </summary>
 		public SettingsView(SettingsViewModel viewModel) : this()
 		{
-			this.DataContext = viewModel;
+			DataContext = viewModel;
 		}
 	}
 }
