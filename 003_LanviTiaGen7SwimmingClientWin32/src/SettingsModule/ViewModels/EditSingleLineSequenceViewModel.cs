@@ -201,15 +201,14 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
         }
 
         /// <summary>
-        /// Only the two selection properties affect whether the commands can run. The string cases
-        /// must match the property names.
+        /// Only the two selection properties affect whether the commands can run.
         /// </summary>
         private void OnPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
         {
             switch (args.PropertyName)
             {
-                case "SelectedItem":
-                case "SelectedAvailableItem":
+                case nameof(SelectedItem):
+                case nameof(SelectedAvailableItem):
                     RaiseCanExecuteChanged();
                     break;
             }

@@ -377,7 +377,7 @@ public sealed class GeneralSettingsViewModel : SettingsModelBase
         if (leaving)
         {
             // Leaving settings withdraws this page's help context, the same as becoming inactive.
-            EventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new(false, HelpDictionary, "GeneralSettingsViewModel"));
+            EventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new(false, HelpDictionary, nameof(GeneralSettingsViewModel)));
         }
     }
 
@@ -458,11 +458,11 @@ public sealed class GeneralSettingsViewModel : SettingsModelBase
         if (IsActive)
         {
             EventAggregator.GetEvent<CurrentSettingsPageChangedEvent>().Publish(HeaderInfo);
-            EventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new(true, HelpDictionary, "GeneralSettingsViewModel"));
+            EventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new(true, HelpDictionary, nameof(GeneralSettingsViewModel)));
         }
         else
         {
-            EventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new(false, HelpDictionary, "GeneralSettingsViewModel"));
+            EventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new(false, HelpDictionary, nameof(GeneralSettingsViewModel)));
         }
     }
 
