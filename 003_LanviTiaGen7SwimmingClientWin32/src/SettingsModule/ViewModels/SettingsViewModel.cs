@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
@@ -483,12 +484,8 @@ public class SettingsViewModel : ModelBase, INavigationAware, INavigationDepth
                            AutomaticallyAdjustLaneMalfunction = saveSettingsPackage.SessionSpecificSettings
                                                                                    .AutomaticallyAdjustLaneMalfunction,
                            ScoreboardMappings =
-                               new
-                                       System.Collections.ObjectModel.ObservableCollection
-                                           <LanviTia.Gen7.Swimming.Common.Settings.ScoreboardMapping>(
-                                           saveSettingsPackage.SessionSpecificSettings.ScoreboardMappings
-                                                              .Select(m =>
-                                                                          (ScoreboardMapping) m)),
+                               new ObservableCollection<ScoreboardMapping>(
+                                   saveSettingsPackage.SessionSpecificSettings.ScoreboardMappings),
                            DisableStartReactionForBackstroke = saveSettingsPackage.SessionSpecificSettings
                                                                                   .DisableStartReactionForBackstroke,
                            ClearLanesOnNextRace = saveSettingsPackage.SessionSpecificSettings.ClearLanesOnNextRace,
