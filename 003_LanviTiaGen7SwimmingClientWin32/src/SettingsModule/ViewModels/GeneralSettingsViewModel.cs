@@ -163,11 +163,7 @@ public sealed class GeneralSettingsViewModel : SettingsModelBase
         set => SetTrackedProperty(ref _enableMeetMgmtExport, value);
     }
 
-    /// <summary>
-    /// This hides the base HeaderInfo. Code that reads it through the base type gets the base
-    /// value, not this one.
-    /// </summary>
-    public new string HeaderInfo => Common.Properties.Resources.General;
+    public string HeaderInfo => Common.Properties.Resources.General;
 
     public HelpDictionary HelpDictionary { get => _helpDictionary; set => SetProperty(ref _helpDictionary, value); }
 
@@ -345,11 +341,11 @@ public sealed class GeneralSettingsViewModel : SettingsModelBase
             // Wireless can only be mapped to courses with id 1 or 2.
             vm.AvailablePoolsForWireless = systemStatus.CourseStatus.Where(c => c.CourseId <= 2).ToList();
 
-            var candiateSegments = await TimerClient.GetAllSerialSegmentsAsync();
+            var candidateSegments = await TimerClient.GetAllSerialSegmentsAsync();
 
             // Segments at or above the disconnected pseudo id are excluded, so they can never be
             // chosen as a start input.
-            vm.AvailableSegments = candiateSegments.Where(s => s.Id < SerialSystemNodeConfiguration.DisconnectedSystemPseudoId).ToList();
+            vm.AvailableSegments = candidateSegments.Where(s => s.Id < SerialSystemNodeConfiguration.DisconnectedSystemPseudoId).ToList();
 
             // Each saved id is looked up in the lists just built. If the id is no longer present,
             // the selection comes up empty, and confirming then saves null.
@@ -381,7 +377,7 @@ public sealed class GeneralSettingsViewModel : SettingsModelBase
         if (leaving)
         {
             // Leaving settings withdraws this page's help context, the same as becoming inactive.
-            EventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new(false, HelpDictionary, "GeneralSettingsViewModel"));
+            EventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new(false, HelpDictionary, nameof(GeneralSettingsViewModel)));
         }
     }
 
@@ -462,11 +458,11 @@ public sealed class GeneralSettingsViewModel : SettingsModelBase
         if (IsActive)
         {
             EventAggregator.GetEvent<CurrentSettingsPageChangedEvent>().Publish(HeaderInfo);
-            EventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new(true, HelpDictionary, "GeneralSettingsViewModel"));
+            EventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new(true, HelpDictionary, nameof(GeneralSettingsViewModel)));
         }
         else
         {
-            EventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new(false, HelpDictionary, "GeneralSettingsViewModel"));
+            EventAggregator.GetEvent<HelpContextChangedEvent>().Publish(new(false, HelpDictionary, nameof(GeneralSettingsViewModel)));
         }
     }
 
@@ -608,7 +604,7 @@ public sealed class GeneralSettingsViewModel : SettingsModelBase
 
         // Only an explicit false cancels. A null result falls through and takes the dialog's
         // SelectedPath.
-        if (result.HasValue && result.Value == false)
+        if (result == false)
         {
             return;
         }

@@ -234,7 +234,7 @@ public sealed class ScoreboardSettingsViewModel : SettingsModelBase
 
 	public DebouncedDelegateCommand SyncTimeOfDayCommand => _syncTimeOfDayCommand ??= new DebouncedDelegateCommand(SyncTimeOfDay);
 	
-	public DebouncedDelegateCommand UnlockIH232Command => _unlockIh232Command ??= new DebouncedDelegateCommand(UnlockIh3232);
+	public DebouncedDelegateCommand UnlockIH232Command => _unlockIh232Command ??= new DebouncedDelegateCommand(UnlockIh232);
 	//Private properties
 	ISwimmingTimerClient TimerClient => _timerClientManager.GetCurrentConnection<ISwimmingTimerClient>();
 	//Private methods
@@ -294,10 +294,10 @@ public sealed class ScoreboardSettingsViewModel : SettingsModelBase
 		_dialogService.ShowDialogFromViewModel(viewModel, EditSingleLineListSequenceCallback, false);
 	}
 
-	void EditSingleLineListSequenceCallback(EditSingleLineSequenceViewModel obj)
+	void EditSingleLineListSequenceCallback(EditSingleLineSequenceViewModel vm)
 	{
-		if (obj.Confirmed)
-			ShadowSession.Settings.ScoreboardSingleLineModuleListString = string.Join(",", obj.GetSequenceList());
+		if (vm.Confirmed)
+			ShadowSession.Settings.ScoreboardSingleLineModuleListString = string.Join(",", vm.GetSequenceList());
 	}
 
 	/// <summary>
@@ -472,7 +472,7 @@ public sealed class ScoreboardSettingsViewModel : SettingsModelBase
 		}
 	}
 
-	async void RevertSettings(SaveSettingsPackage? obj)
+	async void RevertSettings(SaveSettingsPackage? settings)
 	{
 		// Brightness is pushed to the board live as it is edited, so a revert has to send the
 		// loaded value back.
@@ -622,7 +622,7 @@ public sealed class ScoreboardSettingsViewModel : SettingsModelBase
 		CurrentRssiMode = !CurrentRssiMode;
 	}
 
-	async void UnlockIh3232()
+	async void UnlockIh232()
 	{
 		try
 		{

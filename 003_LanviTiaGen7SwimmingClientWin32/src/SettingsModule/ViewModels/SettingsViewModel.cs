@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
@@ -180,9 +181,9 @@ public class SettingsViewModel : ModelBase, INavigationAware, INavigationDepth
                     // course.
                     await TimerClient.UpdateSwimmingSettingsAsync(_settings);
 
-                    var info2 = new UpdateSessionSettingsInfo(ClientConstants.CurrentCourseId, _session.Id,
+                    var sessionSettingsInfo = new UpdateSessionSettingsInfo(ClientConstants.CurrentCourseId, _session.Id,
                                                               _session.Settings);
-                    await TimerClient.UpdateSessionSettingsAsync(info2);
+                    await TimerClient.UpdateSessionSettingsAsync(sessionSettingsInfo);
                 }
                 else
                 {
@@ -271,13 +272,13 @@ public class SettingsViewModel : ModelBase, INavigationAware, INavigationDepth
     /// </summary>
     public int NavigationDepth => -1;
 
-    private void HelpContextChanged(HelpContextChangedEventArgs obj)
+    private void HelpContextChanged(HelpContextChangedEventArgs args)
     {
         // The match is ordinal and case-sensitive, so "settings" in lower case is ignored.
-        if (obj.IsActive && obj.ViewName.Contains("Settings", StringComparison.Ordinal))
+        if (args.IsActive && args.ViewName.Contains("Settings", StringComparison.Ordinal))
         {
-            _lastHelpContext = obj.HelpDictionary;
-            _lastHelpViewName = obj.ViewName;
+            _lastHelpContext = args.HelpDictionary;
+            _lastHelpViewName = args.ViewName;
         }
     }
 
@@ -483,12 +484,8 @@ public class SettingsViewModel : ModelBase, INavigationAware, INavigationDepth
                            AutomaticallyAdjustLaneMalfunction = saveSettingsPackage.SessionSpecificSettings
                                                                                    .AutomaticallyAdjustLaneMalfunction,
                            ScoreboardMappings =
-                               new
-                                       System.Collections.ObjectModel.ObservableCollection
-                                           <LanviTia.Gen7.Swimming.Common.Settings.ScoreboardMapping>(
-                                           saveSettingsPackage.SessionSpecificSettings.ScoreboardMappings
-                                                              .Select(m =>
-                                                                          (ScoreboardMapping) m)),
+                               new ObservableCollection<ScoreboardMapping>(
+                                   saveSettingsPackage.SessionSpecificSettings.ScoreboardMappings),
                            DisableStartReactionForBackstroke = saveSettingsPackage.SessionSpecificSettings
                                                                                   .DisableStartReactionForBackstroke,
                            ClearLanesOnNextRace = saveSettingsPackage.SessionSpecificSettings.ClearLanesOnNextRace,
