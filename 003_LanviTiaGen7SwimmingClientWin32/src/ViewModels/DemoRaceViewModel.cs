@@ -32,7 +32,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
         private readonly TimerBoardSimulatorView _timerBoardSimulatorView;
         private readonly TimerBoardSimulatorViewModel _timerBoardSimulatorViewModel;
         private readonly ITimerClientManager _timerClientManager;
-        private IList<(int laneNumber, TimeSpan? time, int length, TimingEventType eventType, TimingEventEnd if25)> _allEvents;
+        private IList<(int laneNumber, TimeSpan? time, int length, TimingEventType eventType, TimingEventEnd end)> _allEvents;
         private CancellationToken _ct;
         private SwimHeat? _currentHeat;
         private string _currentRaceTitle;
@@ -184,13 +184,13 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
                             e.eventType == TimingEventType.Relay)
                         {
                             await TimerClient.SimulatorInjectEventAsync(new SimulatorInjectEventInfo(e.laneNumber,
-                                e.if25, e.eventType, false,
+                                e.end, e.eventType, false,
                                 TimeSpan.FromTicks((e.time?.Ticks ?? 0L) / 2500L), _courseId));
                         }
                         else
                         {
                             await TimerClient.SimulatorInjectEventAsync(new SimulatorInjectEventInfo(e.laneNumber,
-                                e.if25,
+                                e.end,
                                 e.eventType, true,
                                 TimeSpan.FromTicks((e.time?.Ticks ?? 0L) / 2500L), _courseId));
                         }
@@ -253,11 +253,11 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
                 race = race.Replace("R", "", StringComparison.Ordinal);
             }
 
-            if (int.TryParse(race, out var num))
+            if (int.TryParse(race, out var lengthCode))
             {
                 // Codes 1, 2 and 4 map to 50, 100 and 200 yards. Any other number or text leaves
                 // no heat, and the race does not start.
-                switch (num)
+                switch (lengthCode)
                 {
                     case 1:
                         _currentHeat = RaceGenerator.GetHeat(1, 1, 8, Gender.Girls, 50, Stroke.FR, isRelay, true, _athletes);
@@ -299,7 +299,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
                 .Where(sp => sp.RelayTime != null).Select(sp => (sp.Lane.LaneNumber, sp.RelayTime + sp.PadTime,
                     sp.Length, TimingEventType.Relay, sp.End)).ToList();
 
-            var fakeEvents = new List<(int laneNumber, TimeSpan? time, int length, TimingEventType eventType, TimingEventEnd if25)>();
+            var fakeEvents = new List<(int laneNumber, TimeSpan? time, int length, TimingEventType eventType, TimingEventEnd end)>();
             // Each lane adds a start reaction and three backup finish presses. These may have null
             // times, which are never sent.
             foreach (var lane in _currentHeat.Lanes)
