@@ -17,7 +17,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Views
         private const int GWL_STYLE = -16;
 
         // ReSharper disable once InconsistentNaming
-        private const int WS_SYSMENU = 524288;
+        private const int WS_SYSMENU = 0x00080000;
 
         public DemoRaceView() => InitializeComponent();
 
