@@ -359,21 +359,21 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             return !IsRunning && !IsDiagnosticsRunning;
         }
 
-        private void CourseConfigChanged(CourseConfigInfo obj)
+        private void CourseConfigChanged(CourseConfigInfo courseConfig)
         {
-            CourseConfigDescription = obj.CourseDescription;
+            CourseConfigDescription = courseConfig.CourseDescription;
         }
 
-        private void CurrentRaceOptionsChanged(CurrentRaceOptionsChangedEventInfo obj)
+        private void CurrentRaceOptionsChanged(CurrentRaceOptionsChangedEventInfo info)
         {
-            FarEndSplits = obj.RaceOptions.HasFlag(RaceOptions.RequestSplits) ? Resources.On : Resources.Off;
+            FarEndSplits = info.RaceOptions.HasFlag(RaceOptions.RequestSplits) ? Resources.On : Resources.Off;
         }
 
 
-        private void DiagnosticsChangedRunning(bool obj)
+        private void DiagnosticsChangedRunning(bool isRunning)
         {
-            IsDiagnosticsRunning = obj;
-            RunningTime = obj ? Resources.DiagnosticsRunning : Resources.ReadyForStart;
+            IsDiagnosticsRunning = isRunning;
+            RunningTime = isRunning ? Resources.DiagnosticsRunning : Resources.ReadyForStart;
         }
 
         private async void EnableAdmin()
@@ -656,7 +656,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             }
         }
 
-        private async void SettingsChanged(string obj)
+        private async void SettingsChanged(string settingName)
         {
             await ProcessScoreboardProtocols();
         }
@@ -667,7 +667,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             await _dialogService.ShowDialogFromViewModelAsync(keyboardShortcutsViewModel, false);
         }
 
-        private void ShowRaceLog(RaceLogViewModel obj)
+        private void ShowRaceLog(RaceLogViewModel raceLog)
         {
             // Only one race log window is kept. A repeat request swaps its data context and brings
             // it to the front, and closing the window clears the reference so the next request
@@ -676,7 +676,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             {
                 _raceLogView = new RaceLogView
                 {
-                    DataContext = obj,
+                    DataContext = raceLog,
                     Owner = _containerProvider.Resolve<MetroWindow>("MainMetroWindow")
                 };
                 _raceLogView.Closed += (sender, args) => { _raceLogView = null; };
@@ -684,32 +684,32 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             }
             else
             {
-                _raceLogView.DataContext = obj;
+                _raceLogView.DataContext = raceLog;
                 _raceLogView.Activate();
             }
         }
 
-        private void ShowReport(ReportViewerDataEx obj)
+        private void ShowReport(ReportViewerDataEx reportData)
         {
             // Printing all races or a whole event always goes through the preview dialog. A single
             // report skips the preview unless print preview is enabled.
-            if (obj.PrintAllRaces || obj.PrintEntireEvent || ClientSettings.Instance.ShowPrintPreview)
+            if (reportData.PrintAllRaces || reportData.PrintEntireEvent || ClientSettings.Instance.ShowPrintPreview)
             {
                 var reportViewModel = new ShowReportViewModel(_dialogService)
                 {
                     Height = (int)(Height * 0.8),
-                    ReportViewerData = obj,
-                    Title = obj.ReportName
+                    ReportViewerData = reportData,
+                    Title = reportData.ReportName
                 };
 
                 _dialogService.ShowDialogFromViewModelAsync(reportViewModel, true);
                 return;
             }
 
-            ShowReportDirect(obj, false);
+            ShowReportDirect(reportData, false);
         }
 
-        private void ShowReportDirect(ReportViewerData obj, bool fromAuto)
+        private void ShowReportDirect(ReportViewerData reportData, bool fromAuto)
         {
             // Get the printer
             string printerName = null;
@@ -729,7 +729,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
                     {
                         try
                         {
-                            ReportExporter.PrintDirectly(obj, printerName, 1);
+                            ReportExporter.PrintDirectly(reportData, printerName, 1);
                         }
                         catch (Exception e)
                         {
@@ -751,9 +751,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             }
         }
 
-        private void ShowReportFromAuto(ReportViewerData obj)
+        private void ShowReportFromAuto(ReportViewerData reportData)
         {
-            ShowReportDirect(obj, true);
+            ShowReportDirect(reportData, true);
         }
 
         private void ShowScoreboardDataRequestWindow()
@@ -846,33 +846,33 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
         {
             if (IsRunning)
             {
-                TimeSpan temp;
+                TimeSpan runningTime;
                 lock (_runningTimeLockObject)
                 {
                     // Adds only the wall-clock time since the last tick, so a RunningTimeUpdated
                     // correction that replaced _currentRunningTime is kept and counting resumes
                     // from it. On the first tick after Start the null-coalesce gives a zero delta.
-                    temp = _currentRunningTime += DateTime.Now - (_lastTimeStamp ?? DateTime.Now);
+                    runningTime = _currentRunningTime += DateTime.Now - (_lastTimeStamp ?? DateTime.Now);
                     _lastTimeStamp = DateTime.Now;
                 }
 
                 // The format widens with the elapsed time: 45.3 s shows as "45.3", 125.3 s as
                 // "2:05.3", 3725.3 s as "1:02:05.3", and one day or more adds a leading day field.
-                if (temp.TotalDays >= 1)
+                if (runningTime.TotalDays >= 1)
                 {
-                    RunningTime = temp.ToString("d\\:hh\\:mm\\:ss\\.f");
+                    RunningTime = runningTime.ToString("d\\:hh\\:mm\\:ss\\.f");
                 }
-                else if (temp.TotalHours >= 1)
+                else if (runningTime.TotalHours >= 1)
                 {
-                    RunningTime = temp.ToString("h\\:mm\\:ss\\.f");
+                    RunningTime = runningTime.ToString("h\\:mm\\:ss\\.f");
                 }
-                else if (temp.TotalMinutes >= 1)
+                else if (runningTime.TotalMinutes >= 1)
                 {
-                    RunningTime = temp.ToString("m\\:ss\\.f");
+                    RunningTime = runningTime.ToString("m\\:ss\\.f");
                 }
                 else
                 {
-                    RunningTime = temp.ToString("s\\.f");
+                    RunningTime = runningTime.ToString("s\\.f");
                 }
             }
 
@@ -881,7 +881,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             Now = _options.HideVersionInTitle ? new DateTime(2020, 1, 1, 12, 0, 0) : DateTime.Now;
         }
 
-        private void UnexpectedStart(UnexpectedStartInfo obj)
+        private void UnexpectedStart(UnexpectedStartInfo unexpectedStart)
         {
             // Only one resolve dialog is open at a time. Starts that arrive while it is open are
             // added to the same list.
@@ -891,7 +891,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
                 Execute.OnUIThread(() =>
                 {
                     _resolveUnexpectedStartViewModel.ResetStarts();
-                    _resolveUnexpectedStartViewModel.StartsReceived.Add(obj);
+                    _resolveUnexpectedStartViewModel.StartsReceived.Add(unexpectedStart);
                     _dialogService.ShowDialogFromViewModel(_resolveUnexpectedStartViewModel, UnexpectedStartCallback, false);
                 });
             }
@@ -899,18 +899,18 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             {
                 Execute.OnUIThread(() =>
                 {
-                    _resolveUnexpectedStartViewModel.StartsReceived.Add(obj);
+                    _resolveUnexpectedStartViewModel.StartsReceived.Add(unexpectedStart);
                 });
             }
         }
 
-        private void UnexpectedStartCallback(ResolveUnexpectedStartViewModel obj)
+        private void UnexpectedStartCallback(ResolveUnexpectedStartViewModel viewModel)
         {
-            if (obj.Confirmed)
+            if (viewModel.Confirmed)
             {
                 try
                 {
-                    if (_commandService is CommandService cs) cs.ResolveStartWithoutResetCommand.Execute(obj.SelectedUnexpectedStart);
+                    if (_commandService is CommandService cs) cs.ResolveStartWithoutResetCommand.Execute(viewModel.SelectedUnexpectedStart);
                 }
                 finally
                 {
@@ -950,11 +950,11 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             // loop runs.
             _sparkle?.Dispose();
 
-            using Icon apicon = Icon.ExtractAssociatedIcon(Assembly.GetEntryAssembly().ManifestModule.FullyQualifiedName);
+            using Icon appIcon = Icon.ExtractAssociatedIcon(Assembly.GetEntryAssembly().ManifestModule.FullyQualifiedName);
             _sparkle = new ZipSparkleUpdater("https://updates.example/hubfs/Downloads/UpdateStatus/Gen7Swimming/appcast.xml",
                 new Ed25519Checker(SecurityMode.OnlyVerifySoftwareDownloads, "E7u2uFKTyTmxZTVGHvu6sDoavO+Lt0o5/Mn9j0XPgiU="))
             {
-                UIFactory = new UIFactory(IconUtilities.ToImageSource(apicon)) { HideSkipButton = true },
+                UIFactory = new UIFactory(IconUtilities.ToImageSource(appIcon)) { HideSkipButton = true },
                 AppCastDataDownloader = new WebRequestAppCastDataDownloader(),
                 UpdateDownloader = new WebFileDownloader()
             };
@@ -1000,11 +1000,11 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             }
         }
 
-        private void WhatsNewCallback(WhatsNewViewModel obj)
+        private void WhatsNewCallback(WhatsNewViewModel viewModel)
         {
             // Relies on _hideWhatsNewSetting still holding the key set by the ShowWhatsNew call
             // that opened this dialog.
-            ClientAskedQuestions.Instance.SetSetting(_hideWhatsNewSetting, obj.HideForThisRelease);
+            ClientAskedQuestions.Instance.SetSetting(_hideWhatsNewSetting, viewModel.HideForThisRelease);
             ClientAskedQuestions.Instance.SaveSettings();
         }
     }
