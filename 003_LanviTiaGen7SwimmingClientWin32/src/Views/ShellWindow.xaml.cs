@@ -129,13 +129,13 @@ public partial class ShellWindow : MetroWindow
         (DataContext as ShellWindowViewModel).CheckForUpdatesAsync(true);
     }
 
-    private void UnregisterKeySequence(InputBinding obj)
+    private void UnregisterKeySequence(InputBinding binding)
     {
         var displayString = string.Empty;
         // Removal matches by gesture display text, not by reference, so a binding that was rebuilt
         // with the same shortcut still removes the one registered earlier. Other binding types
         // leave the text empty and match nothing.
-        switch (obj)
+        switch (binding)
         {
             case KeyBinding kb:
                 displayString = (kb.Gesture as KeyGesture).DisplayString;
