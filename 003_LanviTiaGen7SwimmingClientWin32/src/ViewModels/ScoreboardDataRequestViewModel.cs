@@ -164,7 +164,7 @@ public class ScoreboardDataRequestViewModel : ModelBase
     /// async void so that it can run as an event subscriber; the constructor call returns before
     /// the flags are set.
     /// </summary>
-    private async void SettingsChanged(string obj)
+    private async void SettingsChanged(string settingName)
     {
         var settings = await TimerClient.GetSwimmingSettingsAsync();
 
@@ -248,11 +248,11 @@ public class ScoreboardDataRequestViewModel : ModelBase
     /// Moves the request fields to the event that was current before this change, not to the new
     /// one; until one change has been seen they fall back to 1.
     /// </summary>
-    private void EventHeatChanged(CurrentEventHeatChangeEventInfo obj)
+    private void EventHeatChanged(CurrentEventHeatChangeEventInfo info)
     {
         // A repeated notice for the same event, such as a heat change, leaves any values the
         // operator typed untouched.
-        if (_currentEvent == obj.EventNumber)
+        if (_currentEvent == info.EventNumber)
         {
             return;
         }
@@ -260,7 +260,7 @@ public class ScoreboardDataRequestViewModel : ModelBase
         EventResultsEventNumber = _currentEvent ?? 1;
         TeamScoresEventNumber = _currentEvent ?? 1;
 
-        _currentEvent = obj.EventNumber;
+        _currentEvent = info.EventNumber;
     }
 
     #endregion Public Constructors
