@@ -99,15 +99,15 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
             var fileType = new FileType("PDF Files", ".pdf");
             var desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
             // The report name is made file-safe so it can be offered as the default file name.
-            var defaultFile = ($"{ReportViewerData.ReportName.MakeValidFileName()}.pdf");
+            var defaultFile = $"{ReportViewerData.ReportName.MakeValidFileName()}.pdf";
             var initialPath = Path.Combine(desktopPath, defaultFile);
             var execute = new Execute();
-            var msws= ContainerLocator.Current.Resolve<IFileDialogService>();
+            var fileDialogService= ContainerLocator.Current.Resolve<IFileDialogService>();
             // With no file dialog service, the PDF is written straight to the desktop under the
             // default name.
-            if (msws!=null)
+            if (fileDialogService!=null)
             {
-                var result = msws.ShowSaveFileDialog(null, new[] { fileType }, fileType, defaultFile);
+                var result = fileDialogService.ShowSaveFileDialog(null, new[] { fileType }, fileType, defaultFile);
                 // A cancelled or invalid save dialog leaves the dialog open and exports nothing.
                 if (result.IsValid)
                 {
