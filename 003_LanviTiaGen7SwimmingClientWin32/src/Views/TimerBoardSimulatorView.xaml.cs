@@ -34,9 +34,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Views
             DataContext = vm;
 
             // vertical number display
-            for (var i = 0; i < 6; i++)
+            for (var row = 0; row < 6; row++)
             {
-                if (i == 0)
+                if (row == 0)
                 {
                     for(var lane = 0; lane < 12; lane++)
                     {
@@ -67,9 +67,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Views
                 {
                     for(var lane = 0; lane < 12; lane++)
                     {
-                        var b = new Button
+                        var button = new Button
                         {
-                            Content = IntToType(i),
+                            Content = IntToType(row),
                             Margin = new Thickness(2, 2, 2, 2),
                             Width = 40,
                             Height = 40,
@@ -78,18 +78,18 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Views
                         };
 
                         // Both ends share the same two view-model handlers for every button.
-                        b.PreviewMouseDown += vm.MouseDown;
-                        b.PreviewMouseUp += vm.MouseUp;
+                        button.PreviewMouseDown += vm.MouseDown;
+                        button.PreviewMouseUp += vm.MouseUp;
 
                         // The tag combines pool end, row and lane. For example, row 3 (B) in lane
                         // 7 gives "N3:7" here and "F3:7" for the far end.
-                        b.Tag = $"N{i}:{lane + 1}";
+                        button.Tag = $"N{row}:{lane + 1}";
 
-                        NearEndUniformGrid.Children.Add(b);
+                        NearEndUniformGrid.Children.Add(button);
 
-                        b = new Button
+                        button = new Button
                         {
-                            Content = IntToType(i),
+                            Content = IntToType(row),
                             Margin = new Thickness(2, 2, 2, 2),
                             Width = 40,
                             Height = 40,
@@ -97,12 +97,12 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Views
                             FontWeight = FontWeights.Bold
                         };
 
-                        b.PreviewMouseDown += vm.MouseDown;
-                        b.PreviewMouseUp += vm.MouseUp;
+                        button.PreviewMouseDown += vm.MouseDown;
+                        button.PreviewMouseUp += vm.MouseUp;
 
-                        b.Tag = $"F{i}:{lane + 1}";
+                        button.Tag = $"F{row}:{lane + 1}";
 
-                        FarEndGrid.Children.Add(b);
+                        FarEndGrid.Children.Add(button);
                     }
                 }
             }
@@ -112,9 +112,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Views
         /// Maps a button row to its label. Row 0 never calls this, and any other unlisted value
         /// gives an empty label.
         /// </summary>
-        private string IntToType(int i)
+        private string IntToType(int row)
         {
-            switch (i)
+            switch (row)
             {
                 case 1:
                     return "P";
