@@ -22,9 +22,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Views
         /// <summary>
         /// A left click anywhere on the pages moves to the next page.
         /// </summary>
-        private void FlipView1_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void PagesFlipView_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            FlipView1.GoForward();
+            PagesFlipView.GoForward();
         }
 
         private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
@@ -64,20 +64,20 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Views
                     // ToList copies the matches first, because removing from Items while it is
                     // being enumerated would throw. Every page must be a FrameworkElement, or Cast
                     // throws.
-                    foreach (var fe in FlipView1.Items.Cast<FrameworkElement>().Where(x => x.Name.StartsWith("LegacyOnly", StringComparison.OrdinalIgnoreCase)).ToList())
-                        FlipView1.Items.Remove(fe);
+                    foreach (var fe in PagesFlipView.Items.Cast<FrameworkElement>().Where(x => x.Name.StartsWith("LegacyOnly", StringComparison.OrdinalIgnoreCase)).ToList())
+                        PagesFlipView.Items.Remove(fe);
                 }
 
                 if (conn.IsConnected && conn.ServerInfo.BackplaneType == BackplaneType.Legacy)
                 {
-                    foreach(var fe in FlipView1.Items.Cast<FrameworkElement>().Where(x => x.Name.StartsWith("SerialOnly", StringComparison.OrdinalIgnoreCase)).ToList())
-                        FlipView1.Items.Remove(fe);
+                    foreach(var fe in PagesFlipView.Items.Cast<FrameworkElement>().Where(x => x.Name.StartsWith("SerialOnly", StringComparison.OrdinalIgnoreCase)).ToList())
+                        PagesFlipView.Items.Remove(fe);
                 }
             }
             else
             {
-                foreach( var fe in FlipView1.Items.Cast<FrameworkElement>().Where(x => x.Name.StartsWith("SerialOnly", StringComparison.OrdinalIgnoreCase) || x.Name.StartsWith("LegacyOnly", StringComparison.OrdinalIgnoreCase)).ToList())
-                    FlipView1.Items.Remove(fe);
+                foreach( var fe in PagesFlipView.Items.Cast<FrameworkElement>().Where(x => x.Name.StartsWith("SerialOnly", StringComparison.OrdinalIgnoreCase) || x.Name.StartsWith("LegacyOnly", StringComparison.OrdinalIgnoreCase)).ToList())
+                    PagesFlipView.Items.Remove(fe);
             }
         
         }
