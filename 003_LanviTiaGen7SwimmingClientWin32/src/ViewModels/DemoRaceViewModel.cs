@@ -106,9 +106,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.ViewModels
         private bool CanStopRace() => _raceRunning;
 
 
-        private void CourseIdChanged(int obj)
+        private void CourseIdChanged(int courseId)
         {
-            CourseId = obj;
+            CourseId = courseId;
         }
 
         private void RaiseCanExecuteChanged()
