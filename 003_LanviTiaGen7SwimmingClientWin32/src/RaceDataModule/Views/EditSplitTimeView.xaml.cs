@@ -8,7 +8,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.Views
     {
         public EditSplitTimeView()
         {
-            this.InitializeComponent();
+            InitializeComponent();
         }
 
         private void EditSplitTimeView_OnLoaded(object sender, RoutedEventArgs e)

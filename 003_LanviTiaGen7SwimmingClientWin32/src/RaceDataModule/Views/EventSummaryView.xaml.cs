@@ -6,7 +6,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.Views
     {
         public EventSummaryView()
         {
-            this.InitializeComponent();
+            InitializeComponent();
         }
     }
 }

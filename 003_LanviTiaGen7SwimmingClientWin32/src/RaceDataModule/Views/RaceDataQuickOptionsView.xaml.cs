@@ -7,13 +7,13 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.Views
     {
         public RaceDataQuickOptionsView()
         {
-            this.InitializeComponent();
+            InitializeComponent();
         }
 
         public RaceDataQuickOptionsView(RaceDataQuickOptionsViewModel vm)
             : this()
         {
-            this.DataContext = vm;
+            DataContext = vm;
         }
     }
 }

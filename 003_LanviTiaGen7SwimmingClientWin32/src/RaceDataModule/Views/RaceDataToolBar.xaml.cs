@@ -10,13 +10,13 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.Views
     {
         public RaceDataToolBar()
         {
-            this.InitializeComponent();
+            InitializeComponent();
         }
 
         public RaceDataToolBar(RaceDataToolBarViewModel vm)
             : this()
         {
-            this.DataContext = vm;
+            DataContext = vm;
         }
 
         private void ButtonBase_OnClick(object sender, RoutedEventArgs e)

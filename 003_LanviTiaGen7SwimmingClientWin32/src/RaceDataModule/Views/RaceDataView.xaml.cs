@@ -26,13 +26,13 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.Views
 
         public RaceDataView()
         {
-            this.InitializeComponent();
+            InitializeComponent();
         }
 
         public RaceDataView(RaceDataViewModel viewModel)
             : this()
         {
-            this.DataContext = viewModel;
+            DataContext = viewModel;
         }
 
         private void Border1_OnMouseDown(object sender, MouseButtonEventArgs e)
