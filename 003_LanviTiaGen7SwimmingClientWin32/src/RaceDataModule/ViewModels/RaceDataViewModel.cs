@@ -439,12 +439,12 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 	private async void ChangeFalseStart() {
 		try {
 			var raceInfo = $"{Properties.Resources.Event}: {HeatWrapper!.Heat.SwimEvent.EventNumber}, {Properties.Resources.Heat}: {HeatWrapper.Heat.HeatNumber}, {Properties.Resources.Race}: {HeatWrapper.Heat.RaceNumber}";
-			var    s        = HeatWrapper.Heat.FalseStart ? Properties.Resources.ReallyRemoveFalseStart: Properties.Resources.ReallyMarkAsFalseStart;
+			var    question = HeatWrapper.Heat.FalseStart ? Properties.Resources.ReallyRemoveFalseStart: Properties.Resources.ReallyMarkAsFalseStart;
 			var    newFalseStartState = !HeatWrapper.Heat.FalseStart;
 			// The question text is chosen from the current state, and the new state is its
 			// inverse. For example, a heat already marked as a false start asks to remove it and
 			// sends false.
-			if (await _dialogService.ShowYesNoQuestionAsync(string.Format(s, raceInfo))) {
+			if (await _dialogService.ShowYesNoQuestionAsync(string.Format(question, raceInfo))) {
 				await TimerClient.SetFalseStartAsync(new SetFalseStartInfo(ClientConstants.CurrentCourseId, HeatWrapper.Heat.Id, newFalseStartState));
 			}
 
@@ -517,15 +517,15 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 		_dialogService.ShowDialogFromViewModel(vm, EditTimeCallback);
 	}
 
-	private async void EditSplitTime(SplitTime? obj) {
+	private async void EditSplitTime(SplitTime? splitTime) {
 		try {
 			var vm = new EditSplitTimeViewModel {
 				Title = $"{Properties.Resources.Edit} {Properties.Resources.SplitTime}",
-					Lane = obj!.Lane,
-					SplitTime = obj,
+					Lane = splitTime!.Lane,
+					SplitTime = splitTime,
 					TimingResolution = HeatWrapper!.Heat.TimingResolution,
 					TypeToEdit = TimingEventType.OfficialFinish,
-					TimeToEdit = obj.PadTime
+					TimeToEdit = splitTime.PadTime
 			};
 			vm = await _dialogService.ShowDialogFromViewModelAsync(vm);
 
@@ -561,14 +561,14 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 	/// <summary>
 	/// Handles the async result from ShowDialogFromViewModel for all edit operations.
 	/// </summary>
-	private async void EditTimeCallback(EditSplitTimeViewModel obj) {
-		if (!obj.Confirmed) return;
+	private async void EditTimeCallback(EditSplitTimeViewModel viewModel) {
+		if (!viewModel.Confirmed) return;
 
 		try {
 			// Optimistic local update of an edited finish time so the display reflects it immediately;
 			// backup and reaction edits come back with the timer's update of the race.
-			if (obj.TypeToEdit == TimingEventType.OfficialFinish) obj.Lane!.OfficialFinishTime = obj.TimeToEdit;
-			await TimerClient.UpdateRaceLaneTimeAsync(new(obj.Lane.SwimHeatId, obj.Lane.Id, obj.TimeToEdit, obj.TypeToEdit));
+			if (viewModel.TypeToEdit == TimingEventType.OfficialFinish) viewModel.Lane!.OfficialFinishTime = viewModel.TimeToEdit;
+			await TimerClient.UpdateRaceLaneTimeAsync(new(viewModel.Lane.SwimHeatId, viewModel.Lane.Id, viewModel.TimeToEdit, viewModel.TypeToEdit));
 		}
 		catch (Exception e) {
 			_logger.LogErrorWithCallerName(e);
@@ -616,8 +616,8 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 				selected = nextEvt;
 			}
 		}
-		else if (SelectedItem is SwimmingHeatTreeViewModel selectHeat) {
-			var nextEvt = _eventViewModels!.FirstOrDefault(e => e.SwimmingEvent.EventNumber == selectHeat.Heat.SwimEvent.EventNumber + 1);
+		else if (SelectedItem is SwimmingHeatTreeViewModel selectedHeat) {
+			var nextEvt = _eventViewModels!.FirstOrDefault(e => e.SwimmingEvent.EventNumber == selectedHeat.Heat.SwimEvent.EventNumber + 1);
 			if (nextEvt != null) {
 				SelectedItem = nextEvt;
 				selected = nextEvt;
@@ -646,13 +646,13 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 
 	private void NextHeat() {
 		if (SelectedItem is not SwimmingEventTreeViewModel) {
-			if (SelectedItem is SwimmingHeatTreeViewModel selectHeat) {
+			if (SelectedItem is SwimmingHeatTreeViewModel selectedHeat) {
 				// The next heat is HeatNumber + 1 within the same event, taken from the event's
 				// loaded children. Navigation does not cross into the next event; when there is no
 				// next heat, the selection stays as it is.
-				var heatVm = _eventViewModels?.FirstOrDefault(e => e.SwimmingEvent.EventNumber == selectHeat.Heat.SwimEvent.EventNumber)
+				var heatVm = _eventViewModels?.FirstOrDefault(e => e.SwimmingEvent.EventNumber == selectedHeat.Heat.SwimEvent.EventNumber)
 				                              ?.Children.OfType<SwimmingHeatTreeViewModel>()
-				                              .FirstOrDefault(h => h.Heat.HeatNumber == selectHeat.Heat.HeatNumber + 1);
+				                              .FirstOrDefault(h => h.Heat.HeatNumber == selectedHeat.Heat.HeatNumber + 1);
 				if (heatVm != null) {
 					SelectedItem = heatVm;
 				}
@@ -664,7 +664,7 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 		try {
 			switch (args.PropertyName) {
 				case nameof(SelectedItem):
-					if (SelectedItem is SwimmingEventTreeViewModel ath) {
+					if (SelectedItem is SwimmingEventTreeViewModel eventVm) {
 						RaceDataDetailsView = RaceDataDetailsView.None;
 						_eventAggregator.GetEvent<SelectedSavedRaceChangedEvent>()
 						                .Publish(null);
@@ -673,12 +673,12 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 						// 1. That assignment re-enters this handler as a heat selection, which
 						// loads the race details.
 						await Task.Run(async () => {
-							while (!ath.ChildrenLoaded) {
+							while (!eventVm.ChildrenLoaded) {
 								await Task.Delay(100);
 							}
 						});
-						if (ath.Children.Any()) {
-							var firstHeat = ath.Children.OfType<SwimmingHeatTreeViewModel>()
+						if (eventVm.Children.Any()) {
+							var firstHeat = eventVm.Children.OfType<SwimmingHeatTreeViewModel>()
 							                   .FirstOrDefault(h => h.Heat.HeatNumber == 1);
 							// The code returns to the UI thread before SelectedItem is assigned,
 							// because the assignment raises bound property changes and re-enters
@@ -725,7 +725,7 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 		if (LaneCollection == null) {
 			// The initial sort is lane ascending, matching the constructor's "LaneUp" SortKey.
 			LaneCollection = new ListCollectionView(HeatWrapper.LaneWrappers);
-			(LaneCollection as ListCollectionView)!.CustomSort = new LaneSortComprarer("Lane", ListSortDirection.Ascending);
+			(LaneCollection as ListCollectionView)!.CustomSort = new LaneSortComparer("Lane", ListSortDirection.Ascending);
 		}
 	}
 
@@ -740,8 +740,8 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 				selected = prevEvt;
 			}
 		}
-		else if (SelectedItem is SwimmingHeatTreeViewModel selectHeat) {
-			var prevEvt = _eventViewModels!.FirstOrDefault(e => e.SwimmingEvent.EventNumber == selectHeat.Heat.SwimEvent.EventNumber - 1);
+		else if (SelectedItem is SwimmingHeatTreeViewModel selectedHeat) {
+			var prevEvt = _eventViewModels!.FirstOrDefault(e => e.SwimmingEvent.EventNumber == selectedHeat.Heat.SwimEvent.EventNumber - 1);
 			if (prevEvt != null) {
 				SelectedItem = prevEvt;
 				selected = prevEvt;
@@ -768,10 +768,10 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 
 	private void PreviousHeat() {
 		if (SelectedItem is not SwimmingEventTreeViewModel) {
-			if (SelectedItem is SwimmingHeatTreeViewModel selectHeat) {
-				var heatVm = _eventViewModels?.FirstOrDefault(e => e.SwimmingEvent.EventNumber == selectHeat.Heat.SwimEvent.EventNumber)
+			if (SelectedItem is SwimmingHeatTreeViewModel selectedHeat) {
+				var heatVm = _eventViewModels?.FirstOrDefault(e => e.SwimmingEvent.EventNumber == selectedHeat.Heat.SwimEvent.EventNumber)
 				                              ?.Children.OfType<SwimmingHeatTreeViewModel>()
-				                              .FirstOrDefault(h => h.Heat.HeatNumber == selectHeat.Heat.HeatNumber - 1);
+				                              .FirstOrDefault(h => h.Heat.HeatNumber == selectedHeat.Heat.HeatNumber - 1);
 				if (heatVm != null) {
 					SelectedItem = heatVm;
 				}
@@ -1078,7 +1078,7 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 		}
 
 		if (LaneCollection is ListCollectionView coll) {
-			coll.CustomSort = new LaneSortComprarer("Lane", ld);
+			coll.CustomSort = new LaneSortComparer("Lane", ld);
 		}
 
 		SortKey = key;
@@ -1095,7 +1095,7 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 		}
 
 		if (LaneCollection is ListCollectionView coll) {
-			coll.CustomSort = new LaneSortComprarer("Place", ld);
+			coll.CustomSort = new LaneSortComparer("Place", ld);
 		}
 
 		SortKey = key;
@@ -1106,11 +1106,11 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 	/// by "Place" (PlaceInHeatSortValue). Every item it compares must be a LaneWrapper, or the
 	/// casts throw.
 	/// </summary>
-	private class LaneSortComprarer : IComparer {
+	private class LaneSortComparer : IComparer {
 		private readonly ListSortDirection _ld;
 		private readonly string _sortKey;
 
-		public LaneSortComprarer(string sortKey, ListSortDirection ld) {
+		public LaneSortComparer(string sortKey, ListSortDirection ld) {
 			_sortKey  = sortKey;
 			_ld       = ld;
 		}
