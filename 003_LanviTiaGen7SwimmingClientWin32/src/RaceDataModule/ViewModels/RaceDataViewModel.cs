@@ -578,7 +578,7 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 	private void ExportMeetMgmtFile() {
 		if (HeatWrapper?.Heat != null) {
 			try {
-				var filePath = MeetMgmtExportService.ExportRace(HeatWrapper.Heat, ClientSettings.Instance.MeetMgmtExportPath!, _logger);
+				MeetMgmtExportService.ExportRace(HeatWrapper.Heat, ClientSettings.Instance.MeetMgmtExportPath!, _logger);
 			}
 			catch (Exception e) {
 				_logger.LogErrorWithCallerName(e);
@@ -813,15 +813,14 @@ public sealed class RaceDataViewModel : ModelBase, INavigationAware, INavigation
 	}
 
 	private async void PrintEntireEvent(bool? obj) {
-		if (SelectedItem is SwimmingHeatTreeViewModel) {
-			var heatVm = SelectedItem as SwimmingHeatTreeViewModel;
+		if (SelectedItem is SwimmingHeatTreeViewModel heatVm) {
 			try {
 				var data       = new List<RaceSummaryData>();
 				var wideReport = false;
 				// All children of the parent event are assumed to be heat view models, and the
 				// cast throws otherwise. Lane counts come from the tree's heats, while the report
 				// data comes from fresh fetches.
-				foreach (var heatTree in (heatVm!.Parent as SwimmingEventTreeViewModel)!.Children.Cast<SwimmingHeatTreeViewModel>()) {
+				foreach (var heatTree in (heatVm.Parent as SwimmingEventTreeViewModel)!.Children.Cast<SwimmingHeatTreeViewModel>()) {
 					var heat = await TimerClient.GetSwimHeatAsync(heatTree.Heat.Id, "Lanes.SplitTimes", "SwimEvent");
 
 					data.AddRange(heat.GetRaceSummaryData());
