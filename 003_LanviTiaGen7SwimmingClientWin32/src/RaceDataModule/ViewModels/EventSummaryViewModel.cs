@@ -46,7 +46,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels
         private int _currentEventId;
         private ObservableCollection<EventSummaryEntry> _entries;
         private bool _heatDataFound;
-        private ICollectionView _laneCollection;
+        private ICollectionView _entryCollection;
         private Task? _task;
         private IDictionary<int, Team> _teams;
 
@@ -74,24 +74,24 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels
         /// </summary>
         public ICollectionView EntryCollection
         {
-            get => _laneCollection;
+            get => _entryCollection;
             set
             {
                 // Setting the same view again must not attach the filter a second time.
-                if (ReferenceEquals(value, _laneCollection))
+                if (ReferenceEquals(value, _entryCollection))
                 {
                     return;
                 }
 
-                if (_laneCollection is not null)
+                if (_entryCollection is not null)
                 {
-                    _laneCollection.Filter -= EntryCollectionFilter;
+                    _entryCollection.Filter -= EntryCollectionFilter;
                 }
 
-                _laneCollection = value;
-                if (_laneCollection is not null)
+                _entryCollection = value;
+                if (_entryCollection is not null)
                 {
-                    _laneCollection.Filter += EntryCollectionFilter;
+                    _entryCollection.Filter += EntryCollectionFilter;
                 }
 
                 RaisePropertyChanged(nameof(EntryCollection));
@@ -327,7 +327,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels
                 {
                     if (!entry.IsDisqualified && !entry.IsNoShow && !entry.IsExhibition)
                     {
-                        if (entry.Time is { } time1 && time1 != previousTime)
+                        if (entry.Time is { } time && time != previousTime)
                         {
                             currentPlace = count;
                             previousTime = entry.Time.Value;
