@@ -186,7 +186,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels
                 });
                 // Entries is created once and then cleared and refilled, so bindings keep the same
                 // collection instance.
-                _ = Entries ?? (Entries = new ObservableCollection<EventSummaryEntry>());
+                Entries ??= new ObservableCollection<EventSummaryEntry>();
 
                 _execute.OnUIThread(() =>
                 {
