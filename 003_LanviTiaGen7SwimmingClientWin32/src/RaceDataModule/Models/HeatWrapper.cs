@@ -128,13 +128,13 @@ public class HeatWrapper : ModelBase, IDisposable
 
         // Lane number -1 marks the header row. It gathers every split length across lanes and is
         // skipped by the backup checks below.
-        var laneWrapper0 = _containerProvider.Resolve<LaneWrapper>();
-        laneWrapper0.Lane = new Lane(-1)
+        var headerLaneWrapper = _containerProvider.Resolve<LaneWrapper>();
+        headerLaneWrapper.Lane = new Lane(-1)
         {
             SwimHeat = Heat,
             IsActive = true
         };
-        LaneWrappers.Add(laneWrapper0);
+        LaneWrappers.Add(headerLaneWrapper);
 
         foreach (var lane in Heat.Lanes)
         {
@@ -146,35 +146,35 @@ public class HeatWrapper : ModelBase, IDisposable
 
         foreach (var laneWrapper in LaneWrappers)
         {
-            var laneTemp = laneWrapper.Lane;
+            var lane = laneWrapper.Lane;
 
-            if (laneTemp.LaneNumber == -1)
+            if (lane.LaneNumber == -1)
                 continue;
 
-            if (laneTemp.OfficialFinishTime.HasValue && laneTemp.CalculatedBackupTime.HasValue)
+            if (lane.OfficialFinishTime.HasValue && lane.CalculatedBackupTime.HasValue)
             {
                 // A zero or negative interval turns the comparison off. Otherwise the absolute gap
                 // is checked, inclusive: official 1:02.50 and backup 1:02.10 differ by 0.40, so an
                 // interval of 0.40 or less flags the lane.
                 if (Heat.BackupComparisonInterval > TimeSpan.Zero &&
-                    (laneTemp.OfficialFinishTime.Value - laneTemp.CalculatedBackupTime.Value).Duration() >=
+                    (lane.OfficialFinishTime.Value - lane.CalculatedBackupTime.Value).Duration() >=
                     Heat.BackupComparisonInterval)
                     laneWrapper.IsBackupFlagged = true;
             }
 
-            else if (laneTemp.CalculatedBackupTime.HasValue && !laneTemp.OfficialFinishTime.HasValue)
+            else if (lane.CalculatedBackupTime.HasValue && !lane.OfficialFinishTime.HasValue)
             {
                 laneWrapper.IsBackupFlagged = true;
             }
 
-            foreach (var splitTime in laneTemp.SplitTimes)
+            foreach (var splitTime in lane.SplitTimes)
             {
                 // Each distinct split length is added to the header once. Its Lane points to the
                 // first lane seen with that length.
-                if (laneWrapper0.Lane.SplitTimes.All(s => s.Length != splitTime.Length))
-                    laneWrapper0.Lane.SplitTimes.Add(new SplitTime
-                        { Length = splitTime.Length, Lane = laneTemp });
-                splitTime.Lane = laneTemp;
+                if (headerLaneWrapper.Lane.SplitTimes.All(s => s.Length != splitTime.Length))
+                    headerLaneWrapper.Lane.SplitTimes.Add(new SplitTime
+                        { Length = splitTime.Length, Lane = lane });
+                splitTime.Lane = lane;
             }
         }
 
