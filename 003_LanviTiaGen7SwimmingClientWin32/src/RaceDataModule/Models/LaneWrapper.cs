@@ -241,16 +241,16 @@ public class LaneWrapper : ModelBase
         _dialogService.ShowDialogFromViewModel(viewModel, EditTimeCallback);
     }
 
-    private void EditTimeCallback(IEditSplitTimeViewModel obj)
+    private void EditTimeCallback(IEditSplitTimeViewModel viewModel)
     {
         // The callback runs for every dialog close, so cancelled edits and other timing types are
         // ignored here.
-        if (obj.Confirmed && obj.TypeToEdit == TimingEventType.OfficialFinish)
+        if (viewModel.Confirmed && viewModel.TypeToEdit == TimingEventType.OfficialFinish)
         {
             // An unchanged time sends no update.
-            if (obj.TimeToEdit != Lane.OfficialFinishTime)
+            if (viewModel.TimeToEdit != Lane.OfficialFinishTime)
             {
-                TimerClient.UpdateRaceLaneTimeAsync(new UpdateRaceLaneTimeInfo(Lane.SwimHeat.Id, Lane.Id, obj.TimeToEdit, obj.TypeToEdit));
+                TimerClient.UpdateRaceLaneTimeAsync(new UpdateRaceLaneTimeInfo(Lane.SwimHeat.Id, Lane.Id, viewModel.TimeToEdit, viewModel.TypeToEdit));
             }
         }
     }
