@@ -117,9 +117,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.ViewModels
             CommandService.ShowQuickOptionsCommand.Execute(false);
         }
 
-        private void SelectedSavedRaceChanged(SwimHeat obj)
+        private void SelectedSavedRaceChanged(SwimHeat heat)
         {
-            _selectedRace = obj;
+            _selectedRace = heat;
             // A selected race with FalseStart false offers "mark". A race flagged as a false
             // start, or no selection at all, shows the remove text.
             if (_selectedRace?.FalseStart == false)
