@@ -149,9 +149,9 @@ public class RaceDataToolBarViewModel : Common.BaseClasses.ModelBase, INavigatio
 		_commandService.PrintEntireEventCommand.Execute(true);
 	}
 
-	private void RaceDataSelectedItemChanged(RaceDataDetailsView obj)
+	private void RaceDataSelectedItemChanged(RaceDataDetailsView detailsView)
 	{
-		switch (obj)
+		switch (detailsView)
 		{
 			case RaceDataDetailsView.Event:
 				ReportType = Common.Properties.Resources.Event;
@@ -181,10 +181,10 @@ public class RaceDataToolBarViewModel : Common.BaseClasses.ModelBase, INavigatio
 		_commandService.ShowQuickOptionsCommand.Execute(true);
 	}
 
-	private void UpdateAvailable(bool obj)
+	private void UpdateAvailable(bool isAvailable)
 	{
 		// False clears the badge, so a later notice can withdraw an earlier one.
-		if (obj)
+		if (isAvailable)
 		{
 			SettingsUpdateBadge = @"↑";
 		}
