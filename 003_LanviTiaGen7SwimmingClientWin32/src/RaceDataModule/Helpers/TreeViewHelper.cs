@@ -43,7 +43,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.Helpers
         private static void TreeViewSelectedItemChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             //do nothing if it is not a treeview
-            if (!((sender as TreeView) is TreeView treeView))
+            if (!(sender is TreeView treeView))
             {
                 return;
             }
@@ -66,7 +66,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.Helpers
                 foreach (object item in treeView.Items)
                 {
                     // Top-level items that are not TreeViewItemViewModel are left untouched.
-                    if (item as TreeViewItemViewModel is TreeViewItemViewModel node)
+                    if (item is TreeViewItemViewModel node)
                     {
                         //if swimming event tree view node do not cascade down
                         if (selectedItemInTreeView is SwimmingEventTreeViewModel)
