@@ -169,9 +169,9 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
                                               } , SelectedTeam.Id);
             await RefreshAthletes(SelectedTeam);
         }
-        catch ( Exception ax )
+        catch ( Exception ex )
         {
-            _logger.LogErrorWithCallerName(ax , "{0}|");
+            _logger.LogErrorWithCallerName(ex , "{0}|");
         }
     }
 
@@ -197,9 +197,9 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
                                            } , _currentMeet.Id);
             await RefreshTeamsAsync(_currentMeet);
         }
-        catch ( Exception ax )
+        catch ( Exception ex )
         {
-            _logger.LogErrorWithCallerName(ax , "{0}|");
+            _logger.LogErrorWithCallerName(ex , "{0}|");
         }
     }
 
@@ -241,8 +241,8 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
 
         try
         {
-            var results = await _dialogService.ShowYesNoQuestionAsync(string.Format(Resources.ConfirmAthleteDelete , SelectedAthlete.FormattedName));
-            if ( results is false )
+            var confirmed = await _dialogService.ShowYesNoQuestionAsync(string.Format(Resources.ConfirmAthleteDelete , SelectedAthlete.FormattedName));
+            if ( confirmed is false )
             {
                 return;
             }
@@ -267,8 +267,8 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
 
         try
         {
-            var results = await _dialogService.ShowYesNoQuestionAsync(string.Format(Resources.ConfirmTeamDelete , SelectedTeam.FullName));
-            if ( results is false )
+            var confirmed = await _dialogService.ShowYesNoQuestionAsync(string.Format(Resources.ConfirmTeamDelete , SelectedTeam.FullName));
+            if ( confirmed is false )
             {
                 return;
             }
@@ -311,9 +311,9 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
             edited = null;
             await RefreshAthletes(SelectedTeam).ConfigureAwait(false);
         }
-        catch ( Exception ax )
+        catch ( Exception ex )
         {
-            _logger.LogErrorWithCallerName(ax , "{0}|");
+            _logger.LogErrorWithCallerName(ex , "{0}|");
             if ( edited != null )
             {
                 (edited.FamilyName , edited.GivenName) = (familyName , givenName);
@@ -348,9 +348,9 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
             edited = null;
             await RefreshTeamsAsync(_currentMeet);
         }
-        catch ( Exception ax )
+        catch ( Exception ex )
         {
-            _logger.LogErrorWithCallerName(ax , "{0}|");
+            _logger.LogErrorWithCallerName(ex , "{0}|");
             if ( edited != null )
             {
                 (edited.FullName , edited.Abbreviation) = (fullName , abbreviation);
@@ -433,9 +433,9 @@ public sealed class TeamsAndAthletesViewModel : ModelBase, IActiveAware
                 SetTeamSort(nameof(Team.Abbreviation) , true , true);
             });
         }
-        catch ( Exception ax )
+        catch ( Exception ex )
         {
-            _logger.LogErrorWithCallerName(ax , "{0}|");
+            _logger.LogErrorWithCallerName(ex , "{0}|");
             throw;
         }
         finally
