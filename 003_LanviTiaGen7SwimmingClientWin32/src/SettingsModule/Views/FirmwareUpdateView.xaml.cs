@@ -20,7 +20,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.Views
 		/// </summary>
 		public FirmwareUpdateView(FirmwareUpdateViewModel vm) : this()
 		{
-			this.DataContext = vm;
+			DataContext = vm;
 		}
 	}
 }

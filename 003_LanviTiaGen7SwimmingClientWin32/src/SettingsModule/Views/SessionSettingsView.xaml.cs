@@ -20,7 +20,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.Views
 		/// </summary>
 		public SessionSettingsView(SessionSettingsViewModel vm) : this()
 		{
-			this.DataContext = vm;
+			DataContext = vm;
 		}
 	}
 }
