@@ -431,7 +431,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             return false;
         }
 
-        private bool CanSetCurrentItemDistance(int? arg)
+        private bool CanSetCurrentItemDistance(int? distance)
         {
             return SelectedEventSequenceItem != null;
         }
@@ -446,9 +446,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             _dialogService.ShowYesNoQuestionWithCallback(Resources.ConfirmClearEventSequence, ClearSequenceCallback);
         }
 
-        private void ClearSequenceCallback(bool b)
+        private void ClearSequenceCallback(bool confirmed)
         {
-            if (b)
+            if (confirmed)
             {
                 _shadowEvents.Clear();
                 UpdateSequenceCommands();
@@ -815,12 +815,12 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             _dialogService.ShowDialogFromViewModel(vm, EditScoringCallback, false);
         }
 
-        private void EditScoringCallback(EditScoringViewModel obj)
+        private void EditScoringCallback(EditScoringViewModel vm)
         {
-            if (obj.Confirmed)
+            if (vm.Confirmed)
             {
-                var individual = obj.PlacePoints.Select(x => x.IndividualPoints).ToList();
-                var relay = obj.PlacePoints.Select(x => x.RelayPoints).ToList();
+                var individual = vm.PlacePoints.Select(x => x.IndividualPoints).ToList();
+                var relay = vm.PlacePoints.Select(x => x.RelayPoints).ToList();
 
                 ShadowSession.SwimMeet.IndividualPoints = individual;
                 ShadowSession.SwimMeet.RelayPoints = relay;
@@ -1287,12 +1287,12 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             }
         }
 
-        private void RaceReset(RaceResetEventInfo obj)
+        private void RaceReset(RaceResetEventInfo info)
         {
             IsReset = true;
         }
 
-        private void RaceStarted(RaceStartedEventInfo obj)
+        private void RaceStarted(RaceStartedEventInfo info)
         {
             IsReset = false;
             var session = _containerProvider.Resolve<Session>(ClientConstants.CurrentSession);
