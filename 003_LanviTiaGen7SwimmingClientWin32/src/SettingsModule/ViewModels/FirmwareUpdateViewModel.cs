@@ -353,9 +353,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             }
         }
 
-        private bool CanShowReleaseNotes(ProductTypeGen7? arg)
+        private bool CanShowReleaseNotes(ProductTypeGen7? productTypeGen7)
         {
-            if (arg == null)
+            if (productTypeGen7 == null)
             {
                 return false;
             }
@@ -366,13 +366,13 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
 
             var releaseNotesViewModel = new ReleaseNotesViewModel
             {
-                LatestInstalledVersion = _devices.Where(d => d.ProductType == arg.Value).Min(d => d.FirmwareVersion),
-                LatestAvailableVersion = _availableFirmware.Where(d => d.Product == arg.Value).Max(d => d.Version)
+                LatestInstalledVersion = _devices.Where(d => d.ProductType == productTypeGen7.Value).Min(d => d.FirmwareVersion),
+                LatestAvailableVersion = _availableFirmware.Where(d => d.Product == productTypeGen7.Value).Max(d => d.Version)
             };
 
             // Only return true if we have a latest installed release in the range of available releases
             return releaseNotesViewModel.LatestInstalledVersion != null && _availableFirmware
-                .Where(fr => fr.Product == arg.Value)
+                .Where(fr => fr.Product == productTypeGen7.Value)
                 .Where(fr => fr.Version != null && (fr.Version >= releaseNotesViewModel.LatestInstalledVersion) &&
                              fr.Version <= releaseNotesViewModel.LatestAvailableVersion).Any(fr =>
                     fr.ReleaseNotes?.Any() ?? false);
@@ -620,57 +620,57 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             return new DelegateCommand(StartTimerUpdateAuto, CanStartUpdateAuto);
         }
 
-        private void OnDeviceProgressChanged(Gen7DeviceNodeFirmwareUpdate obj)
+        private void OnDeviceProgressChanged(Gen7DeviceNodeFirmwareUpdate reportedDevice)
         {
             // Overall state is in the form n of m - general status info
             // Summary shows progress, exact information text and lot more details.
-            switch (obj.UpdateStatus)
+            switch (reportedDevice.UpdateStatus)
             {
                 case FirmwareUpdateStatus.Preparing:
                 case FirmwareUpdateStatus.Erasing:
                 case FirmwareUpdateStatus.Writing:
                 case FirmwareUpdateStatus.Verifying:
-                    UpdatePopupDetailedStatus($"{obj.ProductType}: {obj.UpdateStatus}");
+                    UpdatePopupDetailedStatus($"{reportedDevice.ProductType}: {reportedDevice.UpdateStatus}");
                     break;
                 case FirmwareUpdateStatus.Completed:
                     UpdatePopupDetailedStatus(
-                        $"{obj.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_Finished}");
+                        $"{reportedDevice.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_Finished}");
                     break;
                 case FirmwareUpdateStatus.Reflashing:
                     UpdatePopupDetailedStatus(
-                        $"{obj.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_Reflashing}");
+                        $"{reportedDevice.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_Reflashing}");
                     break;
                 case FirmwareUpdateStatus.UploadingFile:
                     UpdatePopupDetailedStatus(
-                        $"{obj.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_UploadingFiletoserver}");
+                        $"{reportedDevice.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_UploadingFiletoserver}");
                     break;
                 case FirmwareUpdateStatus.CommandSent:
                     UpdatePopupDetailedStatus(
-                        $"{obj.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_StartingUpdate}");
+                        $"{reportedDevice.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_StartingUpdate}");
                     break;
             }
 
-            if (obj.UpdateStatus == FirmwareUpdateStatus.CommandSent)
+            if (reportedDevice.UpdateStatus == FirmwareUpdateStatus.CommandSent)
             {
                 // Update overall progress, which shows the status of
                 // previous completed and current task at once.
-                var overallProgress = (_totalUpdates - (_devicesToUpdate.Count + 1)) * MaxProgress + obj.Progress;
+                var overallProgress = (_totalUpdates - (_devicesToUpdate.Count + 1)) * MaxProgress + reportedDevice.Progress;
                 UpdatePopupOverallProgress(overallProgress);
             }
 
             var device = Devices.FirstOrDefault(f =>
-                f.DeviceId == obj.DeviceId &&
-                f.Bus == obj.Bus &&
-                f.Address == obj.Address
+                f.DeviceId == reportedDevice.DeviceId &&
+                f.Bus == reportedDevice.Bus &&
+                f.Address == reportedDevice.Address
             );
             if (device == null)
             {
                 return;
             }
 
-            device.UpdateStatus = obj.UpdateStatus;
-            device.Progress = obj.Progress;
-            device.PacketCount = obj.PacketCount;
+            device.UpdateStatus = reportedDevice.UpdateStatus;
+            device.Progress = reportedDevice.Progress;
+            device.PacketCount = reportedDevice.PacketCount;
         }
 
         /// <summary>
@@ -719,7 +719,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             _fwUpdateCancellationTokenSource.Cancel();
         }
 
-        private void PopupCallback(FirmwareUpdatePopupViewModel obj)
+        private void PopupCallback(FirmwareUpdatePopupViewModel popupViewModel)
         {
             // The handler is detached and the popup reference dropped, so later status updates see
             // null and do nothing.
@@ -727,7 +727,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             _popupViewModel = null;
         }
 
-        private void PreviewKeyDown(KeyEventArgs obj)
+        private void PreviewKeyDown(KeyEventArgs args)
         {
         }
 
