@@ -832,8 +832,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             try
             {
                 var id = _containerProvider.Resolve<Session>(ClientConstants.CurrentSession).Id;
-                Session session = await TimerClient.GetSessionAsync(id, nameof(Session.SwimMeet));
-                var currentSession = session;
+                Session currentSession = await TimerClient.GetSessionAsync(id, nameof(Session.SwimMeet));
                 var sessionViewModel = _containerProvider.Resolve<CreateOrSelectSessionViewModel>();
                 sessionViewModel.IsEditing = true;
                 sessionViewModel.IsSerial = false;
@@ -1016,8 +1015,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
                 ResetLaneFlags();
                 foreach (var offLane in settings.SessionSpecificSettings.AlwaysOffLanes)
                 {
-                    var laneCopy = offLane;
-                    var laneFlag = LaneFlags.FirstOrDefault(ln => ln.LaneNumber == laneCopy);
+                    var laneFlag = LaneFlags.FirstOrDefault(ln => ln.LaneNumber == offLane);
                     if (laneFlag != null)
                     {
                         laneFlag.IsOn = false;
