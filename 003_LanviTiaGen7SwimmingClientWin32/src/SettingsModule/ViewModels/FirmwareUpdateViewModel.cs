@@ -46,7 +46,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
         #region Constants
 
         private const int MaxProgress = 1000;
-        private readonly LanviTia.Gen7.Swimming.ClientWin32.Services.CommandService _commandService;
+        private readonly CommandService _commandService;
         #endregion
 
         #region Fields
@@ -55,7 +55,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
         private readonly IEventAggregator _eventAggregator;
         private readonly IExecute _execute;
         private readonly IFileDialogService _fileDialogService;
-        private readonly LanviTia.Gen7.Swimming.WpfCommon.Interfaces.IFirmwareUpdateService _firmwareUpdateService;
+        private readonly IFirmwareUpdateService _firmwareUpdateService;
 
         private readonly ILogger<FirmwareUpdateViewModel> _logger;
         private readonly ITimerClientManager _timerClientManager;
@@ -99,8 +99,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
         public FirmwareUpdateViewModel(IEventAggregator eventAggregator, IDialogService dialogService,
             IFileDialogService fileDialogService,
             ITimerClientManager timerClientManager,
-            IExecute execute, LanviTia.Gen7.Swimming.WpfCommon.Interfaces.IFirmwareUpdateService firmwareUpdateService, ILogger<FirmwareUpdateViewModel> logger,
-            LanviTia.Gen7.Swimming.ClientWin32.Services.CommandService commandService)
+            IExecute execute, IFirmwareUpdateService firmwareUpdateService, ILogger<FirmwareUpdateViewModel> logger,
+            CommandService commandService)
         {
             _eventAggregator = eventAggregator;
             _dialogService = dialogService;
@@ -148,7 +148,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             set => SetProperty(ref _devicesToUpdateText, value);
         }
 
-        public string HeaderInfo => LanviTia.Gen7.Swimming.Common.Properties.Resources.Update;
+        public string HeaderInfo => Resources.Update;
 
 
         public HelpDictionary HelpDictionary
@@ -467,7 +467,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
 
             // Show warning
             await _dialogService.ShowMessageAsync(
-                LanviTia.Gen7.Swimming.Common.Properties.Resources.FirmwareUpdate_MultipleCourseWarning).ConfigureAwait(false);
+                Resources.FirmwareUpdate_MultipleCourseWarning).ConfigureAwait(false);
             return true;
         }
 
@@ -1284,7 +1284,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
         {
             try
             {
-                var dialogResult = await _dialogService.ShowYesNoQuestionAsync(LanviTia.Gen7.Swimming.Common.Properties.Resources.ReplaceSerialLaneMapping);
+                var dialogResult = await _dialogService.ShowYesNoQuestionAsync(Resources.ReplaceSerialLaneMapping);
 
                 if (!dialogResult)
                 {
