@@ -34,9 +34,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.Converters
             }
 
             var productName = _enumToString.GetString(node.ProductType, false);
-            // The int product type is cast to the Gen7 enum; a value without a case here falls to
-            // the default branch.
-            switch ((ProductTypeGen7)node.ProductType)
+            // A product type without a case here falls to the default branch.
+            switch (node.ProductType)
             {
                     case ProductTypeGen7.Hub10:
                     case ProductTypeGen7.VoltageMeter:
