@@ -46,7 +46,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
         #region Constants
 
         private const int MaxProgress = 1000;
-        private readonly LanviTia.Gen7.Swimming.ClientWin32.Services.CommandService _commandService;
+        private readonly CommandService _commandService;
         #endregion
 
         #region Fields
@@ -55,7 +55,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
         private readonly IEventAggregator _eventAggregator;
         private readonly IExecute _execute;
         private readonly IFileDialogService _fileDialogService;
-        private readonly LanviTia.Gen7.Swimming.WpfCommon.Interfaces.IFirmwareUpdateService _firmwareUpdateService;
+        private readonly IFirmwareUpdateService _firmwareUpdateService;
 
         private readonly ILogger<FirmwareUpdateViewModel> _logger;
         private readonly ITimerClientManager _timerClientManager;
@@ -99,8 +99,8 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
         public FirmwareUpdateViewModel(IEventAggregator eventAggregator, IDialogService dialogService,
             IFileDialogService fileDialogService,
             ITimerClientManager timerClientManager,
-            IExecute execute, LanviTia.Gen7.Swimming.WpfCommon.Interfaces.IFirmwareUpdateService firmwareUpdateService, ILogger<FirmwareUpdateViewModel> logger,
-            LanviTia.Gen7.Swimming.ClientWin32.Services.CommandService commandService)
+            IExecute execute, IFirmwareUpdateService firmwareUpdateService, ILogger<FirmwareUpdateViewModel> logger,
+            CommandService commandService)
         {
             _eventAggregator = eventAggregator;
             _dialogService = dialogService;
@@ -148,7 +148,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             set => SetProperty(ref _devicesToUpdateText, value);
         }
 
-        public string HeaderInfo => LanviTia.Gen7.Swimming.Common.Properties.Resources.Update;
+        public string HeaderInfo => Resources.Update;
 
 
         public HelpDictionary HelpDictionary
@@ -353,9 +353,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             }
         }
 
-        private bool CanShowReleaseNotes(ProductTypeGen7? arg)
+        private bool CanShowReleaseNotes(ProductTypeGen7? productTypeGen7)
         {
-            if (arg == null)
+            if (productTypeGen7 == null)
             {
                 return false;
             }
@@ -366,13 +366,13 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
 
             var releaseNotesViewModel = new ReleaseNotesViewModel
             {
-                LatestInstalledVersion = _devices.Where(d => d.ProductType == arg.Value).Min(d => d.FirmwareVersion),
-                LatestAvailableVersion = _availableFirmware.Where(d => d.Product == arg.Value).Max(d => d.Version)
+                LatestInstalledVersion = _devices.Where(d => d.ProductType == productTypeGen7.Value).Min(d => d.FirmwareVersion),
+                LatestAvailableVersion = _availableFirmware.Where(d => d.Product == productTypeGen7.Value).Max(d => d.Version)
             };
 
             // Only return true if we have a latest installed release in the range of available releases
             return releaseNotesViewModel.LatestInstalledVersion != null && _availableFirmware
-                .Where(fr => fr.Product == arg.Value)
+                .Where(fr => fr.Product == productTypeGen7.Value)
                 .Where(fr => fr.Version != null && (fr.Version >= releaseNotesViewModel.LatestInstalledVersion) &&
                              fr.Version <= releaseNotesViewModel.LatestAvailableVersion).Any(fr =>
                     fr.ReleaseNotes?.Any() ?? false);
@@ -467,7 +467,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
 
             // Show warning
             await _dialogService.ShowMessageAsync(
-                LanviTia.Gen7.Swimming.Common.Properties.Resources.FirmwareUpdate_MultipleCourseWarning).ConfigureAwait(false);
+                Resources.FirmwareUpdate_MultipleCourseWarning).ConfigureAwait(false);
             return true;
         }
 
@@ -620,57 +620,57 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             return new DelegateCommand(StartTimerUpdateAuto, CanStartUpdateAuto);
         }
 
-        private void OnDeviceProgressChanged(Gen7DeviceNodeFirmwareUpdate obj)
+        private void OnDeviceProgressChanged(Gen7DeviceNodeFirmwareUpdate reportedDevice)
         {
             // Overall state is in the form n of m - general status info
             // Summary shows progress, exact information text and lot more details.
-            switch (obj.UpdateStatus)
+            switch (reportedDevice.UpdateStatus)
             {
                 case FirmwareUpdateStatus.Preparing:
                 case FirmwareUpdateStatus.Erasing:
                 case FirmwareUpdateStatus.Writing:
                 case FirmwareUpdateStatus.Verifying:
-                    UpdatePopupDetailedStatus($"{obj.ProductType}: {obj.UpdateStatus}");
+                    UpdatePopupDetailedStatus($"{reportedDevice.ProductType}: {reportedDevice.UpdateStatus}");
                     break;
                 case FirmwareUpdateStatus.Completed:
                     UpdatePopupDetailedStatus(
-                        $"{obj.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_Finished}");
+                        $"{reportedDevice.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_Finished}");
                     break;
                 case FirmwareUpdateStatus.Reflashing:
                     UpdatePopupDetailedStatus(
-                        $"{obj.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_Reflashing}");
+                        $"{reportedDevice.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_Reflashing}");
                     break;
                 case FirmwareUpdateStatus.UploadingFile:
                     UpdatePopupDetailedStatus(
-                        $"{obj.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_UploadingFiletoserver}");
+                        $"{reportedDevice.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_UploadingFiletoserver}");
                     break;
                 case FirmwareUpdateStatus.CommandSent:
                     UpdatePopupDetailedStatus(
-                        $"{obj.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_StartingUpdate}");
+                        $"{reportedDevice.ProductType}: {ClientWin32.Properties.Resources.FirmwareUpdateViewModel_UpdateDeviceTask_StartingUpdate}");
                     break;
             }
 
-            if (obj.UpdateStatus == FirmwareUpdateStatus.CommandSent)
+            if (reportedDevice.UpdateStatus == FirmwareUpdateStatus.CommandSent)
             {
                 // Update overall progress, which shows the status of
                 // previous completed and current task at once.
-                var overallProgress = (_totalUpdates - (_devicesToUpdate.Count + 1)) * MaxProgress + obj.Progress;
+                var overallProgress = (_totalUpdates - (_devicesToUpdate.Count + 1)) * MaxProgress + reportedDevice.Progress;
                 UpdatePopupOverallProgress(overallProgress);
             }
 
             var device = Devices.FirstOrDefault(f =>
-                f.DeviceId == obj.DeviceId &&
-                f.Bus == obj.Bus &&
-                f.Address == obj.Address
+                f.DeviceId == reportedDevice.DeviceId &&
+                f.Bus == reportedDevice.Bus &&
+                f.Address == reportedDevice.Address
             );
             if (device == null)
             {
                 return;
             }
 
-            device.UpdateStatus = obj.UpdateStatus;
-            device.Progress = obj.Progress;
-            device.PacketCount = obj.PacketCount;
+            device.UpdateStatus = reportedDevice.UpdateStatus;
+            device.Progress = reportedDevice.Progress;
+            device.PacketCount = reportedDevice.PacketCount;
         }
 
         /// <summary>
@@ -719,7 +719,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             _fwUpdateCancellationTokenSource.Cancel();
         }
 
-        private void PopupCallback(FirmwareUpdatePopupViewModel obj)
+        private void PopupCallback(FirmwareUpdatePopupViewModel popupViewModel)
         {
             // The handler is detached and the popup reference dropped, so later status updates see
             // null and do nothing.
@@ -727,7 +727,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
             _popupViewModel = null;
         }
 
-        private void PreviewKeyDown(KeyEventArgs obj)
+        private void PreviewKeyDown(KeyEventArgs args)
         {
         }
 
@@ -1284,7 +1284,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
         {
             try
             {
-                var dialogResult = await _dialogService.ShowYesNoQuestionAsync(LanviTia.Gen7.Swimming.Common.Properties.Resources.ReplaceSerialLaneMapping);
+                var dialogResult = await _dialogService.ShowYesNoQuestionAsync(Resources.ReplaceSerialLaneMapping);
 
                 if (!dialogResult)
                 {
