@@ -351,25 +351,25 @@ public class LaneInputStatus : ModelBase
     {
         // NotDetected is passed as the detected kind, so each of these slots reads NotDetected
         // afterwards.
-        this.SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.Swimmerless, TimingEventType.NotDetected);
-        this.SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.ButtonA, TimingEventType.NotDetected);
-        this.SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.ButtonB, TimingEventType.NotDetected);
-        this.SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.ButtonC, TimingEventType.NotDetected);
-        this.SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.Rjp, TimingEventType.NotDetected);
+        SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.Swimmerless, TimingEventType.NotDetected);
+        SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.ButtonA, TimingEventType.NotDetected);
+        SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.ButtonB, TimingEventType.NotDetected);
+        SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.ButtonC, TimingEventType.NotDetected);
+        SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.Rjp, TimingEventType.NotDetected);
         // Passing StartPlug rather than None sets the plug state to PlugIn for now; the reset at
         // the end of this method corrects it.
-        this.SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.StartPlug, TimingEventType.StartPlug);
-        this.SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.Swimmerless, TimingEventType.NotDetected);
-        this.SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.ButtonA, TimingEventType.NotDetected);
-        this.SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.ButtonB, TimingEventType.NotDetected);
-        this.SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.ButtonC, TimingEventType.NotDetected);
-        this.SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.Rjp, TimingEventType.NotDetected);
-        this.SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.StartPlug, TimingEventType.StartPlug);
+        SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.StartPlug, TimingEventType.StartPlug);
+        SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.Swimmerless, TimingEventType.NotDetected);
+        SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.ButtonA, TimingEventType.NotDetected);
+        SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.ButtonB, TimingEventType.NotDetected);
+        SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.ButtonC, TimingEventType.NotDetected);
+        SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.Rjp, TimingEventType.NotDetected);
+        SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.StartPlug, TimingEventType.StartPlug);
         // These resets must stay after the two StartPlug calls above. Those calls pass StartPlug
         // rather than None, so they leave both plug states at PlugIn. Moving these lines earlier
         // would leave the lane showing PlugIn after a clear.
-        this.NearEndStartPlugState = PlugState.Unknown;
-        this.FarEndStartPlugState = PlugState.Unknown;
+        NearEndStartPlugState = PlugState.Unknown;
+        FarEndStartPlugState = PlugState.Unknown;
     }
 
     /// <summary>
@@ -378,31 +378,31 @@ public class LaneInputStatus : ModelBase
     /// </summary>
     public void ClearAllValues()
     {
-        this.SetValue(TimingEventEnd.NearEnd, TimingEventType.Swimmerless, 0);
-        this.SetValue(TimingEventEnd.NearEnd, TimingEventType.ButtonA, 0);
-        this.SetValue(TimingEventEnd.NearEnd, TimingEventType.ButtonB, 0);
-        this.SetValue(TimingEventEnd.NearEnd, TimingEventType.ButtonC, 0);
-        this.SetValue(TimingEventEnd.NearEnd, TimingEventType.Rjp, 0);
-        this.SetValue(TimingEventEnd.NearEnd, TimingEventType.StartPlug, 0);
-        this.SetValue(TimingEventEnd.FarEnd, TimingEventType.Swimmerless, 0);
-        this.SetValue(TimingEventEnd.FarEnd, TimingEventType.ButtonA, 0);
-        this.SetValue(TimingEventEnd.FarEnd, TimingEventType.ButtonB, 0);
-        this.SetValue(TimingEventEnd.FarEnd, TimingEventType.ButtonC, 0);
-        this.SetValue(TimingEventEnd.FarEnd, TimingEventType.Rjp, 0);
-        this.SetValue(TimingEventEnd.FarEnd, TimingEventType.StartPlug, 0);
+        SetValue(TimingEventEnd.NearEnd, TimingEventType.Swimmerless, 0);
+        SetValue(TimingEventEnd.NearEnd, TimingEventType.ButtonA, 0);
+        SetValue(TimingEventEnd.NearEnd, TimingEventType.ButtonB, 0);
+        SetValue(TimingEventEnd.NearEnd, TimingEventType.ButtonC, 0);
+        SetValue(TimingEventEnd.NearEnd, TimingEventType.Rjp, 0);
+        SetValue(TimingEventEnd.NearEnd, TimingEventType.StartPlug, 0);
+        SetValue(TimingEventEnd.FarEnd, TimingEventType.Swimmerless, 0);
+        SetValue(TimingEventEnd.FarEnd, TimingEventType.ButtonA, 0);
+        SetValue(TimingEventEnd.FarEnd, TimingEventType.ButtonB, 0);
+        SetValue(TimingEventEnd.FarEnd, TimingEventType.ButtonC, 0);
+        SetValue(TimingEventEnd.FarEnd, TimingEventType.Rjp, 0);
+        SetValue(TimingEventEnd.FarEnd, TimingEventType.StartPlug, 0);
         // States are set after the values, so the Fall states are the last changes observers see.
-        this.SetState(TimingEventEnd.NearEnd, TimingEventType.Swimmerless, InputState.Fall);
-        this.SetState(TimingEventEnd.NearEnd, TimingEventType.ButtonA, InputState.Fall);
-        this.SetState(TimingEventEnd.NearEnd, TimingEventType.ButtonB, InputState.Fall);
-        this.SetState(TimingEventEnd.NearEnd, TimingEventType.ButtonC, InputState.Fall);
-        this.SetState(TimingEventEnd.NearEnd, TimingEventType.Rjp, InputState.Fall);
-        this.SetState(TimingEventEnd.NearEnd, TimingEventType.StartPlug, InputState.Fall);
-        this.SetState(TimingEventEnd.FarEnd, TimingEventType.Swimmerless, InputState.Fall);
-        this.SetState(TimingEventEnd.FarEnd, TimingEventType.ButtonA, InputState.Fall);
-        this.SetState(TimingEventEnd.FarEnd, TimingEventType.ButtonB, InputState.Fall);
-        this.SetState(TimingEventEnd.FarEnd, TimingEventType.ButtonC, InputState.Fall);
-        this.SetState(TimingEventEnd.FarEnd, TimingEventType.Rjp, InputState.Fall);
-        this.SetState(TimingEventEnd.FarEnd, TimingEventType.StartPlug, InputState.Fall);
+        SetState(TimingEventEnd.NearEnd, TimingEventType.Swimmerless, InputState.Fall);
+        SetState(TimingEventEnd.NearEnd, TimingEventType.ButtonA, InputState.Fall);
+        SetState(TimingEventEnd.NearEnd, TimingEventType.ButtonB, InputState.Fall);
+        SetState(TimingEventEnd.NearEnd, TimingEventType.ButtonC, InputState.Fall);
+        SetState(TimingEventEnd.NearEnd, TimingEventType.Rjp, InputState.Fall);
+        SetState(TimingEventEnd.NearEnd, TimingEventType.StartPlug, InputState.Fall);
+        SetState(TimingEventEnd.FarEnd, TimingEventType.Swimmerless, InputState.Fall);
+        SetState(TimingEventEnd.FarEnd, TimingEventType.ButtonA, InputState.Fall);
+        SetState(TimingEventEnd.FarEnd, TimingEventType.ButtonB, InputState.Fall);
+        SetState(TimingEventEnd.FarEnd, TimingEventType.ButtonC, InputState.Fall);
+        SetState(TimingEventEnd.FarEnd, TimingEventType.Rjp, InputState.Fall);
+        SetState(TimingEventEnd.FarEnd, TimingEventType.StartPlug, InputState.Fall);
     }
 
     /// <summary>
@@ -412,24 +412,24 @@ public class LaneInputStatus : ModelBase
     /// </summary>
     public void SetAllDetected()
     {
-        this.SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.Swimmerless, TimingEventType.Swimmerless);
-        this.SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.ButtonA, TimingEventType.ButtonA);
+        SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.Swimmerless, TimingEventType.Swimmerless);
+        SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.ButtonA, TimingEventType.ButtonA);
         // ButtonA is passed for B and C. Passing ButtonB or ButtonC would give the same result,
         // because they are converted to ButtonA.
-        this.SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.ButtonB, TimingEventType.ButtonA);
-        this.SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.ButtonC, TimingEventType.ButtonA);
-        this.SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.Rjp, TimingEventType.Rjp);
-        this.SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.StartPlug, TimingEventType.StartPlug);
-        this.SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.Swimmerless, TimingEventType.Swimmerless);
-        this.SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.ButtonA, TimingEventType.ButtonA);
-        this.SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.ButtonB, TimingEventType.ButtonA);
-        this.SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.ButtonC, TimingEventType.ButtonA);
-        this.SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.Rjp, TimingEventType.Rjp);
-        this.SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.StartPlug, TimingEventType.StartPlug);
+        SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.ButtonB, TimingEventType.ButtonA);
+        SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.ButtonC, TimingEventType.ButtonA);
+        SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.Rjp, TimingEventType.Rjp);
+        SetDetectedType(TimingEventEnd.NearEnd, TimingEventType.StartPlug, TimingEventType.StartPlug);
+        SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.Swimmerless, TimingEventType.Swimmerless);
+        SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.ButtonA, TimingEventType.ButtonA);
+        SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.ButtonB, TimingEventType.ButtonA);
+        SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.ButtonC, TimingEventType.ButtonA);
+        SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.Rjp, TimingEventType.Rjp);
+        SetDetectedType(TimingEventEnd.FarEnd, TimingEventType.StartPlug, TimingEventType.StartPlug);
         // The StartPlug calls above set both plug states to PlugIn. These lines put them back to
         // Unknown, so they must run after those calls.
-        this.NearEndStartPlugState = PlugState.Unknown;
-        this.FarEndStartPlugState = PlugState.Unknown;
+        NearEndStartPlugState = PlugState.Unknown;
+        FarEndStartPlugState = PlugState.Unknown;
     }
 
     /// <summary>
@@ -455,23 +455,23 @@ public class LaneInputStatus : ModelBase
                 switch (type)
                 {
                     case TimingEventType.Swimmerless:
-                        this.NearEndPadDetectedInputType = detectedType;
+                        NearEndPadDetectedInputType = detectedType;
                         break;
 
                     case TimingEventType.ButtonA:
-                        this.NearEndButtonADetectedInputType = detectedType;
+                        NearEndButtonADetectedInputType = detectedType;
                         break;
 
                     case TimingEventType.ButtonB:
-                        this.NearEndButtonBDetectedInputType = detectedType;
+                        NearEndButtonBDetectedInputType = detectedType;
                         break;
 
                     case TimingEventType.ButtonC:
-                        this.NearEndButtonCDetectedInputType = detectedType;
+                        NearEndButtonCDetectedInputType = detectedType;
                         break;
 
                     case TimingEventType.Rjp:
-                        this.NearEndRjpDetectedInputType = detectedType;
+                        NearEndRjpDetectedInputType = detectedType;
                         break;
 
                     case TimingEventType.StartPlug:
@@ -480,16 +480,16 @@ public class LaneInputStatus : ModelBase
                         // PlugIn. It is never stored as the detected type.
                         if (detectedType == TimingEventType.None)
                         {
-                            this.NearEndStartPlugState = PlugState.Unknown;
+                            NearEndStartPlugState = PlugState.Unknown;
                         }
                         else
                         {
-                            this.NearEndStartPlugState = PlugState.PlugIn;
+                            NearEndStartPlugState = PlugState.PlugIn;
                         }
 
                         // The start slot's detected type is set to StartPlug on every call, so
                         // callers cannot clear it through this method.
-                        this.NearEndStartDetectedInputType = TimingEventType.StartPlug;
+                        NearEndStartDetectedInputType = TimingEventType.StartPlug;
                         break;
                 }
 
@@ -499,23 +499,23 @@ public class LaneInputStatus : ModelBase
                 switch (type)
                 {
                     case TimingEventType.Swimmerless:
-                        this.FarEndPadDetectedInputType = detectedType;
+                        FarEndPadDetectedInputType = detectedType;
                         break;
 
                     case TimingEventType.ButtonA:
-                        this.FarEndButtonADetectedInputType = detectedType;
+                        FarEndButtonADetectedInputType = detectedType;
                         break;
 
                     case TimingEventType.ButtonB:
-                        this.FarEndButtonBDetectedInputType = detectedType;
+                        FarEndButtonBDetectedInputType = detectedType;
                         break;
 
                     case TimingEventType.ButtonC:
-                        this.FarEndButtonCDetectedInputType = detectedType;
+                        FarEndButtonCDetectedInputType = detectedType;
                         break;
 
                     case TimingEventType.Rjp:
-                        this.FarEndRjpDetectedInputType = detectedType;
+                        FarEndRjpDetectedInputType = detectedType;
                         break;
 
                     case TimingEventType.StartPlug:
@@ -523,14 +523,14 @@ public class LaneInputStatus : ModelBase
                         // else gives PlugIn, and the detected type is always StartPlug.
                         if (detectedType == TimingEventType.None)
                         {
-                            this.FarEndStartPlugState = PlugState.Unknown;
+                            FarEndStartPlugState = PlugState.Unknown;
                         }
                         else
                         {
-                            this.FarEndStartPlugState = PlugState.PlugIn;
+                            FarEndStartPlugState = PlugState.PlugIn;
                         }
 
-                        this.FarEndStartDetectedInputType = TimingEventType.StartPlug;
+                        FarEndStartDetectedInputType = TimingEventType.StartPlug;
                         break;
                 }
 
@@ -551,27 +551,27 @@ public class LaneInputStatus : ModelBase
                 switch (type)
                 {
                     case TimingEventType.Swimmerless:
-                        this.NearEndPadInputState = state;
+                        NearEndPadInputState = state;
                         break;
 
                     case TimingEventType.ButtonA:
-                        this.NearEndButtonAInputState = state;
+                        NearEndButtonAInputState = state;
                         break;
 
                     case TimingEventType.ButtonB:
-                        this.NearEndButtonBInputState = state;
+                        NearEndButtonBInputState = state;
                         break;
 
                     case TimingEventType.ButtonC:
-                        this.NearEndButtonCInputState = state;
+                        NearEndButtonCInputState = state;
                         break;
 
                     case TimingEventType.Rjp:
-                        this.NearEndRjpInputState = state;
+                        NearEndRjpInputState = state;
                         break;
 
                     case TimingEventType.StartPlug:
-                        this.NearEndStartInputState = state;
+                        NearEndStartInputState = state;
                         break;
                 }
 
@@ -581,27 +581,27 @@ public class LaneInputStatus : ModelBase
                 switch (type)
                 {
                     case TimingEventType.Swimmerless:
-                        this.FarEndPadInputState = state;
+                        FarEndPadInputState = state;
                         break;
 
                     case TimingEventType.ButtonA:
-                        this.FarEndButtonAInputState = state;
+                        FarEndButtonAInputState = state;
                         break;
 
                     case TimingEventType.ButtonB:
-                        this.FarEndButtonBInputState = state;
+                        FarEndButtonBInputState = state;
                         break;
 
                     case TimingEventType.ButtonC:
-                        this.FarEndButtonCInputState = state;
+                        FarEndButtonCInputState = state;
                         break;
 
                     case TimingEventType.Rjp:
-                        this.FarEndRjpInputState = state;
+                        FarEndRjpInputState = state;
                         break;
 
                     case TimingEventType.StartPlug:
-                        this.FarEndStartInputState = state;
+                        FarEndStartInputState = state;
                         break;
                 }
 
@@ -621,27 +621,27 @@ public class LaneInputStatus : ModelBase
                 switch (type)
                 {
                     case TimingEventType.Swimmerless:
-                        this.NearEndPadValue = value;
+                        NearEndPadValue = value;
                         break;
 
                     case TimingEventType.ButtonA:
-                        this.NearEndButtonAValue = value;
+                        NearEndButtonAValue = value;
                         break;
 
                     case TimingEventType.ButtonB:
-                        this.NearEndButtonBValue = value;
+                        NearEndButtonBValue = value;
                         break;
 
                     case TimingEventType.ButtonC:
-                        this.NearEndButtonCValue = value;
+                        NearEndButtonCValue = value;
                         break;
 
                     case TimingEventType.Rjp:
-                        this.NearEndRjpValue = value;
+                        NearEndRjpValue = value;
                         break;
 
                     case TimingEventType.StartPlug:
-                        this.NearEndStartValue = value;
+                        NearEndStartValue = value;
                         break;
                 }
 
@@ -651,27 +651,27 @@ public class LaneInputStatus : ModelBase
                 switch (type)
                 {
                     case TimingEventType.Swimmerless:
-                        this.FarEndPadValue = value;
+                        FarEndPadValue = value;
                         break;
 
                     case TimingEventType.ButtonA:
-                        this.FarEndButtonAValue = value;
+                        FarEndButtonAValue = value;
                         break;
 
                     case TimingEventType.ButtonB:
-                        this.FarEndButtonBValue = value;
+                        FarEndButtonBValue = value;
                         break;
 
                     case TimingEventType.ButtonC:
-                        this.FarEndButtonCValue = value;
+                        FarEndButtonCValue = value;
                         break;
 
                     case TimingEventType.Rjp:
-                        this.FarEndRjpValue = value;
+                        FarEndRjpValue = value;
                         break;
 
                     case TimingEventType.StartPlug:
-                        this.FarEndStartValue = value;
+                        FarEndStartValue = value;
                         break;
                 }
 

@@ -9,7 +9,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.Views
     {
         public DiagnosticsToolBar()
         {
-            this.InitializeComponent();
+            InitializeComponent();
         }
 
         /// <summary>

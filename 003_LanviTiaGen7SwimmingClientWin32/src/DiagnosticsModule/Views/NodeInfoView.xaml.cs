@@ -14,7 +14,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.Views
 
         public NodeInfoView()
         {
-            this.InitializeComponent();
+            InitializeComponent();
         }
 
         /// <summary>

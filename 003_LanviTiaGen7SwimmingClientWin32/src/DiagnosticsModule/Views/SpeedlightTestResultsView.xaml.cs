@@ -13,7 +13,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.Views
         /// </summary>
         public SpeedlightTestResultsView()
         {
-            this.InitializeComponent();
+            InitializeComponent();
         }
     }
 }
