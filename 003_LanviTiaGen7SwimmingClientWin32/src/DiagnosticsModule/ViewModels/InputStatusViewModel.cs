@@ -125,7 +125,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
 
         public DelegateCommand<object> AdcClearFarLaneItemCommand =>
             _adcClearFarLaneItemCommand
-            ?? (_adcClearFarLaneItemCommand = new DelegateCommand<object>(lane => { AdcClearLaneItem(lane, TimingEventEnd.FarEnd); }, CanClear).ObservesCanExecute(() => StreamsRunning));
+            ?? (_adcClearFarLaneItemCommand = new DelegateCommand<object>(parameter => { AdcClearLaneItem(parameter, TimingEventEnd.FarEnd); }, CanClear).ObservesCanExecute(() => StreamsRunning));
 
         public DelegateCommand<int?> AdcClearNearLaneCommand =>
             _adcClearNearLaneCommand
@@ -135,7 +135,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
         public DelegateCommand<object> AdcClearNearLaneItemCommand =>
             _adcClearNearLaneItemCommand
             ?? (_adcClearNearLaneItemCommand =
-                new DelegateCommand<object>(lane => { AdcClearLaneItem(lane, TimingEventEnd.NearEnd); }, CanClear).ObservesCanExecute(() => StreamsRunning));
+                new DelegateCommand<object>(parameter => { AdcClearLaneItem(parameter, TimingEventEnd.NearEnd); }, CanClear).ObservesCanExecute(() => StreamsRunning));
 
         public BackplaneType BackplaneType
         {
@@ -367,12 +367,10 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
 
             // args[0] is the lane and args[1] the input type, both coming from the view's
             // multi-binding. A lane that does not parse becomes 0.
-            if (!short.TryParse(args[0].ToString(), out var l))
+            if (!short.TryParse(args[0].ToString(), out var lane))
             {
-                l = (short) 0;
+                lane = (short) 0;
             }
-
-            var lane = l;
 
             var type = (TimingEventType) args[1];
 
@@ -715,9 +713,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
                     var bytes = new List<byte>();
 
                     var data = TimerClient.GetCurrentSerialConfigFileAsync();
-                    await foreach (var (_, _, bytes1) in data)
+                    await foreach (var (_, _, chunk) in data)
                     {
-                        var byteArray = bytes1.AsEnumerable() as byte[] ?? bytes1.ToArray();
+                        var byteArray = chunk.AsEnumerable() as byte[] ?? chunk.ToArray();
 
                         bytes.AddRange(byteArray);
                     }
