@@ -369,7 +369,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
             // multi-binding. A lane that does not parse becomes 0.
             if (!short.TryParse(args[0].ToString(), out var lane))
             {
-                lane = (short) 0;
+                lane = 0;
             }
 
             var type = (TimingEventType) args[1];
@@ -392,7 +392,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
         {
             try
             {
-                var statusList = (await TimerClient.GetLaneDetectionStatusAsync(ClientConstants.CurrentCourseId));
+                var statusList = await TimerClient.GetLaneDetectionStatusAsync(ClientConstants.CurrentCourseId);
                 // Clears the running flag as soon as the timer answers, even before the rows are
                 // updated. This re-enables the other commands.
                 SlowStepRunning = false;
@@ -696,9 +696,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
                 FarEndStarts = new ObservableCollection<StartNodeStatus>();
 
                 LanesView = new ListCollectionView(Lanes);
-                // Delegate.Combine keeps any filter already on the view. With none set it just
-                // yields Filter. Only rows whose IsHidden is false are shown.
-                LanesView.Filter = Delegate.Combine(LanesView.Filter, new Predicate<object>(Filter)) as Predicate<object>;
+                // Adding to the view's Filter keeps any filter already on it. With none set it just
+                // becomes Filter. Only rows whose IsHidden is false are shown.
+                LanesView.Filter += Filter;
 
                 if (BackplaneType == BackplaneType.Parallel)
                 {
@@ -715,7 +715,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
                     var data = TimerClient.GetCurrentSerialConfigFileAsync();
                     await foreach (var (_, _, chunk) in data)
                     {
-                        var byteArray = chunk.AsEnumerable() as byte[] ?? chunk.ToArray();
+                        var byteArray = chunk as byte[] ?? chunk.ToArray();
 
                         bytes.AddRange(byteArray);
                     }
@@ -757,7 +757,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
                                 {
                                     NearEndStarts.Add(new StartNodeStatus
                                     {
-                                        Id = (int) node.Address
+                                        Id = node.Address
                                     });
                                 }
                             }
@@ -770,7 +770,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
                                 {
                                     FarEndStarts.Add(new StartNodeStatus
                                     {
-                                        Id = (int) node.Address
+                                        Id = node.Address
                                     });
                                 }
                             }
