@@ -124,9 +124,9 @@ internal class
         }
     }
 
-    protected void EventHeatChanged(SwimHeat obj)
+    protected void EventHeatChanged(SwimHeat heat)
     {
-        RequestStartList(obj.SwimEvent.EventNumber, obj.HeatNumber);
+        RequestStartList(heat.SwimEvent.EventNumber, heat.HeatNumber);
     }
 
     public override Task<bool> Open()
@@ -189,10 +189,10 @@ internal class
         {
             foreach (var resultLines in results.ResultLines.Chunk(20))
             {
-                var results2 = new MeetMgmtEventResults()
+                var batch = new MeetMgmtEventResults()
                     { ResultLines = resultLines.ToList(), Title = results.Title, ThroughHeat = results.ThroughHeat, EventRound = results.EventRound, EventNumber = results.EventNumber };
 
-                await TimerClient!.UpdateCompleteResultsAsync(new(results2, false));
+                await TimerClient!.UpdateCompleteResultsAsync(new(batch, false));
             }
 
             var completeResult = new MeetMgmtEventResults()
@@ -228,9 +228,9 @@ internal class
         {
             foreach (var teamScores in scores.Scores.Chunk(20))
             {
-                var results2 = new MeetMgmtTeamScores() { Scores = teamScores.ToList(), LastReceived = scores.LastReceived, ScoreThru = scores.ScoreThru, Gender = scores.Gender };
+                var batch = new MeetMgmtTeamScores() { Scores = teamScores.ToList(), LastReceived = scores.LastReceived, ScoreThru = scores.ScoreThru, Gender = scores.Gender };
 
-                await TimerClient!.UpdateTeamScoresAsync(new(results2, false));
+                await TimerClient!.UpdateTeamScoresAsync(new(batch, false));
             }
 
             var completeResult = new MeetMgmtTeamScores() { LastReceived = scores.LastReceived, ScoreThru = scores.ScoreThru, Gender = scores.Gender };
