@@ -130,12 +130,12 @@ public class TimerBoardSimulatorViewModel : ModelBase
     {
     }
 
-    private void CourseIdChanged(int i)
+    private void CourseIdChanged(int courseId)
     {
-        CourseId = i;
+        CourseId = courseId;
     }
 
-    private async void EventDown(string s)
+    private async void EventDown(string tag)
     {
         // Presses before Start, or after a reset, are dropped so that no event lacks a StartTime.
         if (!_isRunning)
@@ -144,8 +144,8 @@ public class TimerBoardSimulatorViewModel : ModelBase
         }
 
         // Any prefix other than "N" counts as the far end.
-        var near = s.StartsWith("N", StringComparison.Ordinal) ? TimingEventEnd.Near : TimingEventEnd.Far;
-        var parts = s[1..].Split(':');
+        var end = tag.StartsWith("N", StringComparison.Ordinal) ? TimingEventEnd.Near : TimingEventEnd.Far;
+        var parts = tag[1..].Split(':');
         var lane = int.Parse(parts[1]);
         // The tag format is an end letter, then "type:lane". For example, "N2:3" means near end,
         // event type 2, lane 3. A malformed tag throws here.
@@ -153,24 +153,24 @@ public class TimerBoardSimulatorViewModel : ModelBase
 
         // The clock time is elapsed ticks divided by 2500, which is a quarter-millisecond unit.
         // For example, 1 second is 10,000,000 ticks, giving 4000.
-        await _timerClient.SimulatorInjectEventAsync(new SimulatorInjectEventInfo(lane, near, eventType, sensorState: true, mmClockTime: new TimeSpan((DateTime.Now - StartTime).Ticks / 2500), courseId: _courseId));
+        await _timerClient.SimulatorInjectEventAsync(new SimulatorInjectEventInfo(lane, end, eventType, sensorState: true, mmClockTime: new TimeSpan((DateTime.Now - StartTime).Ticks / 2500), courseId: _courseId));
     }
 
-    private async void EventUp(string s)
+    private async void EventUp(string tag)
     {
         if (!_isRunning)
         {
             return;
         }
 
-        var near = s.StartsWith("N", StringComparison.Ordinal) ? TimingEventEnd.Near : TimingEventEnd.Far;
-        var parts = s[1..].Split(':');
+        var end = tag.StartsWith("N", StringComparison.Ordinal) ? TimingEventEnd.Near : TimingEventEnd.Far;
+        var parts = tag[1..].Split(':');
         var lane = int.Parse(parts[1]);
         var eventType = (TimingEventType) Enum.Parse(typeof(TimingEventType), parts[0]);
 
         // One millisecond is added so that a release never shares a clock time with its press,
         // even when both land in the same tick. That is 4 units after division.
-        await _timerClient.SimulatorInjectEventAsync(new SimulatorInjectEventInfo(lane, near, eventType, sensorState: false, mmClockTime: new TimeSpan(((DateTime.Now - StartTime) + TimeSpan.FromMilliseconds(1)).Ticks / 2500), courseId: _courseId));
+        await _timerClient.SimulatorInjectEventAsync(new SimulatorInjectEventInfo(lane, end, eventType, sensorState: false, mmClockTime: new TimeSpan(((DateTime.Now - StartTime) + TimeSpan.FromMilliseconds(1)).Ticks / 2500), courseId: _courseId));
     }
 
     public void MouseDown(object sender, RoutedEventArgs e)
@@ -185,7 +185,7 @@ public class TimerBoardSimulatorViewModel : ModelBase
         EventUp((string) ((FrameworkElement) (sender as Button)).Tag);
     }
 
-    private void OnSimulatorReset(RaceResetEventInfo obj)
+    private void OnSimulatorReset(RaceResetEventInfo info)
     {
         _isRunning = false;
     }
