@@ -177,12 +177,12 @@ public class TimerBoardSimulatorViewModel : ModelBase
     {
         // The sender must be a Button whose Tag is a tag string. Otherwise the cast or the parse
         // throws.
-        EventDown((string) ((FrameworkElement) (sender as Button)).Tag);
+        EventDown((string) (sender as Button).Tag);
     }
 
     public void MouseUp(object sender, RoutedEventArgs e)
     {
-        EventUp((string) ((FrameworkElement) (sender as Button)).Tag);
+        EventUp((string) (sender as Button).Tag);
     }
 
     private void OnSimulatorReset(RaceResetEventInfo info)
