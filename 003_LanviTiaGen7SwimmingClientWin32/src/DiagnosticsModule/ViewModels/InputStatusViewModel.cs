@@ -125,7 +125,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
 
         public DelegateCommand<object> AdcClearFarLaneItemCommand =>
             _adcClearFarLaneItemCommand
-            ?? (_adcClearFarLaneItemCommand = new DelegateCommand<object>(lane => { AdcClearLaneItem(lane, TimingEventEnd.FarEnd); }, CanClear).ObservesCanExecute(() => StreamsRunning));
+            ?? (_adcClearFarLaneItemCommand = new DelegateCommand<object>(parameter => { AdcClearLaneItem(parameter, TimingEventEnd.FarEnd); }, CanClear).ObservesCanExecute(() => StreamsRunning));
 
         public DelegateCommand<int?> AdcClearNearLaneCommand =>
             _adcClearNearLaneCommand
@@ -135,7 +135,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
         public DelegateCommand<object> AdcClearNearLaneItemCommand =>
             _adcClearNearLaneItemCommand
             ?? (_adcClearNearLaneItemCommand =
-                new DelegateCommand<object>(lane => { AdcClearLaneItem(lane, TimingEventEnd.NearEnd); }, CanClear).ObservesCanExecute(() => StreamsRunning));
+                new DelegateCommand<object>(parameter => { AdcClearLaneItem(parameter, TimingEventEnd.NearEnd); }, CanClear).ObservesCanExecute(() => StreamsRunning));
 
         public BackplaneType BackplaneType
         {
@@ -367,12 +367,10 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
 
             // args[0] is the lane and args[1] the input type, both coming from the view's
             // multi-binding. A lane that does not parse becomes 0.
-            if (!short.TryParse(args[0].ToString(), out var l))
+            if (!short.TryParse(args[0].ToString(), out var lane))
             {
-                l = (short) 0;
+                lane = 0;
             }
-
-            var lane = l;
 
             var type = (TimingEventType) args[1];
 
@@ -394,7 +392,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
         {
             try
             {
-                var statusList = (await TimerClient.GetLaneDetectionStatusAsync(ClientConstants.CurrentCourseId));
+                var statusList = await TimerClient.GetLaneDetectionStatusAsync(ClientConstants.CurrentCourseId);
                 // Clears the running flag as soon as the timer answers, even before the rows are
                 // updated. This re-enables the other commands.
                 SlowStepRunning = false;
@@ -698,9 +696,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
                 FarEndStarts = new ObservableCollection<StartNodeStatus>();
 
                 LanesView = new ListCollectionView(Lanes);
-                // Delegate.Combine keeps any filter already on the view. With none set it just
-                // yields Filter. Only rows whose IsHidden is false are shown.
-                LanesView.Filter = Delegate.Combine(LanesView.Filter, new Predicate<object>(Filter)) as Predicate<object>;
+                // Adding to the view's Filter keeps any filter already on it. With none set it just
+                // becomes Filter. Only rows whose IsHidden is false are shown.
+                LanesView.Filter += Filter;
 
                 if (BackplaneType == BackplaneType.Parallel)
                 {
@@ -715,9 +713,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
                     var bytes = new List<byte>();
 
                     var data = TimerClient.GetCurrentSerialConfigFileAsync();
-                    await foreach (var (_, _, bytes1) in data)
+                    await foreach (var (_, _, chunk) in data)
                     {
-                        var byteArray = bytes1.AsEnumerable() as byte[] ?? bytes1.ToArray();
+                        var byteArray = chunk as byte[] ?? chunk.ToArray();
 
                         bytes.AddRange(byteArray);
                     }
@@ -759,7 +757,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
                                 {
                                     NearEndStarts.Add(new StartNodeStatus
                                     {
-                                        Id = (int) node.Address
+                                        Id = node.Address
                                     });
                                 }
                             }
@@ -772,7 +770,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.DiagnosticsModule.ViewModels
                                 {
                                     FarEndStarts.Add(new StartNodeStatus
                                     {
-                                        Id = (int) node.Address
+                                        Id = node.Address
                                     });
                                 }
                             }
