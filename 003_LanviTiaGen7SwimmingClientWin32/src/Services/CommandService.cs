@@ -31,11 +31,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Services
             RequestLogFilesCommand = new CompositeCommand();
             NavigateToRaceDataCommand = new CompositeCommand();
             ResolveStartWithoutResetCommand = new CompositeCommand();
-            // The triple "m" in these names is the public member name; renaming it changes every
-            // binding and registration that uses it.
-            RestoreUserDefaultsCommmand = new CompositeCommand();
-            RestoreFactoryDefaultsCommmand = new CompositeCommand();
-            SetCurrentSettingsAsDefaultsCommmand = new CompositeCommand();
+            RestoreUserDefaultsCommand = new CompositeCommand();
+            RestoreFactoryDefaultsCommand = new CompositeCommand();
+            SetCurrentSettingsAsDefaultsCommand = new CompositeCommand();
             ShowWhatsNewCommand = new CompositeCommand();
             ChangeFalseStartCommand = new CompositeCommand();
             SetEventHeatHomeGuestSwapStateCommand = new CompositeCommand();
@@ -71,9 +69,9 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Services
 
         public CompositeCommand RequestLogFilesCommand { get; }
         public CompositeCommand ResolveStartWithoutResetCommand { get; }
-        public CompositeCommand RestoreFactoryDefaultsCommmand { get; }
+        public CompositeCommand RestoreFactoryDefaultsCommand { get; }
 
-        public CompositeCommand RestoreUserDefaultsCommmand { get; }
+        public CompositeCommand RestoreUserDefaultsCommand { get; }
 
         public CompositeCommand RevertSettingsCommand { get; }
 
@@ -85,7 +83,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.Services
 
         public CompositeCommand ScoreboardPostByPlaceCommand { get; }
 
-        public CompositeCommand SetCurrentSettingsAsDefaultsCommmand { get; }
+        public CompositeCommand SetCurrentSettingsAsDefaultsCommand { get; }
 
         public CompositeCommand SetEventHeatHomeGuestSwapStateCommand { get; }
 

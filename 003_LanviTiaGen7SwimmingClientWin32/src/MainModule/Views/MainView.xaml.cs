@@ -176,7 +176,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.MainModule.Views
 
 		private void EventListOpened(object sender, EventArgs e)
 		{
-			var cvs = (CollectionViewSource)Resources["EventSequenceCollectionViewSrouce"];
+			var cvs = (CollectionViewSource)Resources["EventSequenceCollectionViewSource"];
 			// The view is refreshed on every open so the filter re-reads the current course and
 			// skip mode.
 			cvs.View.Refresh();

@@ -35,7 +35,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.Views
             DataContext = viewModel;
         }
 
-        private void Border1_OnMouseDown(object sender, MouseButtonEventArgs e)
+        private void LaneBorder_OnMouseDown(object sender, MouseButtonEventArgs e)
         {
             if (e.ChangedButton != System.Windows.Input.MouseButton.Left)
             {
@@ -50,7 +50,7 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.RaceDataModule.Views
             }
         }
 
-        private void Border1_OnMouseUp(object sender, MouseButtonEventArgs e)
+        private void LaneBorder_OnMouseUp(object sender, MouseButtonEventArgs e)
         {
             if (e.ChangedButton != System.Windows.Input.MouseButton.Left)
             {

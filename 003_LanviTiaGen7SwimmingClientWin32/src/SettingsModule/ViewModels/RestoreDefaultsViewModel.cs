@@ -49,19 +49,19 @@ public class RestoreDefaultsViewModel : ConfirmationViewModelBase
     {
         // Executed with a null parameter before the dialog closes; a failure in the command
         // propagates and Ok is not reached.
-        _commandService.RestoreFactoryDefaultsCommmand.Execute(null); 
+        _commandService.RestoreFactoryDefaultsCommand.Execute(null); 
         Ok();
     }
 
     private void RestoreUserDefaults()
     {
-        _commandService.RestoreUserDefaultsCommmand.Execute(null);
+        _commandService.RestoreUserDefaultsCommand.Execute(null);
         Ok();
     }
 
     private void SetCurrentSettingsAsDefaults()
     {
-        _commandService.SetCurrentSettingsAsDefaultsCommmand.Execute(null);
+        _commandService.SetCurrentSettingsAsDefaultsCommand.Execute(null);
         Ok();
     }
 

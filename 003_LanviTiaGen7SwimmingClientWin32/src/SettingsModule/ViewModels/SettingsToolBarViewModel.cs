@@ -184,12 +184,12 @@ namespace LanviTia.Gen7.Swimming.ClientWin32.SettingsModule.ViewModels
 
         private void RestoreFactoryDefaults()
         {
-            _commandService.RestoreFactoryDefaultsCommmand.Execute(null);
+            _commandService.RestoreFactoryDefaultsCommand.Execute(null);
         }
 
         private void RestoreUserDefaults()
         {
-            _commandService.RestoreUserDefaultsCommmand.Execute(null);
+            _commandService.RestoreUserDefaultsCommand.Execute(null);
         }
 
         private void SaveAndGoBack()

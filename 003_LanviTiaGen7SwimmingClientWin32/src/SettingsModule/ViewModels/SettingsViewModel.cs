@@ -76,10 +76,10 @@ public class SettingsViewModel : ModelBase, INavigationAware, INavigationDepth
 
         _eventAggregator.GetEvent<HelpContextChangedEvent>().Subscribe(HelpContextChanged, ThreadOption.UIThread);
 
-        _commandService.RestoreFactoryDefaultsCommmand.RegisterCommand(new DelegateCommand(RestoreFactoryDefaults));
-        _commandService.RestoreUserDefaultsCommmand.RegisterCommand(new DelegateCommand(RestoreUserDefaults));
+        _commandService.RestoreFactoryDefaultsCommand.RegisterCommand(new DelegateCommand(RestoreFactoryDefaults));
+        _commandService.RestoreUserDefaultsCommand.RegisterCommand(new DelegateCommand(RestoreUserDefaults));
 
-        _commandService.SetCurrentSettingsAsDefaultsCommmand.RegisterCommand(
+        _commandService.SetCurrentSettingsAsDefaultsCommand.RegisterCommand(
             new DelegateCommand(SetCurrentSettingsAsDefaults));
 
         _manualStartBinding = new KeyBinding(ManualStartCommand, KeyGestures.ManualStartGesture);
